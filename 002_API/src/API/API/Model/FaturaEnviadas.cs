@@ -1,0 +1,33 @@
+using Seguranca;
+using System;
+using System.Web;
+using System.Data.SqlClient;
+
+namespace API.Model
+{
+    public class FaturaEnviadas : cGeradorSql
+    {
+        [Atributo(IsPk = true)]
+        public int idFaturaEnviada { get; set; }
+        [Atributo(IsFk = true)]
+        public int idCliente { get; set; }
+        public DateTime dataEnvio { get; set; }
+        public int fatura { get; set; }
+        public int flvencida { get; set; }
+        public string tipoFatura { get; set; }
+        public string email { get; set; }
+        public string documento { get; set; }
+        public DateTime vencimento { get; set; }
+
+        public FaturaEnviadas() : base("faturasEnviadas", null, "") { }
+
+        public FaturaEnviadas(SqlTransaction ttransacao) : base("faturasEnviadas")
+        {
+            if (ttransacao != null)
+            {
+                this.trasacao = ttransacao;
+                this.conexao = ttransacao.Connection;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Web.Http;
+
+namespace API.Controller
+{
+    public partial class VendasController : ApiController
+    {
+    }
+}

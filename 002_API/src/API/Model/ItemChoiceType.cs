@@ -1,0 +1,9 @@
+namespace API.Model
+{
+    public enum ItemChoiceType
+    {
+        Cnpj,
+
+        Cpf,
+    }
+}

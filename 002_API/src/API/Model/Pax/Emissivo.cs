@@ -1,0 +1,9 @@
+namespace API.Model
+{
+    public class PaxEmissivo
+    {
+        public PaxEmissivo()
+        {
+        }
+    }
+}

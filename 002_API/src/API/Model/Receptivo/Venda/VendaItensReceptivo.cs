@@ -1,0 +1,489 @@
+using System;
+
+namespace API.Model
+{
+    public class VendaItensReceptivo
+    {
+        [Seguranca.Atributo(IsPk = true)]
+        public int IDITEM { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDBASETARIFARIA { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDCATEGORIACOMISSAO { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDCIDADE { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idcidadedestino { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idEmissorItem { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int? IDESCALA { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDFATCOMISSAO { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDFATCOMISSAOGERENTE { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDFORMAPAGAMENTO { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDFORNECEDOR { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int? IDGUIA { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int idhotel_item_teste { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDHOTELITEM { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDLANCAPGTO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDLEADSPDV { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int idLocalChegada { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idLocalSaida { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDMETA { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDMETAGERENTE { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDMOEDA { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDMOEDACOB { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDMOEDANET { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDMOEDAPREPAGTO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int? idMotorista { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDOCUPACAO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public string IDPACOTE_ITEM { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idPacoteItem { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDPRESTADOR { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDREGIME { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int idReserva { get; set; }
+
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDSEQITENS { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDSERVICO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int? IDSTATUSSERVICO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDTARIFASERVICO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDTIPOAPARTAMENTO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int? idTipoTransfer { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idtipovenda { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idTranporteChegada { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idTranporteSaida { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDUNIDADE { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idUsuario { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int idUsuarioImpressao { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int? IDVEICULO { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDVENDA { get; set; }
+        [Seguranca.Atributo(IsFk = true)]
+        public int IDVENDARELACIONADA { get; set; }
+
+        public string AEROPORTOCHEGADA { get; set; }
+        public string AEROPORTOSAIDA { get; set; }
+        public decimal BASECOMISSAO { get; set; }
+        public decimal BASECOMISSAOMO { get; set; }
+        public DateTime? DATAAPRESENTACAO { get; set; }
+        public DateTime DDATAEMISSAOITEM { get; set; }
+        public DateTime DDATAENVIO_ROOM { get; set; }
+        public DateTime? DDATAIN { get; set; }
+        public DateTime? DDATAOUT { get; set; }
+        public DateTime DDATAPREPAGTO { get; set; }
+        public DateTime DDATARESERVA { get; set; }
+        public string DSAUTORIZACAO { get; set; }
+        public string DSCIAIN { get; set; }
+        public string DSCIAOUT { get; set; }
+        public string DSCIDADEPRESTADOR { get; set; }
+        public string DSCONEXOES { get; set; }
+        public string dsdecolar { get; set; }
+        public string DSDESCRICAO1 { get; set; }
+        public string DSDESCRICAO2 { get; set; }
+        public string DSDESCRICAO3 { get; set; }
+        public string DSDESCRICAO4 { get; set; }
+        public string DSDESCRICAOAPARTAMENTO { get; set; }
+        public string DSDESTINO1 { get; set; }
+        public string DSDESTINO2 { get; set; }
+        public string DSDESTINO3 { get; set; }
+        public string DSDESTINO4 { get; set; }
+        public string DSDESTINOHOTEL { get; set; }
+        public string DSDESTINOS { get; set; }
+        public string DSFILECLIENTE { get; set; }
+        public string DSHORAIN { get; set; }
+        public string DSHORAOUT { get; set; }
+        public string DSLOCALIZADORHOTEL { get; set; }
+        public string DSNOMEPRESTADOR { get; set; }
+        public string DSOBSINTERNA { get; set; }
+        public string DSOBSPREPAGAMENTO { get; set; }
+        public string DSOCUPACAO { get; set; }
+        public string DSORDEMCOMPRA { get; set; }
+        public string DSORIGEM { get; set; }
+        public string DSPESSOACONFIRMOU { get; set; }
+        public string DSREGIME { get; set; }
+        public string DSRESERVA { get; set; }
+        public string DSSERVICO { get; set; }
+        public string DSTAXABRL { get; set; }
+        public string DSTIPOAPARTAMENTO { get; set; }
+        public string DSTIPOPAX { get; set; }
+        public string dsTransporteChegada { get; set; }
+        public string dsTransporteSaida { get; set; }
+        public string DSUSUAUTORIZOUDESCONTO { get; set; }
+        public string DSVOOIN { get; set; }
+        public string DSVOOOUT { get; set; }
+        public DateTime dthora { get; set; }
+        public string dtHoraImpressao { get; set; }
+        public DateTime DVENCIMENTOFORNECEDOR { get; set; }
+        public DateTime DVENCIMENTOPROMOTOR { get; set; }
+        public int flaplicativo { get; set; }
+        public int FLBLOQUEIODESCONTO { get; set; }
+        public int FLEVENTO { get; set; }
+        public int FLFREE { get; set; }
+        public int flGeradaAuto { get; set; }
+        public int flValido { get; set; }
+        public int FREE { get; set; }
+        public string gruposervicos { get; set; }
+        public string guid { get; set; }
+        public string HORAAPRESENTACAO { get; set; }
+        public string LoteNfe { get; set; }
+        public decimal NADICBONUS { get; set; }
+        public decimal NADICBONUSMO { get; set; }
+        public decimal NADICBRINDES { get; set; }
+        public decimal NADICBRINDESMO { get; set; }
+        public decimal NADICDESPESA { get; set; }
+        public decimal NADICDESPESAMO { get; set; }
+        public decimal NADICEXTRAS { get; set; }
+        public decimal NADICEXTRASCLIENTE { get; set; }
+        public decimal NADICEXTRASCLIENTEMO { get; set; }
+        public decimal NADICEXTRASLUCRO { get; set; }
+        public decimal NADICEXTRASLUCROMO { get; set; }
+        public decimal NADICEXTRASMO { get; set; }
+        public decimal NADICLUCRO { get; set; }
+        public decimal NADICLUCROMO { get; set; }
+        public int NADT { get; set; }
+        public decimal NBASECOMISSAO { get; set; }
+        public decimal NBASECOMISSAOMO { get; set; }
+        public decimal NBASEREPASSE { get; set; }
+        public decimal NBASEREPASSEMO { get; set; }
+        public decimal NCAMBIOCLIENTE { get; set; }
+        public decimal NCAMBIOFORNECEDOR { get; set; }
+        public int NCHD { get; set; }
+        public int NCOLO { get; set; }
+        public int RED { get; set; }
+        public decimal NCOMISSAOBONUSREPASSE { get; set; }
+        public decimal NCOMISSAOBONUSREPASSEMO { get; set; }
+        public decimal NCOMISSAOCOMERCIAL { get; set; }
+        public decimal NCOMISSAOCOMERCIALMO { get; set; }
+        public decimal NCOMISSAOEMISSOR { get; set; }
+        public decimal NCOMISSAOEMISSORMO { get; set; }
+        public decimal NCOMISSAOEMPRESA { get; set; }
+        public decimal NCOMISSAOEMPRESACOB { get; set; }
+        public decimal NCOMISSAOEMPRESAMO { get; set; }
+        public decimal NCOMISSAOGERENTE { get; set; }
+        public decimal NCOMISSAOGERENTEMO { get; set; }
+        public decimal NCOMISSAONORMAL { get; set; }
+        public decimal NCOMISSAONORMALCOB { get; set; }
+        public decimal NCOMISSAONORMALMO { get; set; }
+        public decimal NCOMISSAONORMALREPASSE { get; set; }
+        public decimal NCOMISSAONORMALREPASSEMO { get; set; }
+        public decimal NCOMISSAOOVER { get; set; }
+        public decimal NCOMISSAOOVERCOB { get; set; }
+        public decimal NCOMISSAOOVERMO { get; set; }
+        public decimal NCOMISSAOOVERREPASSE { get; set; }
+        public decimal NCOMISSAOOVERREPASSEMO { get; set; }
+        public decimal NCOMISSAOPROMOTOR { get; set; }
+        public decimal NCOMISSAOPROMOTORMO { get; set; }
+        public decimal NCOMISSAOREMARCREPASSE { get; set; }
+        public decimal NCOMISSAOREMARCREPASSEMO { get; set; }
+        public decimal NCOMISSAOREPASSE { get; set; }
+        public decimal NCOMISSAOREPASSEMO { get; set; }
+        public int NCOTIZACAO { get; set; }
+        public decimal NDEFLATOR { get; set; }
+        public decimal NDEFLATORREPASSE { get; set; }
+        public decimal NDIFERENCACAMBIO { get; set; }
+        public decimal NDIFERENCACAMBIOMO { get; set; }
+        public decimal NETCLIENTE { get; set; }
+        public decimal NETCLIENTEMO { get; set; }
+        public string nFileCliente { get; set; }
+        public int NFLAGCOMISSAOEMISSORCOMERCIAL { get; set; }
+        public string NFORMACALCULOCOMERCIAL { get; set; }
+        public string NFORMACALCULOEMISSOR { get; set; }
+        public string NFORMACALCULOPROMOTOR { get; set; }
+        public int NFORMALANCAMENTO { get; set; }
+        public int NFORMAPAGAMENTO { get; set; }
+        public string nimportadorvenda { get; set; }
+        public decimal nlucroteste { get; set; }
+        public decimal nlucrotestemo { get; set; }
+        public decimal NLUCROVENDA { get; set; }
+        public decimal NLUCROVENDAMO { get; set; }
+        public decimal NMARKUP { get; set; }
+        public int NMIDADE { get; set; }
+        public int NNOITES { get; set; }
+        public int nNotaFiscal { get; set; }
+        public int NNRQUARTOS { get; set; }
+        public int NNUMEROAPARTAMENTO { get; set; }
+        public int NNUMERONOTACLIENTE { get; set; }
+        public decimal NOUTRASTAXAS { get; set; }
+        public decimal NOUTRASTAXASCOB { get; set; }
+        public decimal NOUTRASTAXASMO { get; set; }
+        public decimal novolucro { get; set; }
+        public decimal novolucroMO { get; set; }
+        public decimal novonet { get; set; }
+        public decimal NPAGOCCCREDITO { get; set; }
+        public decimal NPAGOCCCREDITOMO { get; set; }
+        public decimal NPAGODIRETO { get; set; }
+        public decimal NPAGODIRETOCOB { get; set; }
+        public decimal NPAGODIRETOMO { get; set; }
+        public decimal NPAGOOUTROS { get; set; }
+        public decimal NPAGOOUTROSMO { get; set; }
+        public int NPAX { get; set; }
+        public decimal NPERCOMERCIAL { get; set; }
+        public decimal NPERCOMISSAO { get; set; }
+        public decimal NPERCOMISSAOEMISSOR { get; set; }
+        public decimal NPERCOMISSAOGUIA { get; set; }
+        public decimal NPERCOMISSAOREPASSE { get; set; }
+        public decimal NPERCOMISSAOTRANSPORTE { get; set; }
+        public decimal NPERDESCONTO { get; set; }
+        public decimal NPEREMISSOR { get; set; }
+        public decimal NPERGERENTE { get; set; }
+        public decimal NPERIRRF { get; set; }
+        public decimal NPERNETPORTAL { get; set; }
+        public decimal NPERORIGINAL { get; set; }
+        public decimal NPEROVER { get; set; }
+        public decimal NPEROVER2 { get; set; }
+        public decimal NPEROVERREPASSE { get; set; }
+        public decimal NPEROVERREPASSE2 { get; set; }
+        public decimal NPERPROMOTOR { get; set; }
+        public decimal NPERTAXACCCF { get; set; }
+        public decimal NPREPAGAMENTO { get; set; }
+        public int NQUANTIDADE { get; set; }
+        public decimal NRAV { get; set; }
+        public decimal NRAVMO { get; set; }
+        public decimal NSEGUROS { get; set; }
+        public decimal NSEGUROSCOB { get; set; }
+        public decimal NSEGUROSMO { get; set; }
+        public int NSTATUSFORNECEDOR { get; set; }
+        public int NSTATUSFORNECEDORCOMISSAO { get; set; }
+        public decimal NTARIFA { get; set; }
+        public decimal NTARIFAADT { get; set; }
+        public decimal NTARIFAADTMO { get; set; }
+        public decimal NTARIFACHD { get; set; }
+        public decimal NTARIFACHDMO { get; set; }
+        public decimal NTARIFACOB { get; set; }
+        public decimal NTARIFACOLO { get; set; }
+        public decimal NTARIFACOLOMO { get; set; }
+        public decimal NTARIFAMIDADE { get; set; }
+        public decimal NTARIFAMIDADEMO { get; set; }
+        public decimal NTARIFARED { get; set; }
+        public decimal NTARIFAREDMO { get; set; }
+        public decimal NTARIFAMO { get; set; }
+        public decimal NTARIFANET { get; set; }
+        public decimal NTARIFANETADT { get; set; }
+        public decimal NTARIFANETADTBASE { get; set; }
+        public decimal NTARIFANETADTBASEMO { get; set; }
+        public decimal NTARIFANETADTMO { get; set; }
+        public decimal NTARIFANETCHD { get; set; }
+        public decimal NTARIFANETCHDBASE { get; set; }
+        public decimal NTARIFANETCHDBASEMO { get; set; }
+        public decimal NTARIFANETCHDMO { get; set; }
+        public decimal NTARIFANETCOB { get; set; }
+        public decimal NTARIFANETCOLO { get; set; }
+        public decimal NTARIFANETCOLOBASE { get; set; }
+        public decimal NTARIFANETCOLOBASEMO { get; set; }
+        public decimal NTARIFANETCOLOMO { get; set; }
+        public decimal NTARIFANETFREE { get; set; }
+        public decimal NTARIFANETFREEMO { get; set; }
+        public decimal NTARIFANETREDBASE { get; set; }
+        public decimal NTARIFANETMIBASE { get; set; }
+        public decimal NTARIFANETREDBASEMO { get; set; }
+        public decimal NTARIFANETMIBASEMO { get; set; }
+        public decimal NTARIFANETRED { get; set; }
+        public decimal NTARIFANETMIDADE { get; set; }
+        public decimal NTARIFANETREDMO { get; set; }
+        public decimal NTARIFANETMIDADEMO { get; set; }
+        public decimal NTARIFANETMO { get; set; }
+        public decimal NTAXAANTECCCEMPRESA { get; set; }
+        public decimal NTAXAANTECCCEMPRESAMO { get; set; }
+        public decimal NTAXACCCF { get; set; }
+        public decimal NTAXACCCFCOB { get; set; }
+        public decimal NTAXACCCFMO { get; set; }
+        public decimal NTAXACCEMPRESA { get; set; }
+        public decimal NTAXACCEMPRESAMO { get; set; }
+        public decimal NTAXADU { get; set; }
+        public decimal NTAXADUCOB { get; set; }
+        public decimal NTAXADUMO { get; set; }
+        public decimal NTAXAEMBARQUE { get; set; }
+        public decimal NTAXAEMBARQUECOB { get; set; }
+        public decimal NTAXAEMBARQUEMO { get; set; }
+        public decimal NTOTALACRESCIMO { get; set; }
+        public decimal NTOTALACRESCIMOMO { get; set; }
+        public decimal NTOTALDESCONTO { get; set; }
+        public decimal NTOTALDESCONTOMO { get; set; }
+        public decimal NTOTALDESCONTOS { get; set; }
+        public decimal NTOTALDESCONTOSMO { get; set; }
+        public decimal NTOTALITEM { get; set; }
+        public decimal NTOTALITEMMO { get; set; }
+        public decimal NTOTALNET { get; set; }
+        public decimal ntotalnet_confere { get; set; }
+        public decimal NTOTALNETCOB { get; set; }
+        public decimal NTOTALNETCOMISSAOMO { get; set; }
+        public decimal NTOTALNETMO { get; set; }
+        public decimal NTOTALREPASSE { get; set; }
+        public decimal NTOTALREPASSEMO { get; set; }
+        public decimal NVALORDESCONTO { get; set; }
+        public decimal NVALORDESCONTOAUTORIZADO { get; set; }
+        public decimal NVALORDESCONTOMO { get; set; }
+        public decimal NVALORIRRF { get; set; }
+        public decimal NVALORIRRFMO { get; set; }
+        public decimal NVALORPREPAGTO { get; set; }
+        public decimal NVALORPREPAGTOCOB { get; set; }
+        public string OCUPACAO { get; set; }
+        public string ondegravou { get; set; }
+        public string ondegravouitem { get; set; }
+        public string Operacao { get; set; }
+        public string ORIGEM { get; set; }
+        public decimal PERMETA { get; set; }
+        public decimal PERMETAGERENTE { get; set; }
+        public string qrCode { get; set; }
+        public int QTDADTACRESCIMO { get; set; }
+        public int QTDADTDESCONTO { get; set; }
+        public int QTDCHDACRESCIMO { get; set; }
+        public int QTDCHDDESCONTO { get; set; }
+        public int QTDCOLOACRESCIMO { get; set; }
+        public int QTDCOLODESCONTO { get; set; }
+        public int QTDMIACRESCIMO { get; set; }
+        public int QTDMIDESCONTO { get; set; }
+        public string reserva { get; set; }
+        public string TIPOVENDA { get; set; }
+        public int TPCONTAREEMBOLSO { get; set; }
+        public decimal VLADTACRESCIMO { get; set; }
+        public decimal VLADTACRESCIMOMO { get; set; }
+        public decimal VLADTDESCONTO { get; set; }
+        public decimal VLADTDESCONTOMO { get; set; }
+        public decimal VLADULTOVENDABASEMO { get; set; }
+        public decimal VLCHDACRESCIMO { get; set; }
+        public decimal VLCHDACRESCIMOMO { get; set; }
+        public decimal VLCHDDESCONTO { get; set; }
+        public decimal VLCHDDESCONTOMO { get; set; }
+        public decimal VLCHDVENDABASEMO { get; set; }
+        public decimal VLCOLOACRESCIMO { get; set; }
+        public decimal VLCOLOACRESCIMOMO { get; set; }
+        public decimal VLCOLODESCONTO { get; set; }
+        public decimal VLCOLODESCONTOMO { get; set; }
+        public decimal VLESTACIONAMENTO { get; set; }
+        public decimal VLESTACIONAMENTOMO { get; set; }
+        public decimal VLGUIA { get; set; }
+        public decimal VLGUIAMO { get; set; }
+        public decimal VLINFVENDABASEMO { get; set; }
+        public decimal VLMIACRESCIMO { get; set; }
+        public decimal VLMIACRESCIMOMO { get; set; }
+        public decimal VLMIDESCONTO { get; set; }
+        public decimal VLMIDESCONTOMO { get; set; }
+        public decimal VLNETADTDESCONTO { get; set; }
+        public decimal VLNETADTDESCONTOBASE { get; set; }
+        public decimal VLNETADTDESCONTOBASEMO { get; set; }
+        public decimal VLNETADTDESCONTOMO { get; set; }
+        public decimal VLNETCHDDESCONTO { get; set; }
+        public decimal VLNETCHDDESCONTOBASE { get; set; }
+        public decimal VLNETCHDDESCONTOBASEMO { get; set; }
+        public decimal VLNETCHDDESCONTOMO { get; set; }
+        public decimal VLNETCOLODESCONTO { get; set; }
+        public decimal VLNETCOLODESCONTOBASE { get; set; }
+        public decimal VLNETCOLODESCONTOBASEMO { get; set; }
+        public decimal VLNETCOLODESCONTOMO { get; set; }
+        public decimal VLNETMIDESCONTO { get; set; }
+        public decimal VLNETMIDESCONTOBASE { get; set; }
+        public decimal VLNETMIDESCONTOBASEMO { get; set; }
+        public decimal VLNETMIDESCONTOMO { get; set; }
+        public decimal VLREDVENDABASEMO { get; set; }
+        public decimal VLSENIORVENDABASEMO { get; set; }
+        public int voucherValidado { get; set; }
+        public int idProdutoAfiliados { get; set; }
+        public int idReservaAfiliados { get; set; }
+        public int PROCESSADA { get; set; }
+        public string tipoEntradaADT { get; set; }
+        public string tipoEntradaCHD { get; set; }
+        public string tipoEntradaINF { get; set; }
+        public string tipoEntradaRED { get; set; }
+        public string tipoEntradaSNR { get; set; }
+        public string tipoEntradaFREE { get; set; }
+        public string justificativaADT { get; set; }
+        public string justificativaCHD { get; set; }
+        public string justificativaFREE { get; set; }
+        public string justificativaINF { get; set; }
+        public string justificativaRED { get; set; }
+        public string justificativaSNR { get; set; }
+        public decimal NTAXAPROVISAO { get; set; }
+        public decimal NTAXAPROVISAOMO { get; set; }
+
+        public int idItem { get; set; }
+        public int idVenda { get;  set; }
+        public int idSeqItens { get;  set; }
+        public int idServico { get;  set; }
+
+        public string servico { get; set; }
+
+        public  int? idFornecedor { get;  set; }
+        public string fornecedor { get; set; }
+
+        public string tipoVenda { get; set; }
+        public int? idHotelItem { get;  set; }
+
+        public string hotel { get; set; }
+
+        public string dataIn { get; set; }
+        public string vooIn { get; set; }
+        public string horaIn { get; set; }
+
+        public string dataOut { get; set; }
+        public string vooOut { get; set; }
+        public string horaOut { get; set; }
+
+        public string dataApresentacao { get; set; }
+        public string horaApresentacao { get; set; }
+
+        public string descricao { get; set; }
+        
+        public int? idGuia { get;  set; }
+        public string guia { get; set; }
+        public string motorista { get; set; }
+        public int? idVeiculo { get;  set; }
+        public string veiculo { get; set; }
+        public string tipoTransfer { get; set; }
+        public int nADT { get; set; }
+        public int nCHD { get; set; }
+        public int nINF { get; set; }
+        public int nMI { get; set; }
+        public int nFREE { get; set; }
+    }
+}

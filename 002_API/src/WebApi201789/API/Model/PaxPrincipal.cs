@@ -1,0 +1,14 @@
+using Seguranca;
+using System.Web;
+using System.Web.Mvc;
+
+namespace API.Model
+{
+    public class PaxPrincipal
+    {
+        public string idVenda { get; set; }
+        public string Telefone { get; set; }
+        public string NomeTitular { get; set; }
+    }
+
+}
