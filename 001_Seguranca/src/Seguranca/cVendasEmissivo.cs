@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace Seguranca
 {
-    public class cVendasEmissivo : cGeradorSql
+    public partial class cVendasEmissivo : cGeradorSql
     {
         [Atributo(IsPk = true)]
         public int codVenda

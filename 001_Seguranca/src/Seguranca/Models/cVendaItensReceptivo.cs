@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 
 namespace Seguranca
 {
-    public class cVendaItensReceptivo : cGeradorSql
+    public partial class cVendaItensReceptivo : cGeradorSql
     {
         #region propriedades
         public int IDITEM { get; set; }

@@ -9,7 +9,7 @@ using Seguranca;
 namespace API.Controller
 {   
     [RoutePrefix("Vendas")]
-    public class VendasController : ApiController {
+    public partial class VendasController : ApiController {
 
         [Authorize]
         [HttpGet]

@@ -11,7 +11,7 @@ using Util;
 
 namespace API.Model
 {
-    public static class InfoTravel
+    public static partial class InfoTravel
     {
         #region Classes
 

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Seguranca
 {
-    public class cVendaItensReceptivo : cGeradorSql
+    public partial class cVendaItensReceptivo : cGeradorSql
     {
         public int IDITEM { get; set; }
         public int idEmissorItem { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace Seguranca
 {
-    public class cVendaItensReceptivo : cGeradorSql
+    public partial class cVendaItensReceptivo : cGeradorSql
     {
         private cMoeda moedaItem;
         [Atributo(IsPk = true)]
