@@ -275,7 +275,7 @@ namespace Seguranca
         #region gravação
 
         // loja: usuário/loja que grava; é aceito para manter a assinatura dos chamadores.
-        public void Insert(int loja = 0)
+        public void Insert(object loja = null)
         {
             insere(campos, valores, false);
         }
@@ -293,7 +293,7 @@ namespace Seguranca
             finally { finaliza(true); }
         }
 
-        public void InsertObj(int loja = 0, bool usaTransacao = false)
+        public void InsertObj(object loja = null, bool usaTransacao = false)
         {
             var pk = propriedadePk();
             var lista = propriedades().Where(p => p != pk).Select(p => new { p.Name, Valor = valorObj(p) })

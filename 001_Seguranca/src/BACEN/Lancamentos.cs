@@ -8,102 +8,102 @@ using System.Data.SqlClient;
 
 namespace Seguranca
 {
-    public class cLancamentos : cpctscl.cGeradorSql
+    public class cLancamentos : cGeradorSql
     {
-        [cpctscl.cGeradorSql.Atributo(IsPk = true)]
+        [Atributo(IsPk = true)]
         public int idlancamento { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idcentrocusto { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idconta { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public string idcontacontabil { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public string idcontacontabilcpartida { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idcontrolelancamento { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idempresa { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idescala { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idexterno { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idexternocpartida { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int IdFatAgrupada { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idhistorico { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idItem { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idlancamentocpartida { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idlancamentodavenda { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idlancorigem { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idmoeda { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idpacote { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idpagamento { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idpagamentopax { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idreduzido { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idreduzidocpartida { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idreembolsolucro { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idreembolsopago { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idreembolsorecebido { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idservico { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idtitulo { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idunidade { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idunidade_bkp { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idunidadecpartida { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idusuario { get; set; }
 
-        [cpctscl.cGeradorSql.Atributo(IsFk = true)]
+        [Atributo(IsFk = true)]
         public int idvenda { get; set; }
 
         public string dscomplemento { get; set; }
@@ -153,7 +153,7 @@ namespace Seguranca
 
         public int confereexisteciafatura(string dsfaturaconferencia, int idfornecedordebito, int idfornecedorcredito, SqlTransaction transacao)
         {
-            cov.cFatAgrupadaContas fc = new cov.cFatAgrupadaContas(transacao);
+            cFatAgrupadaContas fc = new cFatAgrupadaContas(transacao);
             string queryVerifica = string.Format(@"select top(1) idfornecedor from vendapax p left outer join vendames m on m.idvenda= p.idvenda
                    left outer join vendaitens i on i.idvenda = p.idvenda and i.idseqitens = p.idseqitens
                    where m.nsituacao <> 3 and dsfaturaconferencia = {0} and (i.idfornecedor = {1} or i.idfornecedor = {2})", dsfaturaconferencia, idfornecedordebito, idfornecedorcredito);
@@ -172,22 +172,22 @@ namespace Seguranca
 
         public Boolean incluiLancamentosVendaMes(string idvenda,SqlTransaction transacao,string idusuario, int iditemalterado = 0)
         {
-            cov.cVendasMes vm = new cov.cVendasMes(transacao);
-            cov.cVendaItensEmissivo vi = new cov.cVendaItensEmissivo(transacao);
-            cov.cPessoas pes = new cov.cPessoas(transacao);
-            cov.cParametrosContabeis pcontabil = new cov.cParametrosContabeis(transacao);
+            cVendasMes vm = new cVendasMes(transacao);
+            cVendaItensEmissivo vi = new cVendaItensEmissivo(transacao);
+            cPessoas pes = new cPessoas(transacao);
+            cParametrosContabeis pcontabil = new cParametrosContabeis(transacao);
             cLancamentos lanca = new cLancamentos(transacao);
-            cov.cContaContabeis cc = new cov.cContaContabeis(transacao);
-            cov.cUsuario u = new cov.cUsuario(transacao);
-            cov.cAgrupamentoPagamento pgt = new cov.cAgrupamentoPagamento(transacao);
-            cov.cServicos srv = new cov.cServicos(transacao);
-            cov.cTipoCategoria tipoc = new cov.cTipoCategoria(transacao);
+            cContaContabeis cc = new cContaContabeis(transacao);
+            cUsuario u = new cUsuario(transacao);
+            cAgrupamentoPagamento pgt = new cAgrupamentoPagamento(transacao);
+            cServicos srv = new cServicos(transacao);
+            cTipoCategoria tipoc = new cTipoCategoria(transacao);
             cLancamentos lan = new cLancamentos(transacao);
-            cov.cParametros param = new cov.cParametros(transacao);
-            cov.cParametros par = new cov.cParametros(transacao);
-            cov.cParametrosContabeis pc = new cov.cParametrosContabeis(transacao);
-            cov.cAgrupamentoPagamento apt = new cov.cAgrupamentoPagamento(trasacao);
-            cov.cReembolsoReceptivo rrt = new cov.cReembolsoReceptivo(transacao);
+            cParametros param = new cParametros(transacao);
+            cParametros par = new cParametros(transacao);
+            cParametrosContabeis pc = new cParametrosContabeis(transacao);
+            cAgrupamentoPagamento apt = new cAgrupamentoPagamento(trasacao);
+            cReembolsoReceptivo rrt = new cReembolsoReceptivo(transacao);
 
             string fatura = "0";
             par.addWhere("nmparametro", "faturadotabelacv");
@@ -384,8 +384,8 @@ namespace Seguranca
                 String tpfornecedor = "";
                 String tpfornecedorlanc = "";
                 
-                cov.cCartoesDaVenda cv = new cov.cCartoesDaVenda(transacao);
-                cov.cTipoCategoria tp = new cov.cTipoCategoria(transacao);
+                cCartoesDaVenda cv = new cCartoesDaVenda(transacao);
+                cTipoCategoria tp = new cTipoCategoria(transacao);
                 cv.AllClean();
                 
                 cv.addWhere("idVenda", idvenda);
@@ -626,9 +626,9 @@ namespace Seguranca
                     AntecCC = (Convert.ToDecimal(dtr["nValorLiquido"]) - decJuros) * Convert.ToDecimal(dtr["nTaxaAntecip"]) / 100;
                     dscompl = "VENDA Nº " + idvenda + " " + tpfornecedorlanc + " " + dtr["dsAutorizacao"].ToString();
 
-                    cov.cParametrosContabeisFinanceiro pcontabilfin;
+                    cParametrosContabeisFinanceiro pcontabilfin;
 
-                    using (pcontabilfin = new cov.cParametrosContabeisFinanceiro())
+                    using (pcontabilfin = new cParametrosContabeisFinanceiro())
                     {
                         pcontabilfin.addWhere("idempresa", vm.getValor("idEmpresa"));
                         pcontabilfin.addWhere("idpessoa", dtr["IdOperadora"]);
@@ -643,9 +643,9 @@ namespace Seguranca
 
                     if (!pcontabilfin.temregistro && dtr["IdOperadora"].ToString() != "" && tpfornecedor != "CLI")
                     {
-                        cov.cPessoas dbpessoa;
+                        cPessoas dbpessoa;
 
-                        using (dbpessoa = new cov.cPessoas())
+                        using (dbpessoa = new cPessoas())
                         {
                             dbpessoa.addWhere("idpessoa", dtr["IdOperadora"]);
                             dbpessoa.Carregar();
@@ -936,8 +936,8 @@ namespace Seguranca
             decimal vlAdicExtras = 0;
             decimal vlresgate = 0;
             decimal vlparada = 0;
-            cov.cUsuario objusu = new cov.cUsuario();
-            cov.cUsuarioPermissoes objperm = new cov.cUsuarioPermissoes();
+            cUsuario objusu = new cUsuario();
+            cUsuarioPermissoes objperm = new cUsuarioPermissoes();
             int idempresavenda = 0;
             if (!string.IsNullOrEmpty(vm.getValor("idEmpresa").ToString()))
             {
@@ -1448,7 +1448,7 @@ namespace Seguranca
                                     vldscomp = "D";
                                 }
 
-                                cov.cPessoas objpes = new cov.cPessoas();
+                                cPessoas objpes = new cPessoas();
                                 objpes.addWhere("idPessoa", dtr["IDFORNECEDOR"].ToString());
                                 objpes.Carregar();
                                 dscompl = "VENDA Nº " + idvenda + "-" + dtr["Idseqitens"].ToString() + " " + objpes.getValorAsString("dsRazao");
@@ -1541,7 +1541,7 @@ namespace Seguranca
                         if (nSistema == 1 && comissaoEmissor > 0) //Comissao Emissor
                         {
                             dscompl = "VENDA Nº " + idvenda + "-" + dtr["Idseqitens"].ToString();
-                            cov.cPessoas objpes = new cov.cPessoas();
+                            cPessoas objpes = new cPessoas();
                             objpes.addWhere("idpessoa", dtr["idEmissorItem"]);
                             objpes.Carregar();
                             string tpCategoria = "USUVI";
@@ -1554,7 +1554,7 @@ namespace Seguranca
                             }
 
 
-                            cov.cTipoCategoria tpCateg = new cov.cTipoCategoria();
+                            cTipoCategoria tpCateg = new cTipoCategoria();
                             tpCateg.AllClean();
                             tpCateg.addWhere("siglatpcategoria", tpCategoria, "like");
                             tpCateg.Carregar();
@@ -1952,7 +1952,7 @@ namespace Seguranca
             return false;
         }
 
-        private void incluilancamento(cov.cVendasMes objvendames,string idmoeda, string dsoperacao, string dscomplemento, string dscomplementoII, string vlvalor, string idcontacontabil, string idreduzido, string idexterno, string vlvalormo, string vlcambio, int idusuario, string idpacote, SqlTransaction transacao, string dtlancamento = "", string dtcompetencia = "", int idUnidadeItem = 0, int idItem = 0, string dsoperacaocontas = "", string idescala = null, string idcontrapartida = null, string idcartoesdavenda = "")
+        private void incluilancamento(cVendasMes objvendames,string idmoeda, string dsoperacao, string dscomplemento, string dscomplementoII, string vlvalor, string idcontacontabil, string idreduzido, string idexterno, string vlvalormo, string vlcambio, int idusuario, string idpacote, SqlTransaction transacao, string dtlancamento = "", string dtcompetencia = "", int idUnidadeItem = 0, int idItem = 0, string dsoperacaocontas = "", string idescala = null, string idcontrapartida = null, string idcartoesdavenda = "")
         {
 
             cLancamentos lanca = new cLancamentos(transacao);
@@ -2556,9 +2556,9 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
 
         public void CancelaLancamentos(cLancamentos objL, cLancamentos objL2,cLancamentos objL3, DataTable dt,object idusuario, object idempresa)
         {     
-            cov.cParametrosContabeis objCambio = new cov.cParametrosContabeis(objL.trasacao);
-            cov.cContaContabeis objCont = new cov.cContaContabeis(objL.trasacao);
-            cov.cBancos objBancos = new cov.cBancos(objL.trasacao);
+            cParametrosContabeis objCambio = new cParametrosContabeis(objL.trasacao);
+            cContaContabeis objCont = new cContaContabeis(objL.trasacao);
+            cBancos objBancos = new cBancos(objL.trasacao);
             string vlidcont = "";
             string srchar = "";
 
@@ -2655,7 +2655,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
         }
 
 
-        public void LancamentoPagamentoParcial(SqlTransaction transacao, cov.cVendasMes vendas, cov.cVendaItensEmissivo itens, cov.cParametrosContabeis param, 
+        public void LancamentoPagamentoParcial(SqlTransaction transacao, cVendasMes vendas, cVendaItensEmissivo itens, cParametrosContabeis param, 
             int idPagamento, string dscomplemento, string dscomplementoII, DateTime dtmovimento, decimal vlvalor, decimal vlvalormo, decimal vlcambio, int idusuario, int idconta,
             bool flcambio, decimal vldiferencacambio, int idcontrapartida)
         {
@@ -2707,7 +2707,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                 iddebito = vlidcont2;
             }
 
-            cov.cContaContabeis cnt = new cov.cContaContabeis(transacao);
+            cContaContabeis cnt = new cContaContabeis(transacao);
             cnt.addWhere("idcontacontabil", vlidcont);
             cnt.CarregarObj();
 
@@ -2837,8 +2837,8 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
 
         }
 
-        public System.Text.StringBuilder ContabilizaPax_pi(cov.cLancamentos lancamento, DataRow dtr, DateTime dtpagametno, decimal ValorNetReais, int
-            idFatAgrupada, decimal ValorNetCambeado, cov.cParametrosContabeis param, cov.cPlanoContabil contabil, int idusuario, string textofaturaconfere, int idPagamento, int idcontrapartida)
+        public System.Text.StringBuilder ContabilizaPax_pi(cLancamentos lancamento, DataRow dtr, DateTime dtpagametno, decimal ValorNetReais, int
+            idFatAgrupada, decimal ValorNetCambeado, cParametrosContabeis param, cContaContabeis contabil, int idusuario, string textofaturaconfere, int idPagamento, int idcontrapartida)
         {
             StringBuilder SB = new StringBuilder();
 
@@ -2963,8 +2963,8 @@ idservico,idvenda, ";
             return SB;
         }
 
-        public void ContabilizaPax(cov.cLancamentos lancamento, DataRow dtr, DateTime dtpagametno, decimal ValorNetReais, object
-            idFatAgrupada, decimal ValorNetCambeado, cov.cParametrosContabeis param, cov.cPlanoContabil contabil, int idusuario, string textofaturaconfere, int idPagamento)
+        public void ContabilizaPax(cLancamentos lancamento, DataRow dtr, DateTime dtpagametno, decimal ValorNetReais, object
+            idFatAgrupada, decimal ValorNetCambeado, cParametrosContabeis param, cContaContabeis contabil, int idusuario, string textofaturaconfere, int idPagamento)
         {
             lancamento.camposClean();
             lancamento.WhereClean();
@@ -3126,11 +3126,11 @@ idservico,idvenda, ";
             DataTable dt = new DataTable();
             DataTable dtRec = new DataTable();            
 
-            cov.cReembolsoRec reembolsoRec = new cov.cReembolsoRec(transacao);
+            cReembolsoRec reembolsoRec = new cReembolsoRec(transacao);
 
             cLancamentos lancamentos = new cLancamentos(transacao);
 
-            cov.cFatAgrupadaContas fatagrupada = new cov.cFatAgrupadaContas(transacao);
+            cFatAgrupadaContas fatagrupada = new cFatAgrupadaContas(transacao);
 
             reembolsoRec.contabilizacaodosReembolsos(idsReembolsosFornecedor, idsReembolsosOutros, lancamentos, reembolsoRec, dtPagamento, idfatagrupada.ToString(),
                 textofaturaconfere, nfornece.ToString(), dscodcontabilfornece, idfornecedor, idusuarioSession, valorcambio.ToString(), idpagamento, 

@@ -421,12 +421,12 @@ namespace Seguranca
             cart.PagamentoAvista(this.idVenda);
             cart.PagamentoParcelado(this.idVenda);
 
-            string paramVendaAVista = cParam.dscontabilizapagovista;
-            string paramVendaPrazo = cParam.dscontabilizapagoprazo;
-            string paramVendaLoja = cParam.dscontabilizapagocartaoloja;
-            string paramVendaDireto = cParam.dscontabilizapagodireto;
+            string paramVendaAVista = cParam.dscontabilizapagovista.ToString();
+            string paramVendaPrazo = cParam.dscontabilizapagoprazo.ToString();
+            string paramVendaLoja = cParam.dscontabilizapagocartaoloja.ToString();
+            string paramVendaDireto = cParam.dscontabilizapagodireto.ToString();
 
-            string permissaoContabiliza = permisoes.contabilizavenda;
+            string permissaoContabiliza = permisoes.contabilizavenda.ToString();
 
             if (string.IsNullOrEmpty(this.dDataContabil.ToString()))
             {

@@ -113,6 +113,8 @@ namespace Seguranca
 
         public double Comissao { get; set; }
 
+        public double Promotor { get; set; }
+
         public int NumMaxParcelas { get; set; }
 
         public bool UsaOffline { get; set; }
@@ -235,6 +237,8 @@ namespace Seguranca
         public int CidadeId { get; set; }
 
         public bool UsaApi { get; set; }
+
+        public int IdErp { get; set; }
 
         public int Id { get; set; }
 

@@ -370,7 +370,7 @@ namespace Seguranca
                     }
                     
 
-                    DateTime dtcalobrig = this.calculaDataVencimento(itemobj.trasacao, 1, itemobj.DDATAEMISSAOITEM, itemobj.IDFORNECEDOR,0,itemobj.DDATAIN.ToString(),itemobj.DDATAOUT.ToString());
+                    DateTime dtcalobrig = calculaDataVencimento(itemobj.trasacao, 1, itemobj.DDATAEMISSAOITEM, itemobj.IDFORNECEDOR,0,itemobj.DDATAIN.ToString(),itemobj.DDATAOUT.ToString());
                     itemobj.DVENCIMENTOFORNECEDOR = dtcalobrig;
 
                     //atualizar data de vencimento na venda pax.

@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Net.Mail;
 using RestSharp;
 using System.Net.Http;
-using Ipify;
 using Newtonsoft.Json.Linq;
 
 namespace Seguranca
@@ -391,6 +390,53 @@ WHERE VendaMes.nSistema = 0 and ";
 				pacote1 = " AND vm.idpacote = "+pacote+" ";
 			}
 
+		}
+
+		// Filtro escolhido na pesquisa de vendas: pax (vp), item (vi), fornecedor/cliente (pe) ou o número da venda.
+		private static void MontarFiltrosPesquisa(ref string queryPax, ref string queryRecibo, ref string queryItem, ref string queryNotaFiscal,
+		    ref string queryFornecedor, ref string queryCliente, ref string queryBilhete, ref string filtro, string tipoFiltro, string textoPesquisa,
+		    int localizadorPortais)
+		{
+			string texto = (textoPesquisa ?? "").Trim().Replace("'", "''");
+			if (texto == "")
+				return;
+
+			switch (tipoFiltro)
+			{
+				case "nomepax":
+					string[] nomes = texto.Split('/');
+					queryPax = nomes.Length > 1
+						? " AND vp.dsSobrenome LIKE '%" + nomes[0].Trim() + "%' AND vp.dsNome LIKE '%" + nomes[1].Trim() + "%' "
+						: " AND (vp.dsNome LIKE '%" + texto + "%' OR vp.dsSobrenome LIKE '%" + texto + "%') ";
+					break;
+				case "eticket":
+					queryPax = " AND vp.dsBilheteLocInicial LIKE '%" + texto + "%' ";
+					break;
+				case "bilhete":
+					queryPax = " AND vp.dsBilheteLocInicial = '" + texto + "' ";
+					break;
+				case "notafiscal":
+					queryNotaFiscal = " AND vp.nNotaFiscal = '" + texto + "' ";
+					break;
+				case "localizadordofornecedor":
+					queryItem = localizadorPortais == 1
+						? " AND vi.dslocalizadorhotel = '" + texto + "' "
+						: " AND vi.dslocalizadorhotel LIKE '%" + texto + "%' ";
+					break;
+				case "localizadorportal":
+					queryItem = " AND vi.nImportadorVenda = '" + texto + "' ";
+					break;
+				case "nomedofornecedor":
+					queryFornecedor = " AND pe.dsRazao LIKE '%" + texto + "%' ";
+					break;
+				case "nomedocliente":
+					queryCliente = " AND pe.dsRazao LIKE '%" + texto + "%' ";
+					break;
+				case "numvenda":
+					int idVenda;
+					filtro = int.TryParse(texto, out idVenda) ? idVenda.ToString() : "0";
+					break;
+			}
 		}
 
 		public string FiltarListagemDeVendas(string textoPesquisa, string dataInicial, string dataFinal, int idEmissor, int idEmpresa,

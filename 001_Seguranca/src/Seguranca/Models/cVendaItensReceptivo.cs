@@ -8,26 +8,6 @@ namespace Seguranca
     public partial class cVendaItensReceptivo : cGeradorSql
     {
         #region propriedades
-        public int IDITEM { get; set; }
-        public int? IDESCALA { get; set; }
-        public int? IDGUIA { get; set; }
-        public int IDHOTELITEM { get; set; }
-        public int? idMotorista { get; set; }
-        public int IDSEQITENS { get; set; }
-        public int? IDSTATUSSERVICO { get; set; }
-        public int? idTipoTransfer { get; set; }
-        public int? IDVEICULO { get; set; }
-        public int IDVENDA { get; set; }
-        public DateTime? DATAAPRESENTACAO { get; set; }
-        public DateTime DDATARESERVA { get; set;}
-        public string DSDESTINOHOTEL { get; set; }
-        public string DSDESTINOS { get; set; }
-        public string dsTransporteChegada { get; set; }
-        public string dsTransporteSaida { get; set; }
-        public string HORAAPRESENTACAO { get; set; }       
-        public int RED { get; set; }
-        public decimal NTOTALITEM { get; set; }
-        public string NIMPORTADORVENDA { get; set; }
         #endregion
 
         #region Rotinas

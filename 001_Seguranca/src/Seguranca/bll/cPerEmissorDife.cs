@@ -1,4 +1,3 @@
-using Generico;
 using System;
 using System.Collections.Generic;
 using System.Data;

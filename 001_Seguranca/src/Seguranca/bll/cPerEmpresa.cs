@@ -1,4 +1,3 @@
-using Generico;
 using System;
 using System.Data;
 namespace Seguranca

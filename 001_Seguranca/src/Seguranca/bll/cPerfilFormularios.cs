@@ -1,4 +1,3 @@
-using Generico;
 using System.Data.SqlClient;
 using System.Web;
 namespace Seguranca

@@ -8,19 +8,30 @@ using Newtonsoft.Json;
 using System.Web.Http;
 using System.ServiceModel;
 using System.Web;
-using Ipify;
 using System.Diagnostics.Eventing.Reader;
 using System.CodeDom.Compiler;
-using Seguranca.BO;
 using System.Security.Cryptography;
 using System.Runtime.Serialization.Json;
-using Seguranca.DAL;
 using System.Data.Odbc;
 
 namespace Seguranca
 {
     public partial class cContas : cGeradorSql
     {
+        // contas.tpconta
+        public enum TIPO_PAGAR_RECEBER
+        {
+            PAGAR = 2
+        }
+
+        // contas.idtptitulo (tabela tipotitulo): BONUS e PREPAGO como nas consultas de contas; IRRF e COMISSAO a conferir no cadastro
+        public enum TIPO_CONTA
+        {
+            BONUS = 3,
+            COMISSAO = 4,
+            IRRF = 5,
+            PREPAGO = 7
+        }
 
         public int gerarContasBonusVenda(cVendasEmissivo venda, int nrParcela, DataTable listaItens, cParametrosContabeis param, int idUsuarioSession, string gerarcontasnamoeda, string faturadotabelacv)
         {

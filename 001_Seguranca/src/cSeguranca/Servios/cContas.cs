@@ -1,9 +1,6 @@
-using GeradorSql;
 using RestSharp;
-using Seguranca.seguranca.Oficina.Cadastros;
 using System;
 using System.Data;
-using static Seguranca.cConfiguracao;
 
 namespace Seguranca
 {

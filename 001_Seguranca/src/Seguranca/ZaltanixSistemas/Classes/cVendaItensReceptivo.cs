@@ -7,58 +7,6 @@ namespace Seguranca
 {
     public partial class cVendaItensReceptivo : cGeradorSql
     {
-        public int IDITEM { get; set; }
-        public int idEmissorItem { get; set; }
-        public int IDFORNECEDOR { get; set; }
-        public int? IDGUIA { get; set; }
-        public int IDHOTELITEM { get; set; }
-        public int IDMOEDA { get; set; }
-        public int IDMOEDACOB { get; set; }
-        public int IDMOEDANET { get; set; }
-        public int idPacoteItem { get; set; }
-        public int IDPRESTADOR { get; set; }
-        public int IDSEQITENS { get; set; }
-        public int IDSERVICO { get; set; }
-        public int? idTipoTransfer { get; set; }
-        public int IDVENDA { get; set; }
-        public DateTime? DATAAPRESENTACAO { get; set; }
-        public DateTime DDATAEMISSAOITEM { get; set; }
-        public DateTime? DDATAIN { get; set; }
-        public DateTime? DDATAOUT { get; set; }
-        public string DSDESCRICAO1 { get; set; }
-        public string DSDESCRICAO2 { get; set; }
-        public string DSSERVICO { get; set; }
-        public int FREE { get; set; }
-        public string HORAAPRESENTACAO { get; set; }
-        public int NADT { get; set; }
-        public decimal NCAMBIOFORNECEDOR { get; set; }
-        public int NCHD { get; set; }
-        public int NCOLO { get; set; }
-        public int RED { get; set; }
-        public int NMIDADE { get; set; }
-        public int NNOITES { get; set; }
-        public int NPAX { get; set; }
-        public decimal NTARIFA { get; set; }
-        public decimal NTARIFAADT { get; set; }
-        public decimal NTARIFACHD { get; set; }
-        public decimal NTARIFACOLO { get; set; }
-        public decimal NTARIFAMIDADE { get; set; }
-        public decimal NTARIFARED { get; set; }
-        public decimal NTARIFAMO { get; set; }
-        public decimal NTARIFANETADT { get; set; }
-        public decimal NTARIFANETADTBASE { get; set; }
-        public decimal NTARIFANETCHD { get; set; }
-        public decimal NTARIFANETCHDBASE { get; set; }
-        public decimal NTARIFANETCOLO { get; set; }
-        public decimal NTARIFANETCOLOBASE { get; set; }
-        public decimal NTARIFANETFREE { get; set; }
-        public decimal NTARIFANETREDBASE { get; set; }
-        public decimal NTARIFANETMIBASE { get; set; }
-        public decimal NTARIFANETRED { get; set; }
-        public decimal NTARIFANETMIDADE { get; set; }
-        public decimal NTOTALDESCONTO { get; set; }
-        public decimal NTOTALITEM { get; set; }
-        public decimal NTOTALITEMMO { get; set; }
 
         private static string ListaNumerica(object valor)
         {
@@ -323,8 +271,8 @@ LEFT OUTER JOIN PESSOAS hot on hot.idPessoa = vi.IDHOTELITEM
             decimal totalDesconto = 0.00M;
             if(totalDescontoQuery.Any())
             {
-                totalItem   = totalDescontoQuery[0]["TotalItem"];
-                totalDesconto = totalDescontoQuery[0]["totalDesconto"];
+                totalItem   = Convert.ToDecimal(totalDescontoQuery[0]["TotalItem"]);
+                totalDesconto = Convert.ToDecimal(totalDescontoQuery[0]["totalDesconto"]);
             }
 
             sql = string.Format($@"
@@ -338,7 +286,7 @@ LEFT OUTER JOIN PESSOAS hot on hot.idPessoa = vi.IDHOTELITEM
             int itemParaUssar = 0;
             if(itemQuery.Any())
             {
-                itemParaUssar = itemQuery[0]["Item"];
+                itemParaUssar = Convert.ToInt32(itemQuery[0]["Item"]);
             }
 
             return (itemParaUssar, totalItem, totalDesconto);

@@ -1,10 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using RestSharp;
-using Seguranca._app._fontes;
-using Seguranca._app._infra;
-using Seguranca._app._integracao;
-using Seguranca._app._trilhas;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -375,7 +375,7 @@ namespace Seguranca
             cartoesRecalculo.recalcularValores(idVenda, rbFornecedor, nCambioCartao, idUsuarioSession);
 
 
-            DataTable listaCartoes = cartoesRecalculo.getDadosCartoesVenda(idVenda);
+            DataTable listaCartoes = cartoesRecalculo.getDadosCartoesVenda(idVenda, false);
 
             nTotalTaxasCCEmpresa = 0;
             nTotalAntecCCEmpresa = 0;

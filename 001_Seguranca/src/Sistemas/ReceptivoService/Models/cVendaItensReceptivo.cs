@@ -9,18 +9,19 @@ namespace Seguranca
         {
             #region Validacoes
             cVendasMes vendamet = new cVendasMes(transacao);
-            var total = vendamet.BuscarTotalVenda(venda);
+            var total = vendamet.BuscarTotalVenda(venda, 0);
             int ultimoItem = 0;
             decimal totalItem = 0.00M;
 
+            ParametrosDesconto f = new ParametrosDesconto { usuario = usuario, senha = senha, automatico = automatico, percentualDesconto = percentualDesconto, justificativa = justificativa, cls = this, venda = venda };
             if (automatico)
-                desconto = BuscarDescontoAutomatico(venda, usuario);
-            percentualDesconto = desconto > 0 ? Math.Round((desconto * 100) / total["TotalVenda"], 2) : percentualDesconto;
+                desconto = BuscarDescontoLinkPagamentos(ref f);
+            percentualDesconto = desconto > 0 ? Math.Round((desconto * 100) / (decimal)total["TotalVenda"], 2) : percentualDesconto;
 
-            ValidarDescontoVenda(vendamet.trasacao, desconto, total, percentualDesconto, usuario, venda, justificativa, senha, automatico);
+            ValidarDesconto(vendamet.trasacao, desconto, total, percentualDesconto, ref f);
             #endregion
 
-            desconto = desconto > 0 ? desconto : Math.Round(total["TotalVenda"] * percentualDesconto / 100, 2);
+            desconto = desconto > 0 ? desconto : Math.Round((decimal)total["TotalVenda"] * percentualDesconto / 100, 2);
 
             cVendaItensReceptivo MobItens = new cVendaItensReceptivo(vendamet.trasacao);
             var totalitens = MobItens.BuscarTotalPorItem(venda);

@@ -162,30 +162,11 @@ namespace API.Model
         }
         public static string BuscarEmailSuporte()
         {
-
-            
-                using (cParametros emailsuporte = new cParametros())
-                {
-                    emailsuporte.addWhere("nmparametro", "emailsuporte");
-                    emailsuporte.CarregarObj();
-                    
-                    return emailsuporte.temregistro && emailsuporte.vlparametro != "" ? emailsuporte.vlparametro : "suporte@empresa.example";
-                }
-
-            
+            return funcoes.BuscarEmailSuporte();
         }
         public static string BuscarServidor()
         {
-
-            var appSettings = ConfigurationManager.AppSettings;
-            using (cParametros Servidor = new cParametros())
-            {
-                Servidor.addWhere("nmparametro", "Servidor");
-                Servidor.CarregarObj();
-
-                return Servidor.temregistro && Servidor.vlparametro != "" ? Servidor.vlparametro : $"Adicionar Nome Servidor {appSettings["servidor"]}";
-            }
-
+            return funcoes.BuscarServidor();
         }
         public static void DebugLog(string local, string msg)
         {
@@ -225,13 +206,7 @@ namespace API.Model
 
         public static void GravarErro(string mensagem)
         {
-            using (Seguranca.Error Erro = new Seguranca.Error())
-            {
-                Erro.Data = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                Erro.mensagem = mensagem;
-                Erro.InsertObj(1, false);
-                Erro.fechaTransacao();
-            }
+            funcoes.GravarErro(mensagem);
         }
 
         public static cWS DadosAPI(string api)

@@ -1,0 +1,8 @@
+namespace Seguranca
+{
+    // Lâminas (folhetos) enviadas às agências.
+    public class cLaminas : cGeradorSql
+    {
+        public cLaminas() : base("laminas") { }
+    }
+}
