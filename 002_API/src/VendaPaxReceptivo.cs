@@ -1,6 +1,5 @@
 using Seguranca;
 using System.Web;
-using System.Web.Mvc;
 
 namespace API.Model
 {

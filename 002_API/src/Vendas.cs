@@ -8,5 +8,9 @@ namespace API.Model
         public int Usuario { get; set; }
         public List<VendaItens> Itens { get; set; }
         public List<VendaPagamento> Pagamentos { get; set; }
+        public int idVenda { get; set; }
+        public string dsIncluiu { get; set; }
+        public string dVencimentoUnico { get; set; }
+        public string dVencimentoRepasse { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using RestSharp;
 using Seguranca;
@@ -160,25 +159,26 @@ namespace API.Model
             }
 
             Seguranca.cVendaItensEmissivo item = new Seguranca.cVendaItensEmissivo(trasacao: _dbVendas.trasacao);
+            DadosImportacao e = new DadosImportacao { vendas = _dbVendas, item = item };
             try
             {
                 foreach (VendaItensEmissivo _aereo in _itensAereo)
                 {                    
-                    InserirItemAereo(item, _aereo, id, ref sequencia);                    
+                    InserirItemAereo(item, _aereo, id, ref sequencia, false, ref e);                    
 
-                    VerificarQuebraDeItemAereo(_aereo, id, sequencia, _dadosVoo);
+                    InserirDadosVoo(_aereo, id, sequencia, _dadosVoo, ref e);
 
                     if (_aereo.SEATFEE > 0.00M && Operadora == 1)
                     {
                         IniciarCamposValores(_aereo);
 
-                        InserirItemAereo(item, _aereo, id, ref sequencia, true);
+                        InserirItemAereo(item, _aereo, id, ref sequencia, true, ref e);
                     }
                 }
 
                 foreach (VendaItensEmissivo _hotel in _itensHotel)
                 {
-                    InserirItemHotel(item, _hotel, id, ref sequencia);
+                    InserirItemHotel(item, _hotel, id, ref sequencia, ref e);
                 }
 
                 _dbVendas.fechaTransacao();

@@ -1,9 +1,6 @@
 using API.Model;
-using API.Services;
-using Integracois.Viagens.API.Model.Dto.Financeiro;
 using Newtonsoft.Json;
 using Seguranca;
-using Seguranca.Domain;
 using System.Dynamic;
 using System.Net.Http;
 using System.Net.Http.Headers;

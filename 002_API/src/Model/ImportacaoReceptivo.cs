@@ -1,5 +1,3 @@
-using API.Repository;
-using API.ViewModel;
 using Seguranca;
 using System;
 using System.Collections.Generic;

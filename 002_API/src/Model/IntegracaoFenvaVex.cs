@@ -1,4 +1,3 @@
-using API.Repository;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -8,10 +7,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using API.Modelo;
 using RestSharp;
 using Seguranca;
-using Document = API.Modelo.Document;
 using Response = System.Net.Http.HttpResponseMessage;
 
 namespace API.Model

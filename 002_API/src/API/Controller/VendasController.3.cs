@@ -23,7 +23,7 @@ namespace API.Controller
                 {
                     venda.AllClean();
 
-                    vendas rVenda = new vendas();
+                    Model.Vendas rVenda = new Model.Vendas();
                     cUsuario cUsuarios = new cUsuario(venda.trasacao);
 
                     string dsInclusao = DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + " API BRIVERIX";

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Seguranca.cIntegrador;
+using static Seguranca.cIntegrador;
 
 namespace API.Controller
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using VelveRa;
+using static API.Model.InfoTravel;
 using System.Web.Configuration;
 
 namespace API.Model

@@ -12,7 +12,7 @@ namespace API.Model
 {
     public static partial class InfoTravel
     {
-        private static void SalvarVenda(InfoTravel.BookingDetail booking, VendasEmissivo Vendas, List<VendaItensEmissivo> Itens, List<Pagamentos> Pagamentos, Parametros parametros, ref int venda)
+        private static void SalvarVenda(InfoTravel.BookingDetail booking, VendasEmissivo Vendas, List<VendaItensEmissivo> Itens, List<Pagamentos> Pagamentos, IntegradorController.Parametros parametros, ref int venda)
         {
             cVendasEmissivo vendas = new cVendasEmissivo();
             cVendaItensEmissivo itens = new cVendaItensEmissivo(vendas.trasacao);

@@ -1,5 +1,4 @@
 using API.Controller;
-using Data.Model;
 using Newtonsoft.Json;
 using RestSharp;
 using Seguranca;
@@ -7,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using Util;
 
 namespace API.Model
 {

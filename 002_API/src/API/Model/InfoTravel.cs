@@ -13,7 +13,6 @@ using static System.Net.Mime.MediaTypeNames;
 using System.Net.Http;
 using System.Web.UI;
 using static API.Model.Pessoas;
-using static API.Model.PlanoContas;
 
 namespace API.Model
 {
@@ -244,7 +243,7 @@ namespace API.Model
                 cParametrosContabeis cParametrosContabeis = new cParametrosContabeis();
                 using (cVendasEmissivo av = new cVendasEmissivo())
                 {
-                    DataVencimento = cVendasEmissivo.calculaDataVencimento(av.trasacao, consultor["Unidade"], dataVenda, 0, cliente["Id"]);
+                    DataVencimento = cVendasEmissivo.calculaDataVencimento(av.trasacao, consultor["Unidade"], dataVenda, 0, Convert.ToInt32(cliente["Id"]));
                     variaveisVenda = cParametrosContabeis.CarregarParametrosUnidade(consultor["Unidade"]);
                 }
 
@@ -255,9 +254,9 @@ namespace API.Model
                 dadosVenda.dDataContabil = booking.confirmationDate;
                 dadosVenda.nPerAntecVenda = Convert.ToDecimal(variaveisVenda["nAntecVendasFaturadas"]);
                 dadosVenda.idUsuario = consultor["IdUsuario"];
-                dadosVenda.idCliente = cliente["Id"];
+                dadosVenda.idCliente = Convert.ToInt32(cliente["Id"]);
                 dadosVenda.idEmissor = consultor["Id"];
-                dadosVenda.idComercial = dadosComercial["Id"];
+                dadosVenda.idComercial = Convert.ToInt32(dadosComercial["Id"]);
                 dadosVenda.idPromotor = BuscarDadosPromotor(cliente);
                 dadosVenda.idEmpresa = consultor["Unidade"];
                 dadosVenda.dsIncluiu = parametros.TipoImportacao + " - " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");

@@ -3,6 +3,7 @@ using Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using Seguro = ZalnoLor.Seguro;
 
 namespace API.Model
 {

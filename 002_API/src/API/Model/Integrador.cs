@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VelveRa;
+using static API.Model.InfoTravel;
 using System.Net.Mail;
 using System.Xml.XPath;
 using System.Linq;

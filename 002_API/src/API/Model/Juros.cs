@@ -1,13 +1,13 @@
 using System;
 using Seguranca;
-using VelveRa;
+using static API.Model.InfoTravel;
 using System.Collections.Generic;
 
 namespace API.Model
 {
     public static class Juros
     {
-        public static (decimal, decimal, decimal) BuscarValorJuros(Payment pagamento, Dictionary<string, object> dadosPagamento)
+        public static (decimal JurosAdministcacao, decimal JurosMaxiPagamento, decimal JurosPagarme) BuscarValorJuros(Payment pagamento, Dictionary<string, object> dadosPagamento)
         {
             decimal juros = 0.00M, ntaxaoperacao = 0.00M, ntaxaantecipacao = 0.00M;
             // Busca a taxa de operação , antecipação e calcula o juros com base na taxa de operação na tabela.

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 
-using VelveRa;
+using static API.Model.InfoTravel;
 
 namespace API.Model
 {

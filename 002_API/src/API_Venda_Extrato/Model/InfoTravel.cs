@@ -63,7 +63,7 @@ namespace API.Model
 					vendaItensEmissivo.DSTIPOAPARTAMENTO = room.room.type;
 					vendaItensEmissivo.DSREGIME = ((!string.IsNullOrEmpty(room.room.description)) ? ((room.room.description.Length > 50) ? room.room.description.Substring(0, 50) : room.room.description) : "");
 					vendaItensEmissivo.DSTAXABRL = "S";
-					vendaItensEmissivo.IDMOEDA = valorTarifas.MoedaItem["id"];
+					vendaItensEmissivo.IDMOEDA = Convert.ToInt32(valorTarifas.MoedaItem["id"]);
 					vendaItensEmissivo.NBASECOMISSAO = vendaItensEmissivo.NTARIFA;
 					vendaItensEmissivo.NBASECOMISSAOMO = vendaItensEmissivo.NTARIFAMO;
 					vendaItensEmissivo.NCOMISSAOOVER = 0m;

@@ -1,10 +1,7 @@
-using API.fenvaVex;
-using API.FENVAVEX;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using Seguranca;
-using Seguranca.Email;
 using System.CodeDom;
 using System.Web.Http.Results;
 namespace API.Model

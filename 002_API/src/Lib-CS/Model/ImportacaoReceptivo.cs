@@ -94,22 +94,22 @@ namespace API.Model
                 var ListaIDPaxFREE = new List<int>();
                 //Selecionando IDs para ADT
                 for (int i = 0; i < ListaADT.Count; i++)
-                    ListaIDPaxADT.Add(ListaADT[i]["idPaxReceptivo"]);
+                    ListaIDPaxADT.Add(Convert.ToInt32(ListaADT[i]["idPaxReceptivo"]));
                 //Selecionando IDs para CHD
                 for (int i = 0; i < ListaCHD.Count; i++)
-                    ListaIDPaxCHD.Add(ListaCHD[i]["idPaxReceptivo"]);
+                    ListaIDPaxCHD.Add(Convert.ToInt32(ListaCHD[i]["idPaxReceptivo"]));
                 //Selecionando IDs para MI
                 for (int i = 0; i < ListaMI.Count; i++)
-                    ListaIDPaxMI.Add(ListaMI[i]["idPaxReceptivo"]);
+                    ListaIDPaxMI.Add(Convert.ToInt32(ListaMI[i]["idPaxReceptivo"]));
                 //Selecionando IDs para RED
                 for (int i = 0; i < ListaRED.Count; i++)
-                    ListaIDPaxRED.Add(ListaRED[i]["idPaxReceptivo"]);
+                    ListaIDPaxRED.Add(Convert.ToInt32(ListaRED[i]["idPaxReceptivo"]));
                 //Selecionando IDs para COLO
                 for (int i = 0; i < ListaCOLO.Count; i++)
-                    ListaIDPaxCOLO.Add(ListaCOLO[i]["idPaxReceptivo"]);
+                    ListaIDPaxCOLO.Add(Convert.ToInt32(ListaCOLO[i]["idPaxReceptivo"]));
                 //Selecionando IDs para FREE
                 for (int i = 0; i < ListaFREE.Count; i++)
-                    ListaIDPaxFREE.Add(ListaFREE[i]["idPaxReceptivo"]);
+                    ListaIDPaxFREE.Add(Convert.ToInt32(ListaFREE[i]["idPaxReceptivo"]));
 
                 //Registrar PASSAGEIROS POR ITEM
                 var contadorPax = 0;

@@ -1,4 +1,3 @@
-using Dalvavio;
 using Newtonsoft.Json;
 using RestSharp;
 using Seguranca;

@@ -1,4 +1,4 @@
-using API.Classes;
+using Cidade = Seguranca.Cidade;
 using System;
 using System.Collections.Generic;
 using System.Web;

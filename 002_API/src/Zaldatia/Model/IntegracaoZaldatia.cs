@@ -36,7 +36,7 @@ namespace API.Model
                 _objetoParametroAntecipVenda.CarregarObj();
                 if (_objetoParametroAntecipVenda.temregistro)
                 {
-                    decimal _tipovalores = _objetoParametroAntecipVenda.vlparametro;
+                    string _tipovalores = _objetoParametroAntecipVenda.vlparametro;
                 }
                 
                 ExtraLucro = _objetoParametroAntecipVenda.BuscarPercentualComissionamentoExtra();

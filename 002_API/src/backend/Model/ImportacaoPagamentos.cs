@@ -156,7 +156,7 @@ namespace API.Model
                     clCard.InsertObj(1);
 
                     clVendaEmissivo.addWhere("idvenda", idvenda);
-                    clVendaEmissivo.addCampo("nsituacaoprocessada");
+                    clVendaEmissivo.addCampo("nsituacaoprocessada", null);
                     clVendaEmissivo.addCampo("nsituacao", 1);
                     clVendaEmissivo.Update(1);
                     clVendaEmissivo.AllClean();

@@ -10,7 +10,7 @@ using System.Text;
 using System.Web.Http;
 using API.Model;
 using Seguranca;
-using static API.Model.Fatura;
+using static Seguranca.cFaturaCliente;
 
 namespace API.Controller
 {
@@ -21,14 +21,14 @@ namespace API.Controller
         {
             public HttpStatusCode StatusCode { get; set; }
             public string Menssagem { get; set; }
-            public int Venda { get; set; }
+            public List<Fechamento> Venda { get; set; }
         }
 
         [HttpGet, Authorize, Route("buscaFatura/{fatura}")]      
-        public Fatura.Retorno ImportarFatura(int fatura)
+        public Retorno ImportarFatura(int fatura)
         {
             var token = new Model.Token();
-            Fatura.Retorno retorno = new Fatura.Retorno();
+            Retorno retorno = new Retorno();
             cFaturaCliente faturaCliente = new cFaturaCliente();
             List<int> vendas = new List<int>();
             Fatura reais = new Fatura();
@@ -45,11 +45,10 @@ namespace API.Controller
                     {
                         Fechamento campo = new Fechamento
                         {
-                            idVenda = Convert.ToInt32(dtReal.Rows[i]["idvenda"]),
+                            VendaId = Convert.ToInt32(dtReal.Rows[i]["idvenda"]),
                             Pax = dtReal.Rows[i]["Pax"].ToString(),
                             Bilhete = dtReal.Rows[i]["Bilhete"].ToString(),
                             LocalizadorPortal = dtReal.Rows[i]["LocPortal"].ToString(),
-                            idEmissor = Convert.ToInt32(dtReal.Rows[i]["idemissor"]),
                             Emissor = dtReal.Rows[i]["NomeEmissor"].ToString(),
                             Descricao = dtReal.Rows[i]["Descricao"].ToString(),
                             DataIn = dtReal.Rows[i]["DataIn"] != DBNull.Value ? Convert.ToDateTime(dtReal.Rows[i]["DataIn"]).ToString("dd/MM/yyyy") : "0001/01/01",
@@ -57,7 +56,7 @@ namespace API.Controller
                             Taxas = Convert.ToDecimal(dtReal.Rows[i]["Taxas"]),
                             TaxaDU = Convert.ToDecimal(dtReal.Rows[i]["TaxasDu"]),
                             Repassado = Convert.ToDecimal(dtReal.Rows[i]["TotalRepasse"]),
-                            PagoCartao = Convert.ToDecimal(dtReal.Rows[i]["PagoCartao"]),
+                            CCFinanciado = Convert.ToDecimal(dtReal.Rows[i]["PagoCartao"]),
                             ValorDevido = Convert.ToDecimal(dtReal.Rows[i]["TotalDevido"])
                         };
 

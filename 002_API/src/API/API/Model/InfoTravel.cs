@@ -149,7 +149,7 @@ namespace API.Model
 				_ = _tafifa.MoedaItem["operadorInverso"];
 				_servico.NPERPROMOTOR = PercentualPromotor;
 				_servico.DVENCIMENTOPROMOTOR = DataVencimentoPromotor;
-				_servico.IDMOEDA = _tafifa.MoedaItem["id"];
+				_servico.IDMOEDA = Convert.ToInt32(_tafifa.MoedaItem["id"]);
 				_servico.NBASECOMISSAOMO = _servico.NTARIFAMO;
 				_servico.NBASECOMISSAO = _servico.NTARIFA;
 				_servico.NCOMISSAOOVERMO = decimal.Zero;

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using API.Models;
-using API.Services;
 using Newtonsoft.Json;
 using Seguranca;
-using Seguranca.ci;
 using System.Linq;
-using Dominio;
 using System.Net.Mail;
 using RestSharp;
 using System.Net;
-using ExtraLucro;
-using ExtraLucroNamespace;
-using API.Vo;
 
 namespace API.Model
 {

@@ -11,7 +11,6 @@ using System.Net;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using ConfigurationManager = System.Configuration.ConfigurationManager;
-using API.Controllers;
 using System.Security.Cryptography.X509Certificates;
 
 namespace API.Model

@@ -1,4 +1,4 @@
-using InfoTravel;
+using static API.Model.InfoTravel;
 using Seguranca;
 using System;
 using System.Collections.Generic;

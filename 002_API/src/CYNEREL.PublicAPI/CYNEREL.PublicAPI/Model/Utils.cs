@@ -6,7 +6,7 @@ using System.Net.Http;
 using System.Text;
 using System.Web;
 using System.Web.Http;
-using InfoTravel;
+using static API.Model.InfoTravel;
 using System.Net;
 
 using System.Configuration;

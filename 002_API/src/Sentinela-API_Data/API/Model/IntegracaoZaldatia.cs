@@ -483,7 +483,7 @@ namespace API.Model
             }
         }
 
-        internal static decimal BuscarTarifaPax(Passenger itemPax, cMoeda Moeda, string tipoTarifa, string _tarifas, out decimal _valorConvertido)
+        internal static decimal BuscarValorPax(Passenger itemPax, cMoeda Moeda, string tipoTarifa, string _tarifas, out decimal _valorConvertido)
         {
             _valorConvertido = 0.00m;
             decimal valorTarifaOriginal = 0.00m;
@@ -518,7 +518,7 @@ namespace API.Model
             return valorTarifaOriginal;
         }
 
-        internal static decimal BuscarTarifaHotel(HotelReservationDetail hotel, cMoeda Moeda, string tipoTarifa, string _tarifas, out decimal _valorConvertido)
+        internal static decimal BuscarValorHotel(HotelReservationDetail hotel, cMoeda Moeda, string tipoTarifa, string _tarifas, out decimal _valorConvertido)
         {
             _valorConvertido = 0.00m;
             decimal valorTarifaOriginal = 0.00m;

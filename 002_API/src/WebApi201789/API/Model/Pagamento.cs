@@ -1,6 +1,5 @@
 using Seguranca;
 using System;
-using System.Web.Mvc;
 
 namespace API.Model
 {

@@ -2,7 +2,6 @@ using Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.Mvc;
 
 namespace API.Model
 {
@@ -125,7 +124,7 @@ namespace API.Model
         public int NIMPORTADORVENDA { get; set; }
         public List<VendaItensEmissivo> ItensVenda { get; set; }
         public List<VendaPax> Pax { get; set; }
-        public List<CartoesDaVenda> Pagamentos { get; set; }
+        public List<cCartoesDaVenda> Pagamentos { get; set; }
         public string erro { get; set; }
 
 

@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.Linq;
 using System.Net;
 using System.Security.Policy;
-using static Seguranca.cBetoCarrero;
 
 namespace API.Model
 {

@@ -1,4 +1,3 @@
-using API.Model.Emissivo;
 using RestSharp;
 using Seguranca;
 using System;

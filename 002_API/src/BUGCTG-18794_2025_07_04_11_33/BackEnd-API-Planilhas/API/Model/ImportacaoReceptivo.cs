@@ -5,13 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Net;
-using static Seguranca.cFactoryAcessos;
 using System.Security.Cryptography;
-using static Utilidades.EnumDescription;
 using System.Web;
 using System.Security.Policy;
 using System.Runtime.CompilerServices;
-using API.Util;
 using System.Text.RegularExpressions;
 
 namespace API.Model

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WebData.APIv2.Helpers;
 
 namespace API.Model
 {

@@ -58,7 +58,7 @@ namespace API.Model
                 Item.DVENCIMENTOPROMOTOR = DataVencimentoPromotor;
                 Item.NCAMBIOCLIENTE = valorTarifa.Cambio;
                 Item.NCAMBIOFORNECEDOR = valorTarifa.Cambio;
-                Item.IDMOEDA = valorTarifa.MoedaItem["id"];
+                Item.IDMOEDA = Convert.ToInt32(valorTarifa.MoedaItem["id"]);
                 Item.DSTAXABRL = "S";
                 Item.NFORMAPAGAMENTO = 1;
 

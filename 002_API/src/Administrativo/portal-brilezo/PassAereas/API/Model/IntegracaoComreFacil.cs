@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using static API.Model.IntegracaoEhDec;
-using static API.Model.Model;
 
 namespace API.Model
 {
