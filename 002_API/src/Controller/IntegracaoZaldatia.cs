@@ -140,8 +140,7 @@ namespace API.Model
                                                                                      0, //todos emissões
                                                                                      0, //telemarketing
                                                                                      0, //Matriz
-                                                                                     0, //Filial
-                                                                                     0); //IdUsu
+                                                                                     0); //Filial
 
                     _dbVendas.dVencimentoRepasse = _dbVendas.calculaVencimentoRepasse(venda.idEmpresa, venda.dDataEmissao, Convert.ToDateTime(venda.dVencimentoUnico), venda.nPagoCreditoLoja);
 
@@ -158,7 +157,7 @@ namespace API.Model
                 }
             }
 
-            Seguranca.cVendaItensEmissivo item = new Seguranca.cVendaItensEmissivo(trasacao: _dbVendas.trasacao);
+            Seguranca.cVendaItensEmissivo item = new Seguranca.cVendaItensEmissivo(_dbVendas.trasacao);
             DadosImportacao e = new DadosImportacao { vendas = _dbVendas, item = item };
             try
             {

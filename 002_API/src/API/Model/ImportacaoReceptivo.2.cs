@@ -12,6 +12,8 @@ namespace API.Model
 {
     public partial class ImportacaoReceptivo : cSessionControl
     {
+        public static string Mensagem { get; set; }
+
         public class Integracoes
         {
             public string vc_limber_localizador { get; set; }
@@ -103,7 +105,7 @@ namespace API.Model
                     cServ.CarregarObj();
                 }
 
-                var tarifario = cTarifarios.BuscarTarifario(adt, chd, colo, mi, red, free, DataServico: DataServico, idTipoTransfer: idTipoTransfer, idMoeda: 1, idServico: idServico, categoria: cServ.dsCateg);
+                var tarifario = cTarifarios.BuscarTarifario(adt, chd, colo, mi, red, free, dataServico: DataServico, tipoTarifa: 0, tipoTransfer: idTipoTransfer, moeda: 1, servico: idServico, categoria: cServ.dsCateg);
 
                 var t = cTarifarios.MontarTarifa(tarifario);
 

@@ -300,7 +300,7 @@ namespace API.Model
                         decimal valor = objMercadoPago.transaction_amount;
                         string idPag = "MERCADOPAGO";
                         double valorTaxa = 0;
-                        idTipoPagamento = IntegracaoPagSeguro.BuscarTipoPagamento(idPag);
+                        idTipoPagamento = funcoes.BuscarTipoPagamento(idPag);
                         using (cTaxasJurosOperCC c = new cTaxasJurosOperCC())
                         {
                             c.addWhere("idparcela",objMercadoPago.installments);
@@ -377,7 +377,7 @@ namespace API.Model
                             string idPag = "PIXMP";
                             double valorTaxa = 0;
                             decimal valor = objMercadoPago.transaction_amount;
-                            idTipoPagamento = IntegracaoPagSeguro.BuscarTipoPagamento(idPag);
+                            idTipoPagamento = funcoes.BuscarTipoPagamento(idPag);
                             using (cTaxasJurosOperCC c = new cTaxasJurosOperCC())
                             {
                                 c.addWhere("idparcela", 1);

@@ -113,7 +113,7 @@ namespace API.Model
                 var sumREAL = Math.Round((Item.NTARIFA + Item.NTAXADU + Item.NTAXAEMBARQUE) * Item.NPAX, 2) + Item.NADICBONUS + Item.NADICDESPESA + Item.NADICLUCRO;
                 var sumMO = Math.Round((Item.NTARIFAMO + Item.NTAXADUMO + Item.NTAXAEMBARQUEMO) * Item.NPAX, 2) + Item.NADICBONUSMO + Item.NADICDESPESAMO + Item.NADICLUCROMO;
                 Item.NTOTALNETMO = Math.Round(Item.NTARIFANETMO + valorTarifa.DU + Item.NTAXAEMBARQUEMO, 2) * Item.NPAX;
-                Item.NTOTALNET = Item.NFORMALANCAMENTO != 0 ? (dynamic)Item.NTOTALNETMO : Math.Round(Seguranca.funcoes.calculacambio(typeof(Seguranca.funcoes), valorTarifa.MoedaItem["operador"], (Item.NTOTALNETMO), valorTarifa.Cambio), 2);
+                Item.NTOTALNET = Item.NFORMALANCAMENTO != 0 ? (dynamic)Item.NTOTALNETMO : Math.Round(Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTOTALNETMO), valorTarifa.Cambio), 2);
                 Item.NBASECOMISSAO = Item.NTARIFA;
                 Item.NBASECOMISSAOMO = Item.NTARIFAMO;
 
@@ -144,11 +144,11 @@ namespace API.Model
                 Item.NETCLIENTE = Math.Round(sumREAL + Item.NADICEXTRAS - (Item.NCOMISSAOREPASSE * Item.NPAX), 2);
 
                 Item.NPAGODIRETOCOB = 0;
-                Item.NTARIFACOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(typeof(Seguranca.funcoes), valorTarifa.MoedaItem["operador"], (Item.NTARIFA), valorTarifa.Cambio) : (dynamic)Item.NTARIFA;
-                Item.NTARIFANETCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(typeof(Seguranca.funcoes), valorTarifa.MoedaItem["operador"], (Item.NTARIFA), valorTarifa.Cambio) : (dynamic)Item.NTARIFA;
-                Item.NTAXAEMBARQUECOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(typeof(Seguranca.funcoes), valorTarifa.MoedaItem["operador"], (Item.NTAXAEMBARQUE), valorTarifa.Cambio) : (dynamic)Item.NTAXAEMBARQUE;
-                Item.NCOMISSAONORMALCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(typeof(Seguranca.funcoes), valorTarifa.MoedaItem["operador"], (Item.NCOMISSAOEMPRESA), valorTarifa.Cambio) : (dynamic)Item.NCOMISSAOEMPRESA;
-                Item.NCOMISSAOEMPRESACOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(typeof(Seguranca.funcoes), valorTarifa.MoedaItem["operador"], (Item.NCOMISSAOEMPRESA), valorTarifa.Cambio) : (dynamic)Item.NCOMISSAOEMPRESA;
+                Item.NTARIFACOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTARIFA), valorTarifa.Cambio) : (dynamic)Item.NTARIFA;
+                Item.NTARIFANETCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTARIFA), valorTarifa.Cambio) : (dynamic)Item.NTARIFA;
+                Item.NTAXAEMBARQUECOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTAXAEMBARQUE), valorTarifa.Cambio) : (dynamic)Item.NTAXAEMBARQUE;
+                Item.NCOMISSAONORMALCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NCOMISSAOEMPRESA), valorTarifa.Cambio) : (dynamic)Item.NCOMISSAOEMPRESA;
+                Item.NCOMISSAOEMPRESACOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NCOMISSAOEMPRESA), valorTarifa.Cambio) : (dynamic)Item.NCOMISSAOEMPRESA;
 
                 Item.NTOTALNETCOB = Item.IDMOEDACOB == 1 ? (Item.NFORMALANCAMENTO == 0 ? Item.NTOTALNETMO : Item.NTOTALNET) : 0;
                 Item.NTAXADUCOB = 0;
