@@ -89,7 +89,7 @@ namespace API.Model
                     var lstPaxPrincipal = vm.buscaVendaPorNomePaxMMCPortal(nomePaxPrincipal);
                     if(lstPaxPrincipal.Count > 0)
                     {
-                        param.Venda = lstPaxPrincipal[0]["idVenda"];
+                        param.Venda = Convert.ToInt32(lstPaxPrincipal[0]["idVenda"]);
                         temPaxPrincipal = true;
                     }
                     vm.fechaTransacao();                    
