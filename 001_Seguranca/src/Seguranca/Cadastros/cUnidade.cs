@@ -14,7 +14,7 @@ namespace Seguranca
                         e.dsEndereco, e.nrnumero, e.dscomplemento, e.dsBairro, e.nrcep,
                         c.dsNome cidade, es.dsestado estado
                 FROM    unidades u
-                        LEFT JOIN Empresas e ON e.IdEmpresa = u.idunidade
+                        LEFT JOIN Empresas e ON e.IdEmpresa = u.idempresa
                         LEFT JOIN Cidades c ON c.IdCidade = e.idCidade
                         LEFT JOIN Estados es ON es.IdEstado = c.IdEstado
                 WHERE   u.idunidade = {0}", id);

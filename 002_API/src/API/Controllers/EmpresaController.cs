@@ -20,15 +20,15 @@ namespace API.Controller
             try
             {
 
-                funcoes.ValidaDocumento(cnpj.ToString());
+                funcoes.ValidaDocumento(cnpj["cnpj"].ToString());
 
                 var objApi = new Seguranca.cAPI();
                 var objEmpresa = new Seguranca.cEmpresaAPI();
                 var result = string.Empty;
-                objEmpresa.addWhere("cnpj", cnpj);
+                objEmpresa.addWhere("cnpj", cnpj["cnpj"].ToString());
                 objEmpresa.addWhere("ativo", 1);
-                objApi.CarregarObj();
-                if (objApi.temregistro)
+                objEmpresa.CarregarObj();
+                if (objEmpresa.temregistro)
                 {
                     result = "{\"codigoretorno\" : \"0\", \"Empresa\" : \"" + objEmpresa.Nome + "\"" +
                                 ", \"IpExterno\" : \"" + objEmpresa.IpExterno + "\", \"IpInterno\": \"" + objEmpresa.IpInterno + "\"}";
