@@ -284,8 +284,8 @@ class Session : IDisposable
         var sql = Prepare(tr, tr.Translate(s));
         if (CatalogOnly) return;   // --keep: the tables are there already, only their column types were wanted
         if (Trace) Console.Error.WriteLine("sqlserver-standin: " + sql.Trim());
-        List<string> types = null; List<bool> unnamed = null;
-        if (s is SelectStatement sel) { types = tr.QueryTypes(sel.QueryExpression); unnamed = Translator.Unnamed(sel.QueryExpression); }
+        List<string> types = null, names = null;
+        if (s is SelectStatement sel) { types = tr.QueryTypes(sel.QueryExpression); names = Translator.ColumnNames(sel.QueryExpression); }
         var setVars = (s as SelectStatement)?.QueryExpression is QuerySpecification qs && qs.SelectElements.Any(x => x is SelectSetVariable)
             ? qs.SelectElements.Cast<SelectSetVariable>().ToList() : null;
         ushort cmd = s switch { SelectStatement => 0xC1, InsertStatement => 0xC3, DeleteStatement => 0xC4, UpdateStatement => 0xC5, _ => 0 };
@@ -299,8 +299,8 @@ class Session : IDisposable
         }
         if (r.Names != null)
         {
-            if (unnamed != null && unnamed.Count == r.Names.Length)
-                for (int i = 0; i < unnamed.Count; i++) if (unnamed[i]) r.Names[i] = "";
+            if (names != null && names.Count == r.Names.Length)
+                for (int i = 0; i < names.Count; i++) if (names[i] != null) r.Names[i] = names[i];
             Sink.Rows(r);
         }
         long? count = r.Names != null ? r.Rows.Count : cmd != 0 ? r.Changes : null;

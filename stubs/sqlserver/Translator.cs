@@ -555,12 +555,14 @@ class Translator
         return qs.SelectElements.Select(x => x is SelectScalarExpression se ? StaticType(se.Expression) : x is SelectSetVariable sv ? StaticType(sv.Expression) : null).ToList();
     }
 
-    /// <summary>For a result-producing statement: per output column, whether SQL Server would leave it unnamed.</summary>
-    public static List<bool> Unnamed(QueryExpression q)
+    /// <summary>For a result-producing statement: per output column without an alias, the name SQL Server gives it
+    /// ("" = unnamed; a column reference: its name as written, where SQLite gives the declared one); null = SQLite's name.</summary>
+    public static List<string> ColumnNames(QueryExpression q)
     {
         while (q is BinaryQueryExpression bq) q = bq.FirstQueryExpression;
         while (q is QueryParenthesisExpression pq) q = pq.QueryExpression;
         if (q is not QuerySpecification qs || qs.SelectElements.Any(x => x is SelectStarExpression)) return null;
-        return qs.SelectElements.Select(x => x is SelectScalarExpression se && se.ColumnName == null && se.Expression is not ColumnReferenceExpression).ToList();
+        return qs.SelectElements.Select(x => x is SelectScalarExpression se && se.ColumnName == null
+            ? se.Expression is ColumnReferenceExpression c ? c.MultiPartIdentifier?.Identifiers[^1].Value : "" : null).ToList();
     }
 }

@@ -44,7 +44,7 @@ namespace API.Controller
         [HttpPost]
         public JObject CadastrarVendasReceptivo([FromBody] Vendas request)
         {            
-            var venda = JsonConvert.DeserializeObject<Vendas>(request.ToString());
+            var venda = request;
 
             cVendasEmissivo res = new cVendasEmissivo();
 
@@ -85,7 +85,7 @@ namespace API.Controller
             var pessoa = new cPessoas(venda.trasacao);
             var status = new cStatusServicos(venda.trasacao);
           
-            string sql = string.Format("isnull(select max(idseqitens)+1 as Seq from vendaitens where idvenda = {0},0) ", vendas.Venda);
+            string sql = string.Format("select isnull(max(idseqitens),0)+1 as Seq from vendaitens where idvenda = {0} ", vendas.Venda);
             
             foreach (var itensSalvar in vendas.Itens)
             {
@@ -110,7 +110,7 @@ namespace API.Controller
 
                 }else{
 
-                item.IDSEQITENS = Convert.ToInt32(itens.executaQuerySql(sql, true));
+                item.IDSEQITENS = Convert.ToInt32(itens.executaQuerySql(sql, true).Rows[0][0]);
                 item.IDVENDA = vendas.Venda;
                 var tarifa = new cTarifaServicos(venda.trasacao);
 
@@ -293,10 +293,10 @@ namespace API.Controller
                 venda2.pacote = itens["pacote"];
                 venda2.observacoes = itens["observacoes"];                
                 venda2.Item = Convert.ToInt32(itens["idItem"]);
-                venda2.DataReserva = Convert.ToDateTime(itens["dataEmissao"]);
-                venda2.DataApresentacao = Convert.ToDateTime(itens["dataApreserntacao"]);
+                venda2.DataReserva = Convert.ToDateTime(itens["dataEmissao"], new System.Globalization.CultureInfo("pt-BR"));
+                venda2.DataApresentacao = Convert.ToDateTime(itens["dataApreserntacao"], new System.Globalization.CultureInfo("pt-BR"));
                 venda2.HoraApresentacao = itens["horaApresentacao"];
-                venda2.DataServico = Convert.ToDateTime(itens["dataApreserntacao"]);
+                venda2.DataServico = Convert.ToDateTime(itens["dataApreserntacao"], new System.Globalization.CultureInfo("pt-BR"));
                 venda2.HoraServico = itens["horaApresentacao"];
                 venda2.Adulto = Convert.ToInt32(itens["nADT"]);
                 venda2.CHD = Convert.ToInt32(itens["nCHD"]);
