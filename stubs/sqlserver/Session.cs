@@ -284,7 +284,7 @@ class Session : IDisposable
         var sql = Prepare(tr, tr.Translate(s));
         if (CatalogOnly) return;   // --keep: the tables are there already, only their column types were wanted
         if (Trace) Console.Error.WriteLine("sqlserver-standin: " + sql.Trim());
-        List<string> types = null; List<bool> unnamed = null;
+        List<string> types = null, unnamed = null;
         if (s is SelectStatement sel) { types = tr.QueryTypes(sel.QueryExpression); unnamed = Translator.Unnamed(sel.QueryExpression); }
         var setVars = (s as SelectStatement)?.QueryExpression is QuerySpecification qs && qs.SelectElements.Any(x => x is SelectSetVariable)
             ? qs.SelectElements.Cast<SelectSetVariable>().ToList() : null;
@@ -300,7 +300,7 @@ class Session : IDisposable
         if (r.Names != null)
         {
             if (unnamed != null && unnamed.Count == r.Names.Length)
-                for (int i = 0; i < unnamed.Count; i++) if (unnamed[i]) r.Names[i] = "";
+                for (int i = 0; i < unnamed.Count; i++) if (unnamed[i] != null) r.Names[i] = unnamed[i];
             Sink.Rows(r);
         }
         long? count = r.Names != null ? r.Rows.Count : cmd != 0 ? r.Changes : null;

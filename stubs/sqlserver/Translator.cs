@@ -63,6 +63,8 @@ class Translator
     readonly Dictionary<int, List<(TSqlFragment F, int Order)>> starts = new();
     readonly Dictionary<TSqlFragment, int> order = new(ReferenceEqualityComparer.Instance);
     readonly Dictionary<string, string> aliases = new(StringComparer.OrdinalIgnoreCase); // alias/table -> table
+    readonly Dictionary<string, QueryDerivedTable> derived = new(StringComparer.OrdinalIgnoreCase); // alias -> derived table (FROM (SELECT ...) t)
+    readonly HashSet<QueryDerivedTable> typing = new(ReferenceEqualityComparer.Instance);
     readonly HashSet<int> dropTokens = new();
     readonly HashSet<TSqlFragment> unqualify = new(ReferenceEqualityComparer.Instance);   // column refs to emit without qualifier
     readonly HashSet<TSqlFragment> dateWrap = new(ReferenceEqualityComparer.Instance);    // values going into date columns
@@ -97,6 +99,7 @@ class Translator
                 aliases[t.Alias?.Value ?? name] = name;
                 aliases.TryAdd(name, name);
             }
+            if (x is QueryDerivedTable d && d.Alias != null) derived[d.Alias.Value] = d;
         }
         foreach (var l in starts.Values) l.Sort((a, b) => a.F.LastTokenIndex != b.F.LastTokenIndex ? b.F.LastTokenIndex.CompareTo(a.F.LastTokenIndex) : a.Order.CompareTo(b.Order));
         return Statement(f as TSqlStatement) ?? G(f);
@@ -499,8 +502,10 @@ class Translator
             case ColumnReferenceExpression c when c.MultiPartIdentifier != null:
                 var ids = c.MultiPartIdentifier.Identifiers;
                 var col = ids[^1].Value;
+                if (ids.Count >= 2 && derived.TryGetValue(ids[^2].Value, out var dt)) return DerivedType(dt, col);
                 if (ids.Count >= 2) return aliases.TryGetValue(ids[^2].Value, out var t) ? cat.ColumnType(t, col) : cat.ColumnType(ids[^2].Value, col);
                 foreach (var tb in aliases.Values.Distinct()) { var ty = cat.ColumnType(tb, col); if (ty != null) return ty; }
+                foreach (var d in derived.Values) { var ty = DerivedType(d, col); if (ty != null) return ty; }
                 return cat.AnyColumnType(col);
             case VariableReference v: return varType(v.Name.ToLowerInvariant());
             case ConvertCall cc: return TypeText(cc.DataType);
@@ -511,8 +516,8 @@ class Translator
             case ParenthesisExpression p: return StaticType(p.Expression);
             case UnaryExpression u: return StaticType(u.Expression);
             case IIfCall i: return StaticType(i.ThenExpression) ?? StaticType(i.ElseExpression);
-            case SearchedCaseExpression sc: return sc.WhenClauses.Select(w => StaticType(w.ThenExpression)).FirstOrDefault(x => x != null) ?? StaticType(sc.ElseExpression);
-            case SimpleCaseExpression sc2: return sc2.WhenClauses.Select(w => StaticType(w.ThenExpression)).FirstOrDefault(x => x != null) ?? StaticType(sc2.ElseExpression);
+            case SearchedCaseExpression sc: return Widest(sc.WhenClauses.Select(w => w.ThenExpression).Append(sc.ElseExpression));
+            case SimpleCaseExpression sc2: return Widest(sc2.WhenClauses.Select(w => w.ThenExpression).Append(sc2.ElseExpression));
             case ScalarSubquery sq: return QueryTypes(sq.QueryExpression)?.FirstOrDefault();
             case ParameterlessCall p: return p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? "datetime" : "varchar";
             case GlobalVariableExpression g: return g.Name.ToUpperInvariant() == "@@IDENTITY" ? "numeric(38,0)" : "int";
@@ -520,8 +525,7 @@ class Translator
                 string t1 = StaticType(b.FirstExpression), t2 = StaticType(b.SecondExpression);
                 if (b.BinaryExpressionType == BinaryExpressionType.Add && IsStringAdd(t1, t2)) return "varchar";
                 if (TFunc.IsDateType(t1)) return t1;
-                if (t1 == null || t2 == null) return t1 ?? t2;
-                return new[] { "float", "real", "decimal", "numeric", "money", "bigint" }.Select(k => t1.StartsWith(k) ? t1 : t2.StartsWith(k) ? t2 : null).FirstOrDefault(x => x != null) ?? t1;
+                return Wider(t1, t2);
             case FunctionCall f:
                 var p2 = f.Parameters;
                 string Arg(int i) => i < p2.Count ? StaticType(p2[i]) : null;
@@ -546,6 +550,27 @@ class Translator
         }
     }
 
+    static string Wider(string t1, string t2)
+    {
+        if (t1 == null || t2 == null) return t1 ?? t2;
+        return new[] { "float", "real", "decimal", "numeric", "money", "bigint" }.Select(k => t1.StartsWith(k) ? t1 : t2.StartsWith(k) ? t2 : null).FirstOrDefault(x => x != null) ?? t1;
+    }
+
+    /// <summary>Type of a CASE: the widest of its branches' types.</summary>
+    string Widest(IEnumerable<ScalarExpression> es) => es.Where(e => e != null).Select(StaticType).Aggregate((string)null, Wider);
+
+    /// <summary>Static type of column `col` of a derived table, from its select list.</summary>
+    string DerivedType(QueryDerivedTable d, string col)
+    {
+        var q = d.QueryExpression;
+        while (q is BinaryQueryExpression bq) q = bq.FirstQueryExpression;
+        while (q is QueryParenthesisExpression pq) q = pq.QueryExpression;
+        if (q is not QuerySpecification qs || !typing.Add(d)) return null;
+        var e = qs.SelectElements.OfType<SelectScalarExpression>().FirstOrDefault(x => col.Equals(x.ColumnName?.Value
+            ?? (x.Expression as ColumnReferenceExpression)?.MultiPartIdentifier?.Identifiers[^1].Value, StringComparison.OrdinalIgnoreCase));
+        try { return e == null ? null : StaticType(e.Expression); } finally { typing.Remove(d); }
+    }
+
     /// <summary>Static types of a query's output columns; null when the list has a '*'.</summary>
     public List<string> QueryTypes(QueryExpression q)
     {
@@ -555,12 +580,14 @@ class Translator
         return qs.SelectElements.Select(x => x is SelectScalarExpression se ? StaticType(se.Expression) : x is SelectSetVariable sv ? StaticType(sv.Expression) : null).ToList();
     }
 
-    /// <summary>For a result-producing statement: per output column, whether SQL Server would leave it unnamed.</summary>
-    public static List<bool> Unnamed(QueryExpression q)
+    /// <summary>For a result-producing statement: per output column, the name SQL Server gives it when it has no alias:
+    /// "" (unnamed) for an expression, the column as written for a column reference; null = SQLite's name.</summary>
+    public static List<string> Unnamed(QueryExpression q)
     {
         while (q is BinaryQueryExpression bq) q = bq.FirstQueryExpression;
         while (q is QueryParenthesisExpression pq) q = pq.QueryExpression;
         if (q is not QuerySpecification qs || qs.SelectElements.Any(x => x is SelectStarExpression)) return null;
-        return qs.SelectElements.Select(x => x is SelectScalarExpression se && se.ColumnName == null && se.Expression is not ColumnReferenceExpression).ToList();
+        return qs.SelectElements.Select(x => x is not SelectScalarExpression se || se.ColumnName != null ? null
+            : se.Expression is ColumnReferenceExpression c ? c.MultiPartIdentifier?.Identifiers[^1].Value : "").ToList();
     }
 }

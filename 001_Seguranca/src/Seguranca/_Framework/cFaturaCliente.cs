@@ -990,6 +990,7 @@ left outer join pessoas p on p.idpessoa = c.idcreddev
             public string Pax { get; set; }
             public string Bilhete { get; set; }
             public string LocalizadorPortal { get; set; }
+            public int idEmissor { get; set; }
             public string Emissor { get; set; }
             public string Descricao { get; set; }
             public string DataIn { get; set; }

@@ -49,6 +49,7 @@ namespace API.Controller
                             Pax = dtReal.Rows[i]["Pax"].ToString(),
                             Bilhete = dtReal.Rows[i]["Bilhete"].ToString(),
                             LocalizadorPortal = dtReal.Rows[i]["LocPortal"].ToString(),
+                            idEmissor = Convert.ToInt32(dtReal.Rows[i]["idemissor"]),
                             Emissor = dtReal.Rows[i]["NomeEmissor"].ToString(),
                             Descricao = dtReal.Rows[i]["Descricao"].ToString(),
                             DataIn = dtReal.Rows[i]["DataIn"] != DBNull.Value ? Convert.ToDateTime(dtReal.Rows[i]["DataIn"]).ToString("dd/MM/yyyy") : "0001/01/01",
@@ -105,7 +106,7 @@ namespace API.Controller
                     vendas.Pax = item["Pax"];
                     vendas.Bilhete = item["Bilhete"];
                     vendas.Localizador = item["LocPortal"];
-                    vendas.Emissor = item["LocPortal"];
+                    vendas.Emissor = item["NomeEmissor"];
                     vendas.Descricao = item["Descricao"];
                     vendas.In = item["DataIn"];
                     vendas.Out = item["DataOut"];
