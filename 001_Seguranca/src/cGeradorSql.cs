@@ -296,9 +296,9 @@ namespace Seguranca
         public void InsertObj(object loja = null, bool usaTransacao = false)
         {
             var pk = propriedadePk();
-            var lista = propriedades().Where(p => p != pk).Select(p => new { p.Name, Valor = valorObj(p) })
-                .Where(c => c.Valor != null).ToList();
-            insere(lista.Select(c => c.Name).ToList(), lista.Select(c => c.Valor).ToList(), usaTransacao);
+            List<string> cols; List<object> vals;
+            colunasObj(pk, out cols, out vals);
+            insere(cols, vals, usaTransacao);
             if (pk != null && chave > 0)
                 pk.SetValue(this, Convert.ChangeType(chave, Nullable.GetUnderlyingType(pk.PropertyType) ?? pk.PropertyType));
         }
@@ -306,11 +306,20 @@ namespace Seguranca
         public void UpdateObj(int loja = 0, bool usaTransacao = false)
         {
             var pk = propriedadePk();
-            var lista = propriedades().Where(p => p != pk).Select(p => new { p.Name, Valor = valorObj(p) })
-                .Where(c => c.Valor != null).ToList();
+            List<string> cols; List<object> vals;
+            colunasObj(pk, out cols, out vals);
             if (wheres.Count == 0 && pk != null)
                 addWhere(pk.Name, pk.GetValue(this));
-            atualiza(lista.Select(c => c.Name).ToList(), lista.Select(c => c.Valor).ToList(), usaTransacao);
+            atualiza(cols, vals, usaTransacao);
+        }
+
+        // Colunas e valores das propriedades da subclasse, menos a chave.
+        private void colunasObj(PropertyInfo pk, out List<string> cols, out List<object> vals)
+        {
+            var lista = propriedades().Where(p => p != pk).Select(p => new { p.Name, Valor = valorObj(p) })
+                .Where(c => c.Valor != null).ToList();
+            cols = lista.Select(c => c.Name).ToList();
+            vals = lista.Select(c => c.Valor).ToList();
         }
 
         private void insere(List<string> cols, List<object> vals, bool usaTransacao)
