@@ -8,8 +8,6 @@ namespace Seguranca
     // Clientes, fornecedores, emissores e agências (tabela pessoas).
     public class cPessoas : cGeradorSql
     {
-        [Atributo(IsPk = true)]
-        public int idPessoa { get; set; }
         [Atributo(IsFk = true)]
         public int idunidade { get; set; }
         [Atributo(IsFk = true)]
