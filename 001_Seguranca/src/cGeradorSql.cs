@@ -31,12 +31,7 @@ namespace Seguranca
         {
             this.nomeTabela = nomeTabela;
             var nome = string.IsNullOrEmpty(conexaoBancodedados) ? "conexao" : conexaoBancodedados;
-            var cs = ConfigurationManager.ConnectionStrings[nome];
-            if (cs == null)
-                throw new ConfigurationErrorsException("connectionString '" + nome + "' não encontrada");
-            stringConexao = cs.ConnectionString;
-            if (transacao != null)
-                trasacao = transacao;
+            stringConexao = ConfigurationManager.ConnectionStrings[nome].ConnectionString;
         }
 
         // A conexão e a transação são abertas no primeiro uso.
@@ -235,7 +230,7 @@ namespace Seguranca
                 if (!registro.Table.Columns.Contains(p.Name) || registro[p.Name] == DBNull.Value)
                     continue;
                 var tipo = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                p.SetValue(this, tipo.IsEnum ? Enum.ToObject(tipo, registro[p.Name]) : Convert.ChangeType(registro[p.Name], tipo));
+                p.SetValue(this, Convert.ChangeType(registro[p.Name], tipo));
             }
         }
 
@@ -353,7 +348,7 @@ namespace Seguranca
                 .Where(p =>
                 {
                     var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                    return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid);
+                    return t.IsPrimitive || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime);
                 });
         }
 
