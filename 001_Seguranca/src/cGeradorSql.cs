@@ -280,7 +280,7 @@ namespace Seguranca
             atualiza(campos, valores, false);
         }
 
-        public void Delete(int loja = 0)
+        public void Delete(int loja)
         {
             var cmd = comando("");
             cmd.CommandText = "DELETE FROM " + nomeTabela + montaWhere(cmd);

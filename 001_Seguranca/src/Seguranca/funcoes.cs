@@ -26,9 +26,9 @@ namespace Seguranca
             return Math.Round(resultado, casasDecimais);
         }
 
-        public static decimal calculacambioinverso(string operador, decimal valor, decimal cambio, int casasDecimais = 2)
+        public static decimal calculacambioinverso(string operador, decimal valor, decimal cambio)
         {
-            return calculacambio(operador == "/" ? "*" : "/", valor, cambio, casasDecimais);
+            return calculacambio(operador == "/" ? "*" : "/", valor, cambio);
         }
 
         // Valor do item por pax e noite ("/") ou total do item ("*"); itens sem noites contam uma.
@@ -236,7 +236,7 @@ namespace Seguranca
             }
         }
 
-        public static List<Dictionary<string, string>> BuscarDadosIntegrador(string tipoBusca, bool fechaConexao = true)
+        public static List<Dictionary<string, string>> BuscarDadosIntegrador(string tipoBusca, bool fechaConexao)
         {
             using (cIntegrador integrador = new cIntegrador())
                 return integrador.BuscarDadosIntegrador(tipoBusca, fechaConexao);

@@ -28,7 +28,7 @@ namespace Seguranca
             return executaQuerySqlList(sqlIntegrador(tipoBusca), fechaConexao);
         }
 
-        public List<Dictionary<string, object>> BuscarDadosDoIntegrador(string tipoBusca, bool fechaConexao = true)
+        public List<Dictionary<string, object>> BuscarDadosDoIntegrador(string tipoBusca, bool fechaConexao)
         {
             return executaQuerySqlListDynamic(sqlIntegrador(tipoBusca), false, fechaConexao);
         }
