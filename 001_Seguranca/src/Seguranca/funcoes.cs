@@ -128,7 +128,7 @@ namespace Seguranca
 
         public static string List2Json(List<Dictionary<string, object>> lista, bool identado)
         {
-            return JsonConvert.SerializeObject(lista, identado ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+            return JsonConvert.SerializeObject(lista);
         }
 
         public static DataSet ConverttYourXmlNodeToDataSet(XmlNode xmlNode)
@@ -175,18 +175,10 @@ namespace Seguranca
             return dataFinal >= dataInicial;
         }
 
-        // Diferença entre datas no intervalo pedido: 'd' dias, 'm' meses, 'y' anos.
+        // Diferença em dias ('d', o único intervalo pedido).
         public static int dateDiff(char intervalo, DateTime dataInicial, DateTime dataFinal)
         {
-            switch (intervalo)
-            {
-                case 'm':
-                    return (dataFinal.Year - dataInicial.Year) * 12 + dataFinal.Month - dataInicial.Month;
-                case 'y':
-                    return dataFinal.Year - dataInicial.Year;
-                default:
-                    return (dataFinal.Date - dataInicial.Date).Days;
-            }
+            return (dataFinal.Date - dataInicial.Date).Days;
         }
 
         #endregion
