@@ -128,7 +128,7 @@ namespace Seguranca
 
         public static string List2Json(List<Dictionary<string, object>> lista, bool identado)
         {
-            return JsonConvert.SerializeObject(lista);
+            return JsonConvert.SerializeObject(lista, identado ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
         }
 
         public static DataSet ConverttYourXmlNodeToDataSet(XmlNode xmlNode)
@@ -175,10 +175,18 @@ namespace Seguranca
             return dataFinal >= dataInicial;
         }
 
-        // Diferença em dias ('d', o único intervalo pedido).
+        // Diferença entre datas no intervalo pedido: 'd' dias, 'm' meses, 'y' anos.
         public static int dateDiff(char intervalo, DateTime dataInicial, DateTime dataFinal)
         {
-            return (dataFinal.Date - dataInicial.Date).Days;
+            switch (intervalo)
+            {
+                case 'm':
+                    return (dataFinal.Year - dataInicial.Year) * 12 + dataFinal.Month - dataInicial.Month;
+                case 'y':
+                    return dataFinal.Year - dataInicial.Year;
+                default:
+                    return (dataFinal.Date - dataInicial.Date).Days;
+            }
         }
 
         #endregion
