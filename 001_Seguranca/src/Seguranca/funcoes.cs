@@ -71,6 +71,10 @@ namespace Seguranca
                 retorno = Regex.Replace(retorno, @"[^\w\s.,;:]|_", "");
             if (semEspacos)
                 retorno = Regex.Replace(retorno, @"\s", "");
+            if (semNumeros)
+                retorno = Regex.Replace(retorno, @"\d", "");
+            if (semLetras)
+                retorno = Regex.Replace(retorno, @"[^\W\d_]", "");
             return retorno.Trim();
         }
 
