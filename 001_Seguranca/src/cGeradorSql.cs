@@ -32,6 +32,8 @@ namespace Seguranca
             this.nomeTabela = nomeTabela;
             var nome = string.IsNullOrEmpty(conexaoBancodedados) ? "conexao" : conexaoBancodedados;
             stringConexao = ConfigurationManager.ConnectionStrings[nome].ConnectionString;
+            if (transacao != null)
+                trasacao = transacao;
         }
 
         // A conexão e a transação são abertas no primeiro uso.
