@@ -140,39 +140,7 @@ CREATE PROCEDURE dbo.fechamento_cliente_listaItens
     @nrfatura int
 AS
 BEGIN
-    SELECT  vi.IDVENDA idvenda,
-            vi.IDSEQITENS idseqitens,
-            ISNULL((SELECT TOP 1 ISNULL(vp.dsSobrenome, '') + '/' + ISNULL(vp.dsNome, '')
-                    FROM dbo.vendapax vp
-                    WHERE vp.idVenda = vi.IDVENDA AND vp.idSeqItens = vi.IDSEQITENS
-                    ORDER BY vp.idSeqPax), '') Pax,
-            ISNULL((SELECT TOP 1 vp.dsBilheteLocInicial
-                    FROM dbo.vendapax vp
-                    WHERE vp.idVenda = vi.IDVENDA AND vp.idSeqItens = vi.IDSEQITENS
-                    ORDER BY vp.idSeqPax), '') Bilhete,
-            ISNULL(vi.NIMPORTADORVENDA, '') LocPortal,
-            ISNULL(vm.idEmissor, 0) idemissor,
-            ISNULL(emi.dsRazao, '') NomeEmissor,
-            ISNULL(s.dsNome, '') + ISNULL(' - ' + vi.DSDESCRICAO1, '') Descricao,
-            vi.DDATAIN DataIn,
-            vi.DDATAOUT DataOut,
-            ISNULL(vi.NTARIFA, 0) * ISNULL(vi.NQUANTIDADE, 0) Tarifa,
-            (ISNULL(vi.NTAXAEMBARQUE, 0) + ISNULL(vi.NOUTRASTAXAS, 0)) * ISNULL(vi.NQUANTIDADE, 0) Taxas,
-            ISNULL(vi.NTAXADU, 0) * ISNULL(vi.NQUANTIDADE, 0) TaxasDu,
-            ISNULL(vi.NTOTALREPASSE, 0) TotalRepasse,
-            ISNULL(vi.NPAGOCCCREDITO, 0) PagoCartao,
-            ISNULL(vi.NTOTALITEM, 0) - ISNULL(vi.NPAGOCCCREDITO, 0) - ISNULL(vi.NTOTALREPASSE, 0) TotalDevido
-    FROM    dbo.VendaItens vi
-            JOIN dbo.vendames vm ON vm.idVenda = vi.IDVENDA
-            LEFT JOIN dbo.Servicos s ON s.IdServico = vi.IDSERVICO
-            LEFT JOIN dbo.pessoas emi ON emi.idPessoa = vm.idEmissor
-    WHERE   EXISTS (
-                SELECT  1
-                FROM    dbo.contas c
-                WHERE   c.nrfatura = @nrfatura
-                        AND c.idvenda = vi.IDVENDA
-                        AND (c.idseqitens IS NULL OR c.idseqitens = vi.IDSEQITENS))
-    ORDER BY vi.IDVENDA, vi.IDSEQITENS
+    EXEC dbo.fechamento_cliente_listavendasSemPct @nrfatura, 2
 END
 GO
 
