@@ -191,12 +191,16 @@ namespace Tests
             Fatura(990601, alfa, -4, 300);
             Fatura(990602, alfa, -4, 400);
             Fatura(990603, beta, -4, 500);
+            // the rule reminds again 10, 12, 14 … days after the due date: one of them whose day is above 12 (not a month)
+            var dias = Enumerable.Range(5, 20).Select(n => 2 * n).First(d => DateTime.Today.AddDays(-d).Day > 12);
+            Fatura(990604, alfa, -dias, 600);
             using (var cliente = Servicos.Cliente())
                 Postar(cliente, "FaturaCliente/AvisoDeFaturaVencidas", "");
             var mensagem = Mensagens("lambda@cliente.example").Single();
-            Assert.Contains(">990601<", mensagem);
-            Assert.Contains(">990602<", mensagem);
-            Assert.Equal(2, Convert.ToInt32(Servicos.Escalar("SELECT COUNT(*) FROM faturasEnviadas WHERE flvencida = 1 AND email = 'lambda@cliente.example' AND idCliente = " + alfa)));
+            foreach (var fatura in new[] { 990601, 990602, 990604 })
+                Assert.Contains(">" + fatura + "<", mensagem);
+            Assert.Equal(new[] { DateTime.Today.AddDays(-4), DateTime.Today.AddDays(-4), DateTime.Today.AddDays(-dias) },
+                new[] { 990601, 990602, 990604 }.Select(f => Convert.ToDateTime(Servicos.Escalar("SELECT vencimento FROM faturasEnviadas WHERE flvencida = 1 AND email = 'lambda@cliente.example' AND idCliente = " + alfa + " AND fatura = " + f))));
             Assert.Equal(990603, Convert.ToInt32(Servicos.Escalar("SELECT fatura FROM FaturasNaoEnviadas WHERE idCliente = " + beta)));
         }
 

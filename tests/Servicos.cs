@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -20,6 +21,8 @@ namespace Tests
 
         public Servicos()
         {
+            // the program runs in the site's culture (Web.config: globalization pt-BR)
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
             var banco = Path.Combine(Path.GetTempPath(), "briverix-testes-" + Guid.NewGuid().ToString("N") + ".db");
             sql = Iniciar("dotnet", "stubs/sqlserver/bin/SqlServerStandIn.dll --port 14331 --db " + banco + " --schema 001_Seguranca/db", "listening", null);
             smtp = Iniciar("python3", "-u -m smtpd -n -c DebuggingServer 127.0.0.1:2526", null, correio);

@@ -293,10 +293,10 @@ namespace API.Controller
                 venda2.pacote = itens["pacote"];
                 venda2.observacoes = itens["observacoes"];                
                 venda2.Item = Convert.ToInt32(itens["idItem"]);
-                venda2.DataReserva = Convert.ToDateTime(itens["dataEmissao"], new System.Globalization.CultureInfo("pt-BR"));
-                venda2.DataApresentacao = Convert.ToDateTime(itens["dataApreserntacao"], new System.Globalization.CultureInfo("pt-BR"));
+                venda2.DataReserva = Convert.ToDateTime(itens["dataEmissao"]);
+                venda2.DataApresentacao = Convert.ToDateTime(itens["dataApreserntacao"]);
                 venda2.HoraApresentacao = itens["horaApresentacao"];
-                venda2.DataServico = Convert.ToDateTime(itens["dataApreserntacao"], new System.Globalization.CultureInfo("pt-BR"));
+                venda2.DataServico = Convert.ToDateTime(itens["dataApreserntacao"]);
                 venda2.HoraServico = itens["horaApresentacao"];
                 venda2.Adulto = Convert.ToInt32(itens["nADT"]);
                 venda2.CHD = Convert.ToInt32(itens["nCHD"]);
