@@ -197,10 +197,13 @@ namespace Tests
             using (var cliente = Servicos.Cliente())
                 Postar(cliente, "FaturaCliente/AvisoDeFaturaVencidas", "");
             var mensagem = Mensagens("lambda@cliente.example").Single();
-            foreach (var fatura in new[] { 990601, 990602, 990604 })
+            var faturas = new[] { 990601, 990602, 990604 };
+            foreach (var fatura in faturas)
                 Assert.Contains(">" + fatura + "<", mensagem);
+            var enviadas = "SELECT {0} FROM faturasEnviadas WHERE flvencida = 1 AND email = 'lambda@cliente.example' AND idCliente = " + alfa;
+            Assert.Equal(3, Convert.ToInt32(Servicos.Escalar(string.Format(enviadas, "COUNT(*)"))));
             Assert.Equal(new[] { DateTime.Today.AddDays(-4), DateTime.Today.AddDays(-4), DateTime.Today.AddDays(-dias) },
-                new[] { 990601, 990602, 990604 }.Select(f => Convert.ToDateTime(Servicos.Escalar("SELECT vencimento FROM faturasEnviadas WHERE flvencida = 1 AND email = 'lambda@cliente.example' AND idCliente = " + alfa + " AND fatura = " + f))));
+                faturas.Select(f => Convert.ToDateTime(Servicos.Escalar(string.Format(enviadas, "vencimento") + " AND fatura = " + f))));
             Assert.Equal(990603, Convert.ToInt32(Servicos.Escalar("SELECT fatura FROM FaturasNaoEnviadas WHERE idCliente = " + beta)));
         }
 
