@@ -172,7 +172,7 @@ namespace Seguranca
 
             }
 
-            strsql = strsql + " select ISNULL(cast((vlbruto-vltaxas)as numeric(15, 2)), 0)  as vlLiquido , " +
+            strsql = strsql + " select ISNULL(cast((vlbruto-coalesce(vltaxas,0))as numeric(15, 2)), 0)  as vlLiquido , " +
                             "ISNULL(cast(replace(substring(descricao, CHARINDEX('-', descricao) + 1, (CHARINDEX('/', descricao) - CHARINDEX('-', descricao))), '/', '') as int), 0) as nrparcelaarquivo," +
                             "ISNULL(idImportacao, 0) idImportacao,";
                 if (leyoutEmpresa == "CIELO")
@@ -238,12 +238,12 @@ namespace Seguranca
                             "nrDocumento documento," +
                             "0 vlDiferenca," +
                             "0 idParcelaConta," +
-                            "imp.SeuNmero, imp.NossoNumero, imp.dssacado, dsSacado dsnome, '' dscpfcnpj, 0 idvenda, 0 idCartoesdaVenda, vlMora " +
+                            "imp.SeuNumero, imp.NossoNumero, imp.dssacado, dsSacado dsnome, '' dscpfcnpj, 0 idvenda, 0 idCartoesdaVenda, vlMora " +
                             "from importacaoCartoes imp join contas ct on ct.nrfatura = substring(imp.nossoNumero,0,6)" +
                             "where nmarquivo = '" + textoSql(nmarquivo) + "' and layoutArquivo = '" + textoSql(leyoutEmpresa) + "' " +
                             "group by valor,idImportacao,dssacado,descricao,imp.dtPagamento,imp.dtVencimento,"+
                             " imp.dtVenda, imp.seuNumero ,imp.vlBruto, imp.NumParcela, imp.bandeira,"+
-                            " imp.nrDocumento, imp.vlmora";
+                            " imp.nrDocumento, imp.vlmora, imp.NossoNumero";
 
             strsql = strsql + " union select ISNULL(cast((valor)as numeric(15, 2)), 0)  as vlLiquido , " +
                             "1 as nrparcelaarquivo," +
@@ -267,7 +267,7 @@ namespace Seguranca
                             "nrDocumento documento," +
                             "0 vlDiferenca," +
                             "0 idParcelaConta," +
-                            "imp.SeuNmero, imp.NossoNumero," +
+                            "imp.SeuNumero, imp.NossoNumero," +
                             " imp.dssacado, dsSacado dsnome, '' dscpfcnpj, 0 idvenda, 0 idCartoesdaVenda," +
                             "vlMora from importacaoCartoes imp "+
                             "where nmarquivo = '" + textoSql(nmarquivo) + "' and layoutArquivo = '" + textoSql(leyoutEmpresa) + "' ";
