@@ -241,6 +241,7 @@ namespace Seguranca
             cContas buscarMaxParcela = new cContas(trasacao);
             cPessoas pessoas = new cPessoas(trasacao);
             cUsuario usuario = new cUsuario(trasacao);
+            bool lanctosReembolsoRemovidos = false;
             // pegando o paxreceptivo principal para concatenar na observação da entrada do account. 
             cPaxReceptivo paxreceptivo = new cPaxReceptivo(trasacao);
             paxreceptivo.addWhere("idvenda", venda.idVenda);
@@ -283,7 +284,7 @@ namespace Seguranca
                     totalComissao = nComissao * Convert.ToDecimal(r["NQUANTIDADE"]);
                     decimal totalComissaoMO = nComissaoMO * Convert.ToDecimal(r["NQUANTIDADE"]);
                     this.removeContasComissaoPessoaReembolso(venda.idVenda, flagItensComissao, siglaCategoria);
-                    if (idReembolsoReceptivo > 0) { this.removeLanctosContasComissaoPessoaReembolso(venda.idVenda, idReembolsoReceptivo, siglaCategoria); }
+                    if (idReembolsoReceptivo > 0 && !lanctosReembolsoRemovidos) { this.removeLanctosContasComissaoPessoaReembolso(venda.idVenda, idReembolsoReceptivo, siglaCategoria); lanctosReembolsoRemovidos = true; }
 
                     if (totalComissao != 0)
                     {
