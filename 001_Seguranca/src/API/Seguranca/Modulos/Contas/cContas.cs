@@ -17,7 +17,7 @@ namespace Seguranca
                                     WHEN 1 THEN 'RAS' 
                                     WHEN 2 THEN 'APR' 
                                     WHEN 3 THEN 'CAN' 
-                                    ELE 'X' 
+                                    ELSE 'X' 
                             END AS SituacaodaVenda, 
 				            p.dsfaturaconferencia as dsFaturaConferencia, 
 				            p.dsFaturaFornecedor, 
@@ -54,7 +54,7 @@ namespace Seguranca
 					            where 	co.IdVenda = i.IdVenda)+(m.nTotaldaVenda-m.nPagoCreditoLoja)
 				            ) /i.npax as PgtoCliente,
 				
-				            CAST(CASE i.idmoedacob WHERE 1                                             
+				            CAST(CASE i.idmoedacob WHEN 1                                             
 											    THEN    isnull((NVALORPREPAGTOCOB+isnull((SELECT	sum(nvalor) 
 																			      FROM		PagamentosPax pp 
 																			      WHERE		pp.idvenda      = i.idvenda 	AND
@@ -82,13 +82,14 @@ namespace Seguranca
 				            isnull(ncomissaoempresaCOB,0) as TotalComissao,
 				            isnull(ncomissaoempresa,0) as TotalComissaoOrigem,
 				            cast(isnull(ntotalnetCOB/npax,0) as numeric(18,2)) as  ValorNet,
-				            CAST(CASE i.idmoedacob WHERE 1 
+				            CAST(CASE i.idmoedacob WHEN 1 
 											    THEN	(isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT	SUM(nvalor) 
 																									FROM	PagamentosPax pp 
 																									WHERE	pp.idvenda		= i.idvenda 	AND
 																											pp.idseqitens	= i.Idseqitens  AND	pp.idseqpax is null),0)) ,0) / npax) -
 									    (isnull((SELECT SUM(nvalor) 
 										    FROM	PagamentosPax pp 
+										    WHERE	pp.idvenda		= i.idvenda 	AND
 												    pp.idseqitens   = i.Idseqitens	AND
 												    pp.idseqpax 	= p.idseqpax),0)) 
 											    ELSE	((isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT sum(nvalorMO) 
@@ -102,7 +103,7 @@ namespace Seguranca
 													            pp.idseqitens   = i.Idseqitens	AND		
 													            pp.idseqpax 	= p.idseqpax),0)) * i.NCAMBIOFORNECEDOR
 						    end as numeric(18,2))	as ValorNetOrigem,
-				            CASE	p.nstatusfornecedor WHERE 1 THEN	(SELECT	MAX(ddatapagamento) 
+				            CASE	p.nstatusfornecedor WHEN 1 THEN	(SELECT	MAX(ddatapagamento) 
 										                                 FROM	PagamentosPax pp 
 										                                 WHERE	pp.idvenda		= p.idvenda 	AND 
 											                                     	pp.idseqitens   = p.Idseqitens 	AND		
@@ -198,7 +199,7 @@ left outer join unidades u on u.idunidade = vm.idempresa
 left outer join Pessoas cve on cve.idpessoa = vm.idcliente
 left outer join pessoas usu on usu.idpessoa = vi.idemissoritem
 left outer join tipotitulo tp on tp.idtipotitulo = c.idtptitulo
-left outer join moedas m on m.idmoeda = vi.idmoeda
+left outer join moedas m on m.idmoeda = c.idmoeda
 left outer join moedas mvi on mvi.idmoeda = vi.idmoeda
 left outer join Pessoas p on p.IdPessoa = c.idcreddev
 left outer join usuarios users on users.idPessoa = c.idcreddev
@@ -394,7 +395,7 @@ select nrfatura,  dtvencimento, sum(case tpconta when 1 then vltitulo else vltit
 isnull(sum(case ct.tpconta when 1 then pg.nvalor else pg.nvalor *-1 end),0) as vlpago,
 naberfech, ct.idmoeda, m.dsNome nomeMoeda
 from contas ct
-left outer join pagamentos pg on pg.idconta = ct.idconta
+left outer join (select idconta, sum(nvalor) as nvalor from pagamentos group by idconta) pg on pg.idconta = ct.idconta
 left outer join moedas m on m.IdMoeda = ct.idmoeda
 where idcreddev={idPessoa} and  nrfatura is not null and nsituacaovenda <> 3
 group by nrfatura,dtvencimento, naberfech, ct.idmoeda, m.dsNome
