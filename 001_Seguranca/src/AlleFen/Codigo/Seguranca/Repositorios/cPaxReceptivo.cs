@@ -52,6 +52,18 @@ namespace Seguranca
             return valor?.Replace("'", "''");
         }
 
+        private static string ListaIds(string valor)
+        {
+            var ids = new List<string>();
+            foreach (var parte in valor.Split(','))
+            {
+                var t = parte.Trim().Trim('\'').Trim();
+                if (t.Length > 0)
+                    ids.Add(int.Parse(t).ToString());
+            }
+            return string.Join(",", ids);
+        }
+
         public DataTable consultaPaxVenda(int idVenda)
         {
             string sql = "SELECT        idPaxReceptivo, idVenda, nmPax, dsDocumento, dtNascimento, dsTelefone, tpPax, ISNULL(flPrincipal, 'Não') flPrincipal, ISNULL(flNecessidadeEspecial, 'Não') flNecessidadeEspecial, dsNecessidadeEspecial\r\n" + 
@@ -159,8 +171,8 @@ namespace Seguranca
 		                    ISNULL(pr.flPrincipal, 'Não') AS flPrincipal, 
 		                    ISNULL(pr.flNecessidadeEspecial, 'Não') AS flNecessidadeEspecial, 
 		                    pr.dsNecessidadeEspecial,
-							CASE WHEN ISNULL((SELECT top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = 1  and vp.idPaxReceptivo  = pr.idPaxReceptivo), '')  != ''
-									THEN	(SELECT	 top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = 1  and vp.idPaxReceptivo  = pr.idPaxReceptivo) 
+							CASE WHEN ISNULL((SELECT top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = {0}  and vp.idPaxReceptivo  = pr.idPaxReceptivo), '')  != ''
+									THEN	(SELECT	 top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = {0}  and vp.idPaxReceptivo  = pr.idPaxReceptivo) 
 									ELSE 	pr.tpPax
 							END TipoPax,		
                             (SELECT top(1)  vp.EntradaEvento	    FROM VENDAPAX vp WHERE vp.IDSEQITENS = {0}  and vp.idPaxReceptivo  = pr.idPaxReceptivo) EntradaEvento,	                  
@@ -295,8 +307,8 @@ namespace Seguranca
                             ISNULL(pr.flPrincipal, 'Não') AS flPrincipal, 
                             ISNULL(pr.flNecessidadeEspecial, 'Não') AS flNecessidadeEspecial, 
                             pr.dsNecessidadeEspecial,
-				            CASE WHEN ISNULL((SELECT top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = 1  and vp.idPaxReceptivo  = pr.idPaxReceptivo), '')  != ''
-									THEN	(SELECT	 top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = 1  and vp.idPaxReceptivo  = pr.idPaxReceptivo) 
+				            CASE WHEN ISNULL((SELECT top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = {0}  and vp.idPaxReceptivo  = pr.idPaxReceptivo), '')  != ''
+									THEN	(SELECT	 top(1)	vp.dstipopax	        FROM VENDAPAX vp WHERE vp.IDSEQITENS = {0}  and vp.idPaxReceptivo  = pr.idPaxReceptivo) 
 									ELSE 	pr.tpPax
 							END TipoPax,
                             (SELECT vp.EntradaEvento	    FROM VENDAPAX vp WHERE vp.IDSEQITENS = {0}  and vp.idPaxReceptivo  = pr.idPaxReceptivo) EntradaEvento,	                  
@@ -437,7 +449,7 @@ ORDER BY flPrincipal DESC, nmPax
                     WHERE	idvenda = {0} AND
                             idPaxReceptivo NOT IN ({1})
                     ORDER BY idPaxReceptivo
-                ", Venda, paxReceptivo);
+                ", Venda, ListaIds(paxReceptivo));
             return executaQuerySqlListDynamic(sql, true);
         }
     }
