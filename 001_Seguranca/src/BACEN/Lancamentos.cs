@@ -146,7 +146,7 @@ namespace Seguranca
         public DataTable exportarLancamentos(string dtInicio, string dtFinal, string conta, String dscomp, String valor)
         {
 
-            string qrySql = " EXEC dbo.Pesquisa_LancamentoContabil '" + escapaAspas(dtInicio) + "','" + escapaAspas(dtFinal) + "', " + conta + ", '" + escapaAspas(dscomp) + "', " + valor + " ";
+            string qrySql = " EXEC dbo.Pesquisa_LancamentoContabil '" + escapaAspas(dtInicio) + "','" + escapaAspas(dtFinal) + "', '" + escapaAspas(conta) + "', '" + escapaAspas(dscomp) + "', '" + escapaAspas(valor) + "' ";
             return executaQuerySql(qrySql, true);
 
         }
@@ -156,7 +156,7 @@ namespace Seguranca
             cFatAgrupadaContas fc = new cFatAgrupadaContas(transacao);
             string queryVerifica = string.Format(@"select top(1) idfornecedor from vendapax p left outer join vendames m on m.idvenda= p.idvenda
                    left outer join vendaitens i on i.idvenda = p.idvenda and i.idseqitens = p.idseqitens
-                   where m.nsituacao <> 3 and dsfaturaconferencia = {0} and (i.idfornecedor = {1} or i.idfornecedor = {2})", dsfaturaconferencia, idfornecedordebito, idfornecedorcredito);
+                   where m.nsituacao <> 3 and dsfaturaconferencia = '{0}' and (i.idfornecedor = {1} or i.idfornecedor = {2})", escapaAspas(dsfaturaconferencia), idfornecedordebito, idfornecedorcredito);
             DataTable dtVerifica = new DataTable();
             dtVerifica = fc.executaQuerySql(queryVerifica, false);
 
@@ -414,7 +414,7 @@ namespace Seguranca
                             vlAnec -= Convert.ToDecimal(dtr["nValorCartao"]);
 
                         }
-                        if (Convert.ToDecimal(dtr["juros"]) > 1)
+                        if (!string.IsNullOrEmpty(dtr["juros"].ToString()) && Convert.ToDecimal(dtr["juros"]) > 1)
                         {
                             vlAnec -= Convert.ToDecimal(dtr["juros"]);
 
@@ -1336,6 +1336,7 @@ namespace Seguranca
                                 if (totalNetitem < 0)
                                 {
                                     vldscomp = "D";
+                                    vlvalor = vlvalor * -1;
                                 }
                                 outros = dtr["IDFORNECEDOR"].ToString();
 
@@ -2076,7 +2077,7 @@ namespace Seguranca
                   SELECT   idlancamento, ROW_NUMBER() OVER (order by  lancamentos.idlancamento) as RowNumber,
                 idservico
                   FROM     lancamentos
-                  WHERE    1=1 and dssistemagerou = 'N'  {0} {1}
+                  WHERE    1=1 and (dssistemagerou = 'N'  or  not idreembolsorecebido is null or not idreembolsopago is null  or not idreembolsolucro is null)  {0} {1}
 ", dtmovimento2, idconta);
 
             if (dsfiltro != "")
@@ -2615,7 +2616,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                             objL.LancamentoDebito(objL, dtCambio.Rows[0]["idcancelamento"], srchar, dr[0]["idcontacontabil"], idempresa, vlidcont, ordenaLancamentos.Rows[0]["idpessoa"],
                             ordenaLancamentos.Rows[0]["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlsoma, idusuario, idlancorigem);
 
-                            objL2.LancamentoCredito(objL2, dr[0]["idcontacontabil"], srchar, dtCambio.Rows[0]["idcancelamento"], idempresa, vlidcont, ordenaLancamentos.Rows[0]["idpessoa"],
+                            objL2.LancamentoCredito(objL2, dtCambio.Rows[0]["idcancelamento"], srchar, dr[0]["idcontacontabil"], idempresa, vlidcont, ordenaLancamentos.Rows[0]["idpessoa"],
                             ordenaLancamentos.Rows[0]["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlsoma, objL.chave, idusuario, idlancorigem);
 
                             objL3.LancamentoContraPartida(objL3, objL2.chave, objL.chave, idusuario);
