@@ -374,6 +374,11 @@ namespace Seguranca
 
         //Atributos
         private cMoeda moedaItem;
+
+        private static string EscapaSql(string valor)
+        {
+            return valor == null ? null : valor.Replace("'", "''");
+        }
         #region Metodos
 
         // Itens de Venda: Calculando a comissão normal desconhecendo o valor de repasse
@@ -404,7 +409,7 @@ namespace Seguranca
                     and s.dscateg = 'H'  ORDER BY 1
                           ";
 
-            sSql = String.Format(sSql, term);
+            sSql = String.Format(sSql, EscapaSql(term));
             return this.executaQuerySql(sSql, false);
 
         }
@@ -486,18 +491,18 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
             if (idFornecedor > 0)
                 sSql += string.Format(" AND ven.IDFORNECEDOR = {0} ", idFornecedor);
             if (idVendaPre_numerico != "")
-                sSql += " AND ven.idVenda = '" + idVendaPre_numerico + "' ";
+                sSql += " AND ven.idVenda = '" + EscapaSql(idVendaPre_numerico) + "' ";
             else if (idVendaPre_alfabetico != "")
-                sSql += " AND ven.dslocalizadorhotel = '" + idVendaPre_alfabetico + "' ";
+                sSql += " AND ven.dslocalizadorhotel = '" + EscapaSql(idVendaPre_alfabetico) + "' ";
 
 
             if (idSolicitados == 1)
             {
-                sSql += " AND DDATAPREPAGTO BETWEEN '" + perInicial + "' AND '" + perFinal + "' AND NVALORPREPAGTOCOB > 0 ";
+                sSql += " AND DDATAPREPAGTO BETWEEN '" + EscapaSql(perInicial) + "' AND '" + EscapaSql(perFinal) + "' AND NVALORPREPAGTOCOB > 0 ";
             }
             else if (dtEmissao != "")
             {
-                sSql += " AND  NVALORPREPAGTOCOB = 0 AND DDATAIN >= '" + dtEmissao + "' AND ISNULL((SELECT SUM(NVALORMO) FROM PAGAMENTOSPAX WHERE PAGAMENTOSPAX.IDVENDA = VEN.IDVENDA AND PAGAMENTOSPAX.IDSEQITENS = VEN.IDSEQITENS),0) = 0 ";
+                sSql += " AND  NVALORPREPAGTOCOB = 0 AND DDATAIN >= '" + EscapaSql(dtEmissao) + "' AND ISNULL((SELECT SUM(NVALORMO) FROM PAGAMENTOSPAX WHERE PAGAMENTOSPAX.IDVENDA = VEN.IDVENDA AND PAGAMENTOSPAX.IDSEQITENS = VEN.IDSEQITENS),0) = 0 ";
             }
 
             sSql += " ORDER BY VEN.IDVENDA,ven.DSLOCALIZADORHOTEL ";
@@ -522,27 +527,27 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
 
         public DataTable getRegime(object term)
         {
-            string sSql = @"SELECT DSREGIME id,DSREGIME label FROM VendaItens WHERE DSREGIME LIKE '%" + term + "%'  COLLATE LATIN1_GENERAL_CI_AI GROUP BY DSREGIME";
+            string sSql = @"SELECT DSREGIME id,DSREGIME label FROM VendaItens WHERE DSREGIME LIKE '%" + EscapaSql(Convert.ToString(term)) + "%'  COLLATE LATIN1_GENERAL_CI_AI GROUP BY DSREGIME";
 
             return this.executaQuerySql(sSql);
         }
 
         public DataTable getDestinos(object term)
         {
-            string sSql = @"select DSDESTINOHOTEL id, DSDESTINOHOTEL label from VendaItens WHERE DSDESTINOHOTEL LIKE '%" + term + "%'  COLLATE LATIN1_GENERAL_CI_AI GROUP BY DSDESTINOHOTEL";
+            string sSql = @"select DSDESTINOHOTEL id, DSDESTINOHOTEL label from VendaItens WHERE DSDESTINOHOTEL LIKE '%" + EscapaSql(Convert.ToString(term)) + "%'  COLLATE LATIN1_GENERAL_CI_AI GROUP BY DSDESTINOHOTEL";
 
             return this.executaQuerySql(sSql);
         }
         public DataTable getPaisHotel(object term)
         {
-            string sSql = @"SELECT IdPais id, dsPais label FROM Paises WHERE dsPais LIKE '%" + term + "%' COLLATE LATIN1_GENERAL_CI_AI ";
+            string sSql = @"SELECT IdPais id, dsPais label FROM Paises WHERE dsPais LIKE '%" + EscapaSql(Convert.ToString(term)) + "%' COLLATE LATIN1_GENERAL_CI_AI ";
 
             return this.executaQuerySql(sSql);
         }
 
         public DataTable getEstadoHotel(object term)
         {
-            string sSql = @"SELECT IdEstado id, dsNome label FROM Estados WHERE dsNome LIKE '%" + term + "%' COLLATE LATIN1_GENERAL_CI_AI ";
+            string sSql = @"SELECT IdEstado id, dsNome label FROM Estados WHERE dsNome LIKE '%" + EscapaSql(Convert.ToString(term)) + "%' COLLATE LATIN1_GENERAL_CI_AI ";
 
             return this.executaQuerySql(sSql);
         }
@@ -593,6 +598,7 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
                             (vi.IDVENDA = {2})";
             if (dsfiltro != "")
             {
+                dsfiltro = EscapaSql(dsfiltro)?.Replace("{", "{{").Replace("}", "}}");
                 sql += " AND (vi.idvenda LIKE '%" + dsfiltro + "%'";
                 sql += " OR p.dsrazao LIKE '%" + dsfiltro + "%'";
                 sql += " OR p2.dsrazao LIKE '%" + dsfiltro + "%'";
@@ -620,6 +626,7 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
                         ";
             if (dsfiltro != "")
             {
+                dsfiltro = EscapaSql(dsfiltro)?.Replace("{", "{{").Replace("}", "}}");
                 sql += " AND (vi.idvenda LIKE '%" + dsfiltro + "%'";
                 sql += " OR p.dsrazao LIKE '%" + dsfiltro + "%'";
                 sql += " OR p2.dsrazao LIKE '%" + dsfiltro + "%'";
@@ -654,11 +661,11 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
                                 Servicos AS S ON S.IdServico = VI.IDSERVICO
                                 LEFT OUTER JOIN parametro par on par.vlparametro = vi.IDFORNECEDOR and par.nmparametro = 'idFornecedorReembolso'
                             WHERE
-                                VI.IDVENDA = " + idvenda;
+                                VI.IDVENDA = '" + EscapaSql(idvenda) + "'";
 
             if (idseqitens != "0")
             {
-                sSql += "	AND VI.IDSEQITENS = " + idseqitens;
+                sSql += "	AND VI.IDSEQITENS = '" + EscapaSql(idseqitens) + "'";
             }
 
             sSql += " ORDER BY VI.IDSEQITENS";
@@ -731,14 +738,14 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
                                 UPDATE
                                     VendaItens
                                 SET
-                                    NVALORDESCONTOAUTORIZADO = {1},
+                                    NVALORDESCONTOAUTORIZADO = '{1}',
                                     DSUSUAUTORIZOUDESCONTO = '{2}'
                                 WHERE
-                                    (IDITEM = {0})
+                                    (IDITEM = '{0}')
                                 ";
                 if (acao != "Aprovar") vlDesconto = "0";
 
-                sql = string.Format(sql, idItem, vlDesconto, nmUsuario);
+                sql = string.Format(sql, EscapaSql(idItem), EscapaSql(vlDesconto), EscapaSql(nmUsuario));
                 venda.executaNaoQuery(sql, false);
 
                 // Atualiza a situação da venda se ela estiver aguardando
@@ -746,12 +753,12 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
                 {
                     sql = "UPDATE VendaMes SET nSituacao = 1, nDescontoAutorizado= " +
                     "isnull((select sum(NVALORDESCONTOAUTORIZADO*NQUANTIDADE) from vendaitens " +
-                    "where vendaitens.idvenda = " + idVenda + "),0)  WHERE (idVenda = " + idVenda + ")  ";
+                    "where vendaitens.idvenda = '" + EscapaSql(idVenda) + "'),0)  WHERE (idVenda = '" + EscapaSql(idVenda) + "')  ";
                 }
                 else
                 {
                     sql = "UPDATE VendaMes SET nSituacao = 1, nDescontoAutorizado= 0" +
-                     "\n WHERE (idVenda = " + idVenda + ")  ";
+                     "\n WHERE (idVenda = '" + EscapaSql(idVenda) + "')  ";
                 }
                 venda.executaNaoQuery(sql, false);
 
@@ -917,8 +924,8 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
         {
             string sql = " delete from comissoesgeradas where ddatainicial >= '" + DataInicial + "'";
             sql = sql + " and  ddatafinal <= '" + DataFinal + "' and idfatura is null ";
-            if (Filial != "0") { sql = sql + " and idUnidade = " + Filial; }
-            if (Emissor != "0") { sql = sql + " and idUsuario = " + Emissor; }
+            if (Convert.ToString(Filial) != "0") { sql = sql + " and idUnidade = " + Filial; }
+            if (Convert.ToString(Emissor) != "0") { sql = sql + " and idUsuario = " + Emissor; }
             return this.executaQuerySql(sql, false);
         }
 
@@ -952,8 +959,8 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
         {
             string sql = " delete from comissoesgeradas where  idclassificacao = 0 and  ddatainicial >= '" + DataInicial + "'";
             sql = sql + " and  ddatafinal <= '" + DataFinal + "' and idfatura is null ";
-            if (Filial != "0") { sql = sql + " and idUnidade = " + Filial; }
-            if (Emissor != "0") { sql = sql + " and idUsuario = " + Emissor; }
+            if (Convert.ToString(Filial) != "0") { sql = sql + " and idUnidade = " + Filial; }
+            if (Convert.ToString(Emissor) != "0") { sql = sql + " and idUsuario = " + Emissor; }
             return this.executaQuerySql(sql, false);
         }
 
@@ -961,8 +968,8 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
         {
             string sql = " delete from comissoesgeradas where  idclassificacao = 3 and  ddatainicial >= '" + DataInicial + "'";
             sql = sql + " and  ddatafinal <= '" + DataFinal + "' and idfatura is null ";
-            if (Filial != "0") { sql = sql + " and idUnidade = " + Filial; }
-            if (Gerente != "0") { sql = sql + " and idUsuario = " + Gerente; }
+            if (Convert.ToString(Filial) != "0") { sql = sql + " and idUnidade = " + Filial; }
+            if (Convert.ToString(Gerente) != "0") { sql = sql + " and idUsuario = " + Gerente; }
             return this.executaQuerySql(sql, false);
         }
 
@@ -1109,7 +1116,7 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
                 sql = sql + " AND vi.DDATAIN <= '" + Convert.ToDateTime(dtFim).ToString("yyyy-MM-dd") + "'";
 
             if (dsLocalizador != "")
-                sql = sql + " AND vi.DSLOCALIZADORHOTEL = '" + dsLocalizador + "'";
+                sql = sql + " AND vi.DSLOCALIZADORHOTEL = '" + EscapaSql(dsLocalizador) + "'";
 
             sql += " ORDER BY vp.idVenda, vp.idSeqItens, vp.idSeqPax";
 
@@ -1318,7 +1325,7 @@ pes.nContaDepositoDig,(SELECT top(1) vendapax.dsNome+'/'+vendapax.dsSobreNome as
             //Faz cálculo Lucro Venda
             NTOTALLUCROVENDAMO = (NCOMISSAOEMPRESAMO - (NCOMISSAOREPASSEMO + NCOMISSAOPROMOTORMO + NVALORDESCONTOMO + NTAXACCEMPRESAMO + NTAXAANTECCCEMPRESAMO)) * (NPAX * media_noite) + NADICLUCROMO + NDIFERENCACAMBIOMO;
 
-            NLUCROVENDAMO = Math.Round((NTOTALLUCROVENDAMO / NPAX) * media_noite, 2);
+            NLUCROVENDAMO = Math.Round(NTOTALLUCROVENDAMO / (NPAX * media_noite), 2);
 
             this.NTOTALITEMMO = this.NTOTALITEMMO + totlucroDesp + NVALORIRRFMO;
             this.NTOTALITEM = this.NTOTALITEM + nTotalLucroDespesa + NVALORIRRF;
@@ -1630,7 +1637,7 @@ i.idMoeda,
                     FROM 	vendaitens vi
                             join vendames vm ON vm.idvenda = vi.idvenda 
                     WHERE 	vm.nSituacao <> '3' and 
-                            vi.nimportadorvenda = '" + reservaIds + @"'
+                            vi.nimportadorvenda = '" + EscapaSql(reservaIds) + @"'
                     GROUP BY vi.nimportadorvenda,  vm.idvenda , vm.nSituacao
 
                 ";
@@ -1678,6 +1685,7 @@ i.idMoeda,
 
         public List<Dictionary<string, object>> BuscaFornecedorPorLoc(string localizador, bool fechaconexao = true)
         {
+            localizador = EscapaSql(localizador);
             var sql = @"
                 SELECT	TOP(1) COUNT(vi.DSLOCALIZADORHOTEL) quantidade, 
                         vi.IDFORNECEDOR fornecedor
@@ -1702,6 +1710,7 @@ i.idMoeda,
 
         public Dictionary<string, object> BuscarFornecedorHotelPorLoc(string localizador, bool fechaconexao = true)
         {
+            localizador = EscapaSql(localizador);
             var sql = @"
                 SELECT	TOP(1) COUNT(vi.DSLOCALIZADORHOTEL) Quantidade, 
                         vi.IDFORNECEDOR Id
@@ -1715,11 +1724,11 @@ i.idMoeda,
             {
                 sql = @"
                     SELECT  0 Quantidade, 
-                            idpessoa Fornecedor
+                            idpessoa Id
                     FROM    pessoas
                     WHERE   codigoOmnibees = '"+ localizador + @"'
                 ";
-                this.executaQuerySqlListDynamic(sql, fechaconexao, false);
+                dt = this.executaQuerySqlListDynamic(sql, fechaconexao, false);
             }
            
             Dictionary<string, object> objFornecedor = new Dictionary<string, object>();
@@ -1800,7 +1809,7 @@ VI.NCOMISSAOOVERCOB, VI.NCOMISSAONORMALCOB, VI.NTAXACCCFCOB, VI.NTOTALNETCOB, vi
                 FROM	vendaitens vi
 				        JOIN	VendaMes vm ON	vm.idVenda	=	vi.idvenda
                 WHERE	vm.nSituacao		!= 3		AND	
-				        vi.nimportadorvenda = 'WB-" + localizador + @"' 
+				        vi.nimportadorvenda = 'WB-" + EscapaSql(localizador) + @"' 
             ";
             var lista = this.executaQuerySqlList(sql);
 
