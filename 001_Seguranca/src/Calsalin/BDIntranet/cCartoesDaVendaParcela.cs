@@ -81,7 +81,7 @@ ORDER BY dVencimento";
             cCartoesDaVendaParcela parcela = new cCartoesDaVendaParcela(sqlTransaction);
 
             //  remove as parcelas
-            removerParcelas(IdLancamento);
+            parcela.removerParcelas(IdLancamento);
 
             for (int i = 1; i <= numParcelas; i++)
             {
@@ -101,7 +101,7 @@ ORDER BY dVencimento";
 
                 if (nDiaVencimento > 0)
                 {
-                    data2 = data.AddDays(-data.Day + nDiaVencimento).AddMonths(i);
+                    data2 = data.AddDays(1 - data.Day).AddMonths(i).AddDays(Math.Min(nDiaVencimento, DateTime.DaysInMonth(data.AddMonths(i).Year, data.AddMonths(i).Month)) - 1);
                     if (isBoleto)
                     {
                         nDiaVencimento = data.Day;
