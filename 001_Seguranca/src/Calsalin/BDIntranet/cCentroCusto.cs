@@ -63,8 +63,8 @@ namespace Seguranca
                 for (int l = 0; l < dtCentroCusto.Rows.Count; l++)
                 {
                     optionsCentroCusto.Append(string.Format("<option value='{0}'>{1}</option>",
-                          dtCentroCusto.Rows[l]["idcentrocusto"],
-                          dtCentroCusto.Rows[l]["dsnome"]));
+                          HttpUtility.HtmlEncode(Convert.ToString(dtCentroCusto.Rows[l]["idcentrocusto"])),
+                          HttpUtility.HtmlEncode(Convert.ToString(dtCentroCusto.Rows[l]["dsnome"]))));
                 }
 
                 return optionsCentroCusto;
