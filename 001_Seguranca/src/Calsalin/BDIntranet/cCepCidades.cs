@@ -84,9 +84,9 @@ namespace Seguranca
             var query = @"SELECT    dscidade   as label, 
 									idcepcidade as id
 						  FROM      cepcidades
-						  WHERE     dscidade like '%" + (dscidade ?? "").Replace("'", "''") + "%' ";
+						  WHERE     dscidade like '%{0}%' ";
 
-            query = string.Format(query, dscidade);
+            query = string.Format(query, (dscidade ?? "").Replace("'", "''"));
 
             return executaQuerySql(query, true);
         }
