@@ -36,11 +36,14 @@ namespace Seguranca
 
 
             //1) Atualizando o status do usuario, transformando todas sessões deste id de usuário em Old(antigo).
+            lock (SessoesAtivas)
+            {
             SessoesAtivas.Where(u => u.IdUsuario == idUsuario).ToList().ForEach(u => u.UltimoAcesso = false);
 
             //2) Logando o usuario, adicionando na lista de sessoes ativas.
             User user = new User { IdUsuario = idUsuario, SessionID = HttpContext.Current.Session.SessionID, UltimoAcesso = true };
             SessoesAtivas.Add(user);
+            }
 
             //3) Gravando o Log do login do usuário no banco utilizando o parametro.
             if (context != null)
