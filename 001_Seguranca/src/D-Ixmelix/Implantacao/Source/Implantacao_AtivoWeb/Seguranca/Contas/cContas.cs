@@ -600,6 +600,7 @@ WHERE        (idvenda = {0}) AND nrfatura is null AND (idCartoesDaVenda = {1}) A
                 objContas.addWhere("idseqitens", idSeqItens);
                 objContas.addWhere("dsoperacao", "FATPAGARITEM");
                 DataTable dt = objContas.getTodosRegistros(false);
+                objContas.WhereClean();
                 int idconta = 0;
                 if (dt.Rows.Count > 0)
                 {
