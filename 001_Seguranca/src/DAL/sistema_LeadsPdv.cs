@@ -41,7 +41,7 @@ namespace Seguranca
 
                 for (int i = 0; i < rsClasses.Rows.Count; i++)
                 {
-                    optionbox.Append(String.Format("<option flvendido='{0}' value='{1}'>{2}</option>", rsClasses.Rows[i]["flVendido"], rsClasses.Rows[i]["idLeadsPdv"], rsClasses.Rows[i]["dsDescricao"]));
+                    optionbox.Append(String.Format("<option flvendido='{0}' value='{1}'>{2}</option>", rsClasses.Rows[i]["flVendido"], rsClasses.Rows[i]["idLeadsPdv"], System.Net.WebUtility.HtmlEncode(Convert.ToString(rsClasses.Rows[i]["dsDescricao"]))));
                 }
 
                 return optionbox;
