@@ -32,7 +32,7 @@ namespace Seguranca
 
             string query = $@"
   select (select top(1) idtipotitulo from TipoTituloServico where TipoTituloServico.dsCateg = s.dsCateg) as idTipoTitulo  from servicos s
-        where s.idservico  = " + idServico + " ";
+        where s.idservico  = " + long.Parse(idServico) + " ";
             #endregion
 
             return Convert.ToInt32(executaEscalar(query, false));
