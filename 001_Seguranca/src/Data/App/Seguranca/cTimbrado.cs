@@ -182,13 +182,14 @@ namespace Seguranca
 						        ELSE numeroAtual + 1
 					    END numeroFatura
                 FROM    timbrado
-                WHERE   timbrado         = {timbrado}        AND
-                        estabelecimento = {estabelecimento} AND
-                        pontoDeVenda    = {pontoDeVenda}    AND
+                WHERE   timbrado         = '{timbrado?.Replace("'", "''")}'        AND
+                        estabelecimento = '{estabelecimento?.Replace("'", "''")}' AND
+                        pontoDeVenda    = '{pontoDeVenda?.Replace("'", "''")}'    AND
                         tipoDocumento   = '{tipoDocumento?.Replace("'", "''")}'
                         ";
 
-            return Convert.ToInt32(executaQuerySqlList(query, false)[0]["numeroFatura"]) == numeroFatura;
+            var resultado = executaQuerySqlList(query, false);
+            return resultado.Count > 0 && Convert.ToInt32(resultado[0]["numeroFatura"]) == numeroFatura;
         }
 
     } 
