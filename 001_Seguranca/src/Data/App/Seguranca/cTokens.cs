@@ -60,7 +60,7 @@ namespace Seguranca
 
                     tokens.integrador = integrador;
                     tokens.criado = DateTime.Now;
-                    tokens.validade = DateTime.Now.AddMilliseconds(tokens.expira_em);
+                    tokens.validade = DateTime.Now.AddSeconds(tokens.expira_em);
 
                     if (tokens.temregistro)
                         tokens.UpdateObj(1, true);
@@ -92,7 +92,7 @@ namespace Seguranca
         public static void NovoToken(ref cTokens tokens, cWS ws, string integrador)
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
 
             var newToken = new NewToken();
