@@ -251,7 +251,7 @@ where    m.idvenda = {1} ",
             string sql = @"SELECT fo.dsrazao as dsRazaoFornecedor, r.idreembolso, r.idvenda, r.idvendapax , r.datapagamento,  
 r.valorrecebido, r.valorrecebidomo, mo.dssigla as moeda, r.observacao, r.considerafatura, r.nfatura, cast((nPagoDireto/nquantidade) as numeric(18,2)) as nPagoDireto,
                                   r.valormulta, cast((nPagoOutros/nquantidade) as numeric(18,2)) as nPagoOutros,
-								  incluirfatcliente, valorcliente, vencimentocliente,idfatcliente,r.idfatagrupada, r.contarecebimento, ct.nmcontacontabil as nomecontarecebimento,ct.dscodcontabil dscodcontabilrecebimento,FP.dsdescricao as fpgto,(select Top 1 datapagamento from reembolsos_pagos pag where  pag.idreembolsorec = r.idreembolso order by r.datapagamento desc) as DataPagto,
+								  incluirfatcliente, valorcliente, vencimentocliente,idfatcliente,r.idfatagrupada, r.contarecebimento, ct.nmcontacontabil as nomecontarecebimento,ct.dscodcontabil dscodcontabilrecebimento,FP.dsdescricao as fpgto,(select Top 1 datapagamento from reembolsos_pagos pag where  pag.idreembolsorec = r.idreembolso order by pag.datapagamento desc) as DataPagto,
 isnull((select sum(coalesce(valor,0)) from reembolsos_pagos pag where  pag.idreembolsorec = r.idreembolso),0)
 as ValorPago
                            FROM reembolsos_recebidos r
@@ -334,7 +334,7 @@ left outer join pessoas fo on fo.idpessoa = i.IDFORNECEDOR
         {
             string sql = string.Format(@"SELECT  dtmovimento
                             FROM    lancamentos l
-                                    JOIN reembolsos_recebidos r ON r.idreembolso = l.idreembolsopago
+                                    JOIN reembolsos_recebidos r ON r.idreembolso = l.idreembolsorecebido
                             WHERE   l.idlancamento = (SELECT max(idlancamento)
                                                        FROM lancamentos l
                                                             JOIN reembolsos_recebidos r ON r.idreembolso = l.idreembolsorecebido
@@ -628,6 +628,7 @@ left outer join pessoas fo on fo.idpessoa = i.IDFORNECEDOR
 
                         lancamento.addCampo("dscomplemento", complemento, true);
 
+                        diferencacambio = Math.Round(vlvalorpagamento - vlvalor, 2);
                         dsoperacao = "";
                         if (Convert.ToDecimal(dadosfornecedor.Rows[ilinhas]["npagooutros"]) == 0)
                         {
