@@ -77,6 +77,7 @@ namespace Seguranca {
 				}
 				ds.ReadXml(new StringReader(sb.ToString()), XmlReadMode.Auto);
 			} finally {
+				if (srResponse != null) srResponse.Close();
 				cred.Dispose();
 				cred = null;
 			}
@@ -99,6 +100,7 @@ namespace Seguranca {
 			wrGETURL.Headers.Add("SOAPAction", "http://www.amadeus.com/PnrRetrieve");
 
 			cCredenciaisATAC cred = new cCredenciaisATAC();
+			try {
 			cred.addWhere("code", dscodeprovedor);
 			var dt = cred.getTodosRegistros(true);
 
@@ -159,6 +161,10 @@ namespace Seguranca {
 			dds = dds.ToString().Replace("</Ticketing>\r\n                        </MCWS_Extensions>", "</TicketingNum>\r\n                        </MCWS_Extensions>");
 			ds.ReadXml(new StringReader(dds.Replace("</AddressLine>\r\n                  <AddressLine>","")), XmlReadMode.Auto);
 			return ds;
+			} finally {
+				if (srResponse != null) srResponse.Close();
+				cred.Dispose();
+			}
 		}
 
 		public DataSet PrincingAir(string nrlocalizadorintegrador, string TransactionIdentifier, string dscodeprovedor) {
@@ -233,6 +239,9 @@ namespace Seguranca {
 				ds.ReadXml(new StringReader(retorno), XmlReadMode.Auto);
 			} catch {
 				ds = null;
+			} finally {
+				if (srResponse != null) srResponse.Close();
+				cred.Dispose();
 			}
 			return ds;
 		}
