@@ -266,13 +266,15 @@ WHERE
         internal void gerarParcelasCartao_remover(int idLancamento, int idUsuarioSession)
         {
             cCartoesDaVenda ocartoesVenda = new cCartoesDaVenda(trasacao);
+            ocartoesVenda.addWhere("IdLancamento", idLancamento);
+            ocartoesVenda.Carregar();
             decimal nValorCartao = ocartoesVenda.getValorAsDecimal("nValorCartao", 0);
             DateTime dPrimeiroVcto = ocartoesVenda.getValorAsDateTime("dPrimeiroVcto", DateTime.Today);
             int nNumParcelas = ocartoesVenda.getValorAsInt("nNumParcelas", 1);
             decimal nValorParcela = Math.Round(nValorCartao / nNumParcelas, 2);
 
             cCartoesDaVendaParcela oparcelasCartao = new cCartoesDaVendaParcela(trasacao);
-            oparcelasCartao.removerParcelas(IdLancamento);
+            oparcelasCartao.removerParcelas(idLancamento);
             for (int i = 1; i <= nNumParcelas; i++)
             {
                 oparcelasCartao = new cCartoesDaVendaParcela(trasacao);
