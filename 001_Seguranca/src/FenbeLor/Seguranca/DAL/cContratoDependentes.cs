@@ -9,6 +9,11 @@ namespace Seguranca
     public class cContratoDependentes : cGeradorSql
     {
         public cContratoDependentes() : base("contratodependentes", null, "") { }
+
+        private static string escapaSql(object valor)
+        {
+            return System.Convert.ToString(valor).Replace("'", "''");
+        }
         public cContratoDependentes(System.Data.SqlClient.SqlTransaction ttransacao) : base("contratodependentes")
         {
             if (ttransacao != null)
@@ -45,7 +50,7 @@ namespace Seguranca
 						  WHERE     c.idcontrato = '{0}' AND CD.flinativo = 'N'
 						";
 
-            sql = string.Format(sql, idcontrato);
+            sql = string.Format(sql, escapaSql(idcontrato));
             return executaQuerySql(sql, true);
         }
 
@@ -70,7 +75,7 @@ namespace Seguranca
 						 WHERE   P.idpessoatitular = '{0}' AND CD.flinativo = 'N' AND CD.flcarteirinha = 'S'
 						 ";
 
-            sql = string.Format(sql, idpessoa);
+            sql = string.Format(sql, escapaSql(idpessoa));
             return executaQuerySql(sql, true);
         }
 
@@ -83,7 +88,7 @@ namespace Seguranca
 						 WHERE  iddependente = '{0}'
 						 ";
 
-            sql = string.Format(sql, iddependente);
+            sql = string.Format(sql, escapaSql(iddependente));
             return executaQuerySql(sql, fechaConcexao);
         }
 
@@ -119,7 +124,7 @@ namespace Seguranca
             string sql = @"
 							SELECT count(flcarteirinha) AS flcarteirinha
 							FROM   contratodependentes AS CD                                 
-							WHERE  CD.idcontrato  = (SELECT C.idcontrato from contratos AS C WHERE C.idpessoa = '{0}') and flcarteirinha = 'S'
+							WHERE  CD.idcontrato  IN (SELECT C.idcontrato from contratos AS C WHERE C.idpessoa = '{0}') and flcarteirinha = 'S'
 						 ";
             sql = string.Format(sql, idcontrato);
             return executaQuerySql(sql, true);
@@ -128,7 +133,7 @@ namespace Seguranca
         public DataTable cosultaClientesPorContrato(object nrcontrato, object idunidade)
         {
             string sql = @" SELECT p.dsRazao, 'TITULAR' AS titular,
-												 CASE WHEN c.dsstatus != 'ATIVO' OR c.dsstatus != 'CANCELADO'
+												 CASE WHEN c.dsstatus != 'ATIVO' AND c.dsstatus != 'CANCELADO'
 												 THEN 'NÃO AUTORIZADO'
 												 ELSE c.dsstatus
 												 END as dsstatus
@@ -139,7 +144,7 @@ namespace Seguranca
 							UNION
 
 							SELECT pp.dsRazao, 'DEPENDENTE' AS titular,
-												 CASE WHEN c.dsstatus != 'ATIVO' OR c.dsstatus != 'CANCELADO'
+												 CASE WHEN c.dsstatus != 'ATIVO' AND c.dsstatus != 'CANCELADO'
 												 THEN 'NÃO AUTORIZADO'
 												 ELSE c.dsstatus
 												 END as dsstatus
@@ -149,7 +154,7 @@ namespace Seguranca
 							WHERE c.nrcontrato = {0} AND c.idunidade = {1}
 							ORDER BY titular DESC, dsRazao ASC";
 
-            sql = string.Format(sql, nrcontrato, idunidade);
+            sql = string.Format(sql, "'" + escapaSql(nrcontrato) + "'", idunidade);
             return executaQuerySql(sql, true);
         }
 
@@ -176,14 +181,14 @@ namespace Seguranca
 							WHERE cp.nrcarteirinha = {0} AND c.idunidade = {1}
 							ORDER BY p.dsRazao ASC  ";
 
-            sql = string.Format(sql, nrcarteirinha, idunidade);
+            sql = string.Format(sql, "'" + escapaSql(nrcarteirinha) + "'", idunidade);
             return executaQuerySql(sql, true);
         }
 
         public DataTable listaDependentes(object nrcontrato, object idunidade)
         {
             string sql = @"SELECT c.idcontrato, p.idpessoa, p.dsRazao, 'TITULAR' AS titular,
-												 CASE WHEN c.dsstatus != 'ATIVO' OR c.dsstatus != 'CANCELADO'
+												 CASE WHEN c.dsstatus != 'ATIVO' AND c.dsstatus != 'CANCELADO'
 												 THEN 'NÃO AUTORIZADO'
 												 ELSE c.dsstatus
 												 END as dsstatus
@@ -194,7 +199,7 @@ namespace Seguranca
 							UNION
 
 							SELECT c.idcontrato, pp.idpessoa, pp.dsRazao, 'DEPENDENTE' AS titular,
-												 CASE WHEN c.dsstatus != 'ATIVO' OR c.dsstatus != 'CANCELADO'
+												 CASE WHEN c.dsstatus != 'ATIVO' AND c.dsstatus != 'CANCELADO'
 												 THEN 'NÃO AUTORIZADO'
 												 ELSE c.dsstatus
 												 END as dsstatus
@@ -204,7 +209,7 @@ namespace Seguranca
 							WHERE c.nrcontrato = {0} AND c.idunidade = {1} AND cp.flinativo = 'N'
 							ORDER BY titular DESC, dsRazao ASC";
 
-            sql = string.Format(sql, nrcontrato, idunidade);
+            sql = string.Format(sql, "'" + escapaSql(nrcontrato) + "'", idunidade);
             return executaQuerySql(sql, true);
         }
 
