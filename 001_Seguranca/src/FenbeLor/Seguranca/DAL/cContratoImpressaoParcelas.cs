@@ -31,6 +31,11 @@ namespace Seguranca
             }
         }
 
+        private static string Esc(string valor)
+        {
+            return valor == null ? null : valor.Replace("'", "''");
+        }
+
         public string ListaDataInclusao(int idunidade, int idbanco, string tipo, string status, string dtIncial, string dtFinal)
         {
  
@@ -41,7 +46,7 @@ namespace Seguranca
 					WHERE	idunidade = {0} AND idbanco = {1} AND tprequisicao = '{2}' AND dsstatus = '{3}' and
 							dtinclusao BETWEEN '{4}' AND '{5}'
 					order by dtinclusao desc"
-                 , idunidade, idbanco, tipo, status, dtIncial, dtFinal);
+                 , idunidade, idbanco, Esc(tipo), Esc(status), Esc(dtIncial), Esc(dtFinal));
 
             DataTable dados = executaQuerySql(sql, true);
             string ok = (dados.Rows.Count > 0) ? "<option value=''>Selecione</option>" : "";
@@ -58,7 +63,7 @@ namespace Seguranca
 					FROM	contratoimpressaoparcelas				
 					WHERE	idunidade = {0} AND idbanco = {1} AND tprequisicao = '{2}' AND dsstatus = '{3}'
 					order by anos desc"
-                 , idunidade, idbanco, tipo, status);
+                 , idunidade, idbanco, Esc(tipo), Esc(status));
 
             DataTable dados = executaQuerySql(sql, true);
             string ok = (dados.Rows.Count > 0) ? "<option value=''>Selecione</option>" : "";
@@ -75,7 +80,7 @@ namespace Seguranca
 					WHERE	idunidade = {0} AND idbanco = {1} AND tprequisicao = '{2}' AND dsstatus = '{3}'
 							AND dtinclusao BETWEEN '{4}-01-01' AND '{5}-12-31'
 					order by meses asc"
-                 , idunidade, idbanco, tipo, status, ano, ano);
+                 , idunidade, idbanco, Esc(tipo), Esc(status), Esc(ano), Esc(ano));
 
             DataTable dados = executaQuerySql(sql, true);
             string ok = (dados.Rows.Count > 0) ? "<option value=''>Selecione</option>" : "";
@@ -100,7 +105,7 @@ namespace Seguranca
 						                    LEFT JOIN contratoparcelas cp on cp.idparcela = ip.idparcela and c.idcontrato = ip.idcontrato
 							WHERE	ip.idunidade = {0} AND ip.idbanco = {1} AND tprequisicao = '{2}' AND ip.dsstatus = '{3}' and 
 										dtinclusao = '{4}' {5}  {6} "
-             , idundiade, idbanco, tprequisicao, dsstatus, dtinclusao, remessa, retorno);
+             , idundiade, idbanco, Esc(tprequisicao), Esc(dsstatus), Esc(dtinclusao), remessa, retorno);
             if (sSearch != "")
             {
                 // verificando se o texto é uma data; se for converte de dd-MM-yyyy; para yyyy-MM-dd
@@ -135,7 +140,7 @@ namespace Seguranca
 		                            LEFT JOIN contratoparcelas cp on cp.idparcela = ip.idparcela and c.idcontrato = ip.idcontrato                 
 						     WHERE	ip.idunidade = {0} AND ip.idbanco = {1} AND tprequisicao = '{2}' AND ip.dsstatus = '{3}' and 
 										dtinclusao = '{4}' {5}  {6} "
-             , idundiade, idbanco, tprequisicao, dsstatus, dtinclusao, remessa, retorno);
+             , idundiade, idbanco, Esc(tprequisicao), Esc(dsstatus), Esc(dtinclusao), remessa, retorno);
 
             if (sSearch != "")
             {
