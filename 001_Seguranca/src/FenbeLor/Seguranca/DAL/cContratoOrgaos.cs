@@ -27,7 +27,7 @@ namespace Seguranca
 									LEFT JOIN contratoparcelas AS CP ON CP.idparcela = co.idparcela
 						  WHERE     co.idcontrato = '{0}'
 						";
-			sql = string.Format(sql, idcontrato);
+			sql = string.Format(sql, (idcontrato ?? string.Empty).Replace("'", "''"));
 			return executaQuerySql(sql, true);
 		}
 
@@ -61,6 +61,7 @@ namespace Seguranca
 				        JOIN orgaos o ON o.idorgao = co.idorgao
                 WHERE	idcontrato = {0}  and flativo = 'S'
                 GROUP BY o.dsorgao
+                ORDER BY max(dtinclusao) DESC
                 ", idcontrato);
 
             return executaQuerySql(sql, fechaConexao);
