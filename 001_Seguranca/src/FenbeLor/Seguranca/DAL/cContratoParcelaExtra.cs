@@ -20,7 +20,7 @@ namespace Seguranca
 
         public DataTable getUltimaParcela(string iddependente, string idcontrato)
         {
-            string sql = "select top 1 * from contratoparcelaextra where idcontrato =" + idcontrato + " and iddependente = " + iddependente + " order by idparcela desc";
+            string sql = "select top 1 * from contratoparcelaextra where idcontrato = '" + idcontrato.Replace("'", "''") + "' and iddependente = '" + iddependente.Replace("'", "''") + "' order by idparcela desc";
 
             DataTable dados = new DataTable();
             dados = executaQuerySql(sql, false);
