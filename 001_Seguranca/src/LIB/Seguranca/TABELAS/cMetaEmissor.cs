@@ -215,7 +215,7 @@ namespace Seguranca
                 }
                 else
                 {
-                    query += "AND (MONTH(j.ddatareserva) = '" + mes + "' AND YEAR(j.ddatareserva) = '" + ano + "')), 0) AS totalgeral ";
+                    query += "AND (j.ddatareserva >= '" + dsPeriodoInicial + "' AND j.ddatareserva <= '" + dsPeriodoFinal + "')), 0) AS totalgeral ";
 
                 }
             }
