@@ -342,8 +342,8 @@ namespace Seguranca
                     SELECT  tf.idtarifaservicos
                     FROM	tarifaservicos tf
                     WHERE	tf.idservico				= {idservico}	            AND
-                            tf.idmoeda					= {idmoeda}                 AND
-                            tf.idMoedaVendaPrivativo    = {idMoedaVendaPrivativo}   AND
+                            tf.idmoeda					= '{idmoeda?.Replace("'", "''")}'                 AND
+                            tf.idMoedaVendaPrivativo    = '{idMoedaVendaPrivativo?.Replace("'", "''")}'   AND
                             ( '{dtinicio?.Replace("'", "''")}'		BETWEEN tf.dtinicial and tf.dtfinal OR 
                               '{dtfim?.Replace("'", "''")}' 		BETWEEN tf.dtinicial and tf.dtfinal
                             )
