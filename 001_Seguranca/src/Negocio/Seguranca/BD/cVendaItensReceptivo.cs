@@ -586,7 +586,7 @@ ORDER BY IDVENDA DESC, IDSEQITENS ";
                         vendaItem.addCampo("NTARIFANETCHDMO", valorSubtrair, true);
                         vendaItem.addCampo("NTARIFANETCOLOMO", valorSubtrair, true);
                         vendaItem.addCampo("NTARIFANETMIDADEMO", valorSubtrair, true);
-                        vendaItem.addCampo("NTARIFANETREDMO", valorPorPax, true);
+                        vendaItem.addCampo("NTARIFANETREDMO", valorSubtrair, true);
                         vendaItem.addCampo("NTARIFANETFREEMO", valorSubtrair, true);
                         // --- Atualizando valor de VALOR
                         update = true;
