@@ -169,7 +169,7 @@ namespace Seguranca
                 {
                     table =  per.getPerRepassePessoa(idCliente);
 
-                    if (Convert.ToDecimal(table.Rows[0]["PerRepasse"]) == 0)
+                    if (table.Rows.Count == 0 || Convert.ToDecimal(table.Rows[0]["PerRepasse"]) == 0)
                         table = per.getPerRepasseParametroGeral();
                 }
 
@@ -179,6 +179,7 @@ namespace Seguranca
             catch (Exception err)
             {
                 per.cancelaTransacao();
+                throw;
             }
             return table;
         }
