@@ -390,7 +390,9 @@ namespace Seguranca
             {
                 if (datainicial != "")
                 {
-                    sql = sql + " AND (case when vi.DATAAPRESENTACAO is null THEN vi.ddatain ELSE vi.DATAAPRESENTACAO  END) = '" + datainicial + "' ";
+                    sql = sql + (gruposDeGrupoServico == 1
+                        ? " AND (case when vi.DATAAPRESENTACAO is null THEN vi.ddatain ELSE vi.DATAAPRESENTACAO  END) = '" + datainicial + "' "
+                        : " AND (case when vi.DATAAPRESENTACAO is null THEN vi.ddataout ELSE vi.DATAAPRESENTACAO  END) = '" + datainicial + "' ");
                     sql = sql + String.Format(" and (vi.IDGUIA = {0} or vi.idMotorista = {1}) ", idGuiaOuMotorista, idGuiaOuMotorista);
                 }
             }
