@@ -60,7 +60,7 @@ namespace Seguranca
 
                 for (int i = 0; i < l_dt_Aux.Rows.Count; i++)
                 {
-                    l_sb_Option.Append(string.Format("<option value='{0}'>{1}</option>", l_dt_Aux.Rows[i]["idbasetarifaria"], l_dt_Aux.Rows[i]["dsnome"]));
+                    l_sb_Option.Append(string.Format("<option value='{0}'>{1}</option>", l_dt_Aux.Rows[i]["idbasetarifaria"], HttpUtility.HtmlEncode(Convert.ToString(l_dt_Aux.Rows[i]["dsnome"]))));
                 }
                 return l_sb_Option;
             }
@@ -74,7 +74,7 @@ namespace Seguranca
         /// <summary>
         /// Pesquisar as bases tarifarias
         /// </summary>
-        public async void GetOptionBaseTarifaria(StringBuilder options)
+        public void GetOptionBaseTarifaria(StringBuilder options)
         {
             DataTable l_dt_Aux = new DataTable();
 
@@ -87,7 +87,7 @@ namespace Seguranca
 
                 for (int i = 0; i < l_dt_Aux.Rows.Count; i++)
                 {
-                    options.Append(string.Format("<option value='{0}'>{1}</option>", l_dt_Aux.Rows[i]["idbasetarifaria"], l_dt_Aux.Rows[i]["dsnome"]));
+                    options.Append(string.Format("<option value='{0}'>{1}</option>", l_dt_Aux.Rows[i]["idbasetarifaria"], HttpUtility.HtmlEncode(Convert.ToString(l_dt_Aux.Rows[i]["dsnome"]))));
                 }
 
             }
@@ -96,7 +96,7 @@ namespace Seguranca
                 l_dt_Aux.Dispose();
                 l_dt_Aux = null;
             }
-            await Task.Delay(100);
+            Task.Delay(100).Wait();
         }
         #endregion
 
