@@ -30,10 +30,10 @@ namespace Seguranca
         {
             DataTable dt = new DataTable();
             string sql = @"SELECT pais.idpais, pais.dspais, continente.idcontinente
-						FROM paises 
+						FROM paises AS pais
 						INNER JOIN estados ON pais.idpais = estados.idpais 
-						INNER JOIN cidades ON estados.idestados = cidades.idestado
-						INNER JOIN paises ON paises.idcontinente = continente.idcontinente
+						INNER JOIN cidades ON estados.idestado = cidades.idestado
+						INNER JOIN continente ON pais.idcontinente = continente.idcontinente
 						" +
                         "";
 
