@@ -176,7 +176,7 @@ WHERE VendaMes.nSistema = 0 and ";
                 query += " vi.dslocalizadorhotel = '{1}' ";
             }
             
-            query = String.Format(query, idvenda, Localizador);
+            query = String.Format(query, idvenda, EscaparSql(Localizador));
 
             return executaQuerySql(query, true);
         }
@@ -191,27 +191,27 @@ WHERE VendaMes.nSistema = 0 and ";
 		
 		public DataTable graficoVendasRentabilidade(string ano, string codigo, string idempresa = "0")
 		{
-			string query = @"exec SP_VendasRentabilidade '{0}-01-01', '{0}-12-31',{2},0,0,0,0,0,'',0,0,0,0,'',{1},0,0,'5','6','2'";
+			string query = @"exec SP_VendasRentabilidade '{0}-01-01', '{0}-12-31','{2}',0,0,0,0,0,'',0,0,0,0,'','{1}',0,0,'5','6','2'";
 
-			query = String.Format(query, ano, codigo, idempresa);
+			query = String.Format(query, EscaparSql(ano), EscaparSql(codigo), EscaparSql(idempresa));
 
 			return executaQuerySql(query, false);
 		}
 		
 		public DataTable graficoRentabilidadeLiquida(string ano, string idempresa = "0")
 		{
-			string query = @"exec dbo.SP_RENTABILIDADELIQUIDA '{0}-01-01','{0}-12-31',{1}";
+			string query = @"exec dbo.SP_RENTABILIDADELIQUIDA '{0}-01-01','{0}-12-31','{1}'";
 
-			query = String.Format(query, ano, idempresa);
+			query = String.Format(query, EscaparSql(ano), EscaparSql(idempresa));
 
 			return executaQuerySql(query, false);
 		}
 		
 		public DataTable graficoFluxoSemana(string dataini, string datafim, string idempresa = "0")
 		{
-			string query = @"EXEC SP_FLUXOSEMANA '{0}','{1}',{2}";
+			string query = @"EXEC SP_FLUXOSEMANA '{0}','{1}','{2}'";
 
-			query = String.Format(query, dataini, datafim, idempresa);
+			query = String.Format(query, EscaparSql(dataini), EscaparSql(datafim), EscaparSql(idempresa));
 
 			return executaQuerySql(query, false);
 		}
@@ -238,7 +238,7 @@ WHERE VendaMes.nSistema = 0 and ";
 			{
 				FiltrosVendas(idEmissor, idEmpresa, pacote, out emissor, out empresa, out pacote1);
 
-				filtro = " WHERE   vm.dDataEmissao BETWEEN '" + dataInicial + "' AND '" + dataFinal + "'  " + 
+				filtro = " WHERE 0=0 " + (situacao == "0" ? " and vm.dDataEmissao BETWEEN '" + EscaparSql(dataInicial) + "' AND '" + EscaparSql(dataFinal) + "' " : "") + 
                 "                  " + emissor + 
 				" "+ empresa +
 				" "+ pacote1 +
@@ -253,13 +253,13 @@ WHERE VendaMes.nSistema = 0 and ";
                                 VendaMes    vm 
                                 LEFT OUTER JOIN   usuarios    usu     ON usu.idPessoa     = vm.idEmissor
                                 LEFT OUTER JOIN   VendaItens  vi      ON vm.idVenda       = vi.IDVENDA
-                                LEFT OUTER JOIN   VendaPax    vp      ON vi.IDVENDA       = vp.idVenda        AND vp.idSeqItens   = vi.IDSEQITENS 
+                                LEFT OUTER JOIN   VendaPax    vp      ON vp.IDITEM        = vi.iditem
                                 LEFT OUTER JOIN   pessoas     clien   ON vm.idCliente     = clien.idPessoa 
                                 LEFT OUTER JOIN   unidades    uni     ON vm.idEmpresa     = uni.idunidade  
                                 LEFT OUTER JOIN   pessoas     forne   ON vi.IDFORNECEDOR  = forne.idPessoa
                                 LEFT OUTER JOIN   Servicos    serv    ON vi.IDSERVICO     = serv.IdServico 
                                 LEFT OUTER JOIN   pacotes     pac     ON pac.idpacote     = vm.idpacote 
-                        " + filtro + @"
+                        " + filtro + @" AND vm.nsistema = 0
             ";
 
 			return (int)executaEscalar(query, true);
@@ -289,7 +289,7 @@ WHERE VendaMes.nSistema = 0 and ";
 				filtro = " WHERE 0=0 ";
 				if (situacao == "0")
 				{
-					filtro += " and vm.dDataEmissao BETWEEN '" + dataInicial + "' AND '" + dataFinal + "' ";
+					filtro += " and vm.dDataEmissao BETWEEN '" + EscaparSql(dataInicial) + "' AND '" + EscaparSql(dataFinal) + "' ";
 				}
 
 				filtro +=  " " + emissor +
@@ -350,6 +350,11 @@ WHERE VendaMes.nSistema = 0 and ";
 			return _tipoVenda;
 		}
 
+		private static string EscaparSql(string valor)
+		{
+			return (valor ?? "").Replace("'", "''");
+		}
+
 		private string SituacaoVenda(string situacao)
 		{
 			string filtro;
@@ -366,7 +371,7 @@ WHERE VendaMes.nSistema = 0 and ";
 					filtro = " AND (vm.nsituacao = 1 or vm.nsituacao = 2) ";
 					break;
 				default:
-					filtro = " AND vm.nSituacao = " + situacao + " ";
+					filtro = " AND vm.nSituacao = '" + EscaparSql(situacao) + "' ";
 					break;
 			}
 
@@ -387,7 +392,7 @@ WHERE VendaMes.nSistema = 0 and ";
 			}
 			if (pacote != "")
 			{
-				pacote1 = " AND vm.idpacote = "+pacote+" ";
+				pacote1 = " AND vm.idpacote = '" + EscaparSql(pacote) + "' ";
 			}
 
 		}
@@ -460,6 +465,8 @@ WHERE VendaMes.nSistema = 0 and ";
 			    ref queryCliente, ref queryBilhete, ref filtro, tipoFiltro, textoPesquisa, localizadorPortais);
 
 		    FiltrosVendas(idEmissor, idEmpresa, pacote, out emissor, out empresa, out pacote1);
+			dataInicial = EscaparSql(dataInicial);
+			dataFinal = EscaparSql(dataFinal);
 
 			//Documental
 			if (queryPax != "" || queryRecibo != "" || queryNotaFiscal != "")
