@@ -437,7 +437,7 @@ namespace Seguranca
 
             if (dados.Rows.Count == 0)
             {
-                sqlOriginal = origem == "LEADS" ? sql : sql.Replace("VendaItens", "VendaItensLeads");                
+                sqlOriginal = origem != "ITENS" ? sql : sql.Replace("VendaItens", "VendaItensLeads");                
                 dados = executaQuerySql(sqlOriginal, false);
             }
 
