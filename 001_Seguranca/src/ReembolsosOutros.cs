@@ -65,6 +65,9 @@ namespace Seguranca
                 "   LEFT OUTER JOIN moedas mo on mo.idmoeda = r.idmoedacob " +
                 "WHERE (1 = 1) ";
 
+            if (idUnidade != 0)
+                strsql += " AND (r.idempresa = " + idUnidade.ToString() + ")";
+
             if (idFornecedor != 0)
                 strsql += " AND (p.idPessoa = " + idFornecedor.ToString() + ")";
 
