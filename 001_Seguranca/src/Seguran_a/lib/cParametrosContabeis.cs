@@ -228,8 +228,9 @@ namespace Seguranca
                     SELECT  ISNULL(nAgruparPrestador, 0) nAgruparPrestador
                     FROM    parametroscontabeis
                     WHERE   idunidade = {0}
-                ", unidade);
-            return (Int32)(executaEscalar(sql, false));
+                ", unidade?.ToString() ?? "NULL");
+            var result = executaEscalar(sql, false);
+            return (result == null || result == DBNull.Value) ? 0 : Convert.ToInt32(result);
         }
 
         public Dictionary<string, string> CarregarParametrosUnidade(object unidade,bool fechaConexao = true)
@@ -267,7 +268,7 @@ namespace Seguranca
                     WHERE   idunidade = " + idUnidade + @"
                 ";
             var result = executaEscalar(sql, false);
-            if (string.IsNullOrEmpty(result.ToString()))
+            if (result == null || string.IsNullOrEmpty(result.ToString()))
             {
                 return 0;
             }
