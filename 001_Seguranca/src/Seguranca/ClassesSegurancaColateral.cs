@@ -35,10 +35,10 @@ namespace Seguranca
             string cmdW = @"
                          SELECT     idinteresse, dsinteresse
                          FROM       crm_interesse
-                         WHERE      idinteresse = {0}
+                         WHERE      idinteresse = '{0}'
                          ";
 
-            cmdW = string.Format(cmdW, idinteresse);
+            cmdW = string.Format(cmdW, (idinteresse ?? "").Replace("'", "''"));
 
             return executaQuerySql(cmdW);
         }
@@ -523,7 +523,7 @@ WHERE        (idpessoa = {0})";
 
             if (dsfiltro != "")
             {
-                cmdW += " AND dslocal = " + dsfiltro;
+                cmdW += " AND dslocal = '" + dsfiltro.Replace("'", "''").Replace("{", "{{").Replace("}", "}}") + "'";
             }
             cmdW += ") Derived where RowNumber between {0} and {1}";
             cmdW = string.Format(cmdW, iDisplayStart, iDisplayLength);
@@ -539,7 +539,7 @@ WHERE        (idpessoa = {0})";
                             WHERE idhotel = " + idhotel.ToString();
             if (dsfiltro != "")
             {
-                cmdW += " AND dslocal = " + dsfiltro;
+                cmdW += " AND dslocal = '" + dsfiltro.Replace("'", "''") + "'";
             }
             return executaQuerySql(cmdW).Rows.Count;
         }
