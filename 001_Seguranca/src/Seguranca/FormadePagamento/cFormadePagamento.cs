@@ -74,7 +74,7 @@ namespace Seguranca
             }
         }
 
-        public async void SelectFormaPagamento(StringBuilder options)
+        public void SelectFormaPagamento(StringBuilder options)
         {
             DataTable dt = new DataTable();
 
@@ -98,7 +98,7 @@ namespace Seguranca
                 dt = null;
             }
 
-            await Task.Delay(100);
+            Task.Delay(100).Wait();
         }
 
         public List<Dictionary<string, string>> GetTarifario()
