@@ -83,9 +83,9 @@ namespace Seguranca
             if (agrupar == "1")
             {
 
-                sqlMesAnoSelect += "  Cast(cep.dsestado as varchar(80)) as Campo3, \r\n                cast(re.dsNome as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + "  ";
-                sqlMesAnoGroup += " cep.dsEstado, re.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
-                sqlMesAnoOrder += " cep.dsEstado, re.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesAnoSelect += "  Cast(cid.dsestado as varchar(80)) as Campo3, \r\n                cast(reg.dsNome as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + "  ";
+                sqlMesAnoGroup += " cid.dsEstado, reg.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesAnoOrder += " cid.dsEstado, reg.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
 
             }
 
@@ -105,9 +105,9 @@ namespace Seguranca
             // Cliente na filtro de serviço/mes/Ano/Empresa
             if (agrupar == "9")
             {
-                sqlMesAnoSelect += "    \r\n                Cast(m.idCliente as varchar(80)) as Campo3, cast(c.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int ) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + "  ";
-                sqlMesAnoGroup += " m.IdCliente, c.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
-                sqlMesAnoOrder += "  c.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesAnoSelect += "    \r\n                Cast(m.idCliente as varchar(80)) as Campo3, cast(cli.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int ) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + "  ";
+                sqlMesAnoGroup += " m.IdCliente, cli.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesAnoOrder += "  cli.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
 
                 sqlServicosTop = "select top(" + graficoTopN + ") m.idcliente ids, " + sqlCalculo + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + SqlComplementar + " group by m.idcliente order by 2 desc ";
 
@@ -119,7 +119,7 @@ namespace Seguranca
             if (agrupar == "10")
             {
                 sqlMesAnoSelect += "  \r\n                cast(0 as varchar(80)) as Campo3, Cast(i.dsnomeprestador as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + "  ";
-                sqlMesAnoGroup += " i.dsnomeprestador year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesAnoGroup += " i.dsnomeprestador, year(m.ddataEmissao),month(m.ddataemissao) ";
                 sqlMesAnoOrder += " i.dsnomeprestador, year(m.ddataEmissao),month(m.ddataemissao) ";
 
                 sqlServicosTop = "select top(" + graficoTopN + ") i.dsnomeprestador ids, " + sqlCalculo + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + SqlComplementar + " group by i.dsnomeprestador order by 2 desc ";
@@ -132,10 +132,10 @@ namespace Seguranca
             if (agrupar == "11")
             {
                 sqlMesAnoSelect += "  \r\n                cast(red.idpessoa as varchar(80)) as Campo3,  Cast(red.dsrazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + "  ";
-                sqlMesAnoGroup += " agr.dsRazao,agr.idpessoa, year(m.ddataEmissao),month(m.ddataemissao) ";
-                sqlMesAnoOrder += " agr.dsRazao,agr.idpessoa ,year(m.ddataEmissao),month(m.ddataemissao)  ";
+                sqlMesAnoGroup += " red.dsRazao,red.idpessoa, year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesAnoOrder += " red.dsRazao,red.idpessoa ,year(m.ddataEmissao),month(m.ddataemissao)  ";
 
-                sqlServicosTop = "select top(" + graficoTopN + ") red.idpessoa ids, " + sqlCalculo + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + SqlComplementar + " group by red.idpessoa order by 2 desc ";
+                sqlServicosTop = "select top(" + graficoTopN + ") red.idpessoa ids, " + sqlCalculo + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    join pessoas f on f.idpessoa = i.idfornecedor\r\n                    join pessoas red on red.idpessoa = f.idagrupador\r\n                    where " + SqlComplementar + " group by red.idpessoa order by 2 desc ";
 
                 sqlCondicaoIn = " and red.idpessoa in ";
             }
@@ -143,9 +143,9 @@ namespace Seguranca
             // Emissor na filtro de serviço/mes/Ano/Empresa
             if (agrupar == "12")
             {
-                sqlMesAnoSelect += "  \r\n                Cast(m.idEmissor as varchar(80)) as Campo3, Cast(e.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + " ";
-                sqlMesAnoGroup += " m.idemissor, e.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
-                sqlMesAnoOrder += "  e.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
+                sqlMesAnoSelect += "  \r\n                Cast(m.idEmissor as varchar(80)) as Campo3, Cast(emi.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + " ";
+                sqlMesAnoGroup += " m.idemissor, emi.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
+                sqlMesAnoOrder += "  emi.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
 
                 sqlServicosTop = "select top(" + graficoTopN + ") m.idemissor ids, " + sqlCalculo + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + SqlComplementar + " group by m.idemissor order by 2 desc ";
 
@@ -156,7 +156,7 @@ namespace Seguranca
             // Agência na filtro de serviço/mes/Ano/Empresa
             if (agrupar ==  "13")
             {
-                sqlMesAnoSelect += "  \r\n                Cast('''' as varchar(80)) as Campo3,  cast(m.dsSolicitante as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano ";
+                sqlMesAnoSelect += "  \r\n                Cast('''' as varchar(80)) as Campo3,  cast(m.dsSolicitante as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano, " + sqlCalculo + " ";
                 sqlMesAnoGroup += " m.dsSolicitante,  year(m.ddataEmissao),month(m.ddataemissao) ";
                 sqlMesAnoOrder += " m.dsSolicitante,   year(m.ddataEmissao),month(m.ddataemissao) ";
 
@@ -196,13 +196,13 @@ namespace Seguranca
             // Se tiver o Parametro da Empresa.
             if (idempresa != "" && idempresa != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + "  AND M.IDEMPRESA = " + idempresa + " ";
+                sqlMesAnoSelect = sqlMesAnoSelect + "  AND M.IDEMPRESA = '" + escaparAspas(idempresa) + "' ";
             }
 
             // Se tiver o Parametro do Cliente.
             if (idCliente != "" && idCliente != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " AND  M.IDCLIENTE = " + idCliente;
+                sqlMesAnoSelect = sqlMesAnoSelect + " AND  M.IDCLIENTE = '" + escaparAspas(idCliente) + "'";
             }
 
             // Se tiver o Parametro do Pacote.
@@ -214,38 +214,38 @@ namespace Seguranca
             // Se tiver o Parametro do Emissor.
             if (idEmissor != "" && idEmissor != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " AND M.IDEMISSOR = " + idEmissor;
+                sqlMesAnoSelect = sqlMesAnoSelect + " AND M.IDEMISSOR = '" + escaparAspas(idEmissor) + "'";
             }
 
             // Se tiver o Parametro do Fornecedor.
             if (idFornecedor != "" && idFornecedor != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " AND i.idfornecedor = " + idFornecedor;
+                sqlMesAnoSelect = sqlMesAnoSelect + " AND i.idfornecedor = '" + escaparAspas(idFornecedor) + "'";
             }
 
             // Se tiver o Parametro do Agrupador.
             if (Agrupador != "" && Agrupador != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " AND f.idAgrupador = " + Agrupador;
+                sqlMesAnoSelect = sqlMesAnoSelect + " AND f.idAgrupador = '" + escaparAspas(Agrupador) + "'";
             }
 
             // Se tiver o Parametro do Idserviço
             if (idServico != "" && idServico != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " AND i.idservico = " + idServico;
+                sqlMesAnoSelect = sqlMesAnoSelect + " AND i.idservico = '" + escaparAspas(idServico) + "'";
             }
 
 
             // Se tiver o Parametro do Naccional/internacional
             if (idnacint != "2")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " and s.nNacInt = " + idnacint + " ";
+                sqlMesAnoSelect = sqlMesAnoSelect + " and s.nNacInt = '" + escaparAspas(idnacint) + "' ";
             }
 
             // Se tiver o Parametro do idCidade
             if (idCidade != "" && idCidade != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " and c.IdCidade = " + idCidade + " ";
+                sqlMesAnoSelect = sqlMesAnoSelect + " and cli.IdCidade = '" + escaparAspas(idCidade) + "' ";
             }
 
             // Se tiver o Parametro do cidadesDestinos
@@ -263,7 +263,7 @@ namespace Seguranca
             // Se tiver o Parametro do regiaoBrasil
             if (regiaoBrasil != "" && regiaoBrasil != "0")
             {
-                sqlMesAnoSelect = sqlMesAnoSelect + " and uf.IdRegiaoBrasil = " + regiaoBrasil + " ";
+                sqlMesAnoSelect = sqlMesAnoSelect + " and uf.IdRegiaoBrasil = '" + escaparAspas(regiaoBrasil) + "' ";
             }
 
             // Se tiver o Parametro do QualServico
@@ -311,18 +311,18 @@ namespace Seguranca
 
             // Monta o Sql do gráfico TOP X Baseado no retorno
             cVendaItensReceptivo venda = new cVendaItensReceptivo();
-            var oDt = venda.executaQuerySqlList(sqlServicosTop, false);
+            var oDt = sqlServicosTop == "" ? new List<Dictionary<string, string>>() : venda.executaQuerySqlList(sqlServicosTop, false);
             string idsn = "";
             for (int n = 0; n < oDt.Count; n++)
             {
-                idsn += oDt[n]["ids"];
+                idsn += "'" + escaparAspas(oDt[n]["ids"]) + "'";
                 if (n < oDt.Count - 1)
                 {
                     idsn += ",";
                 }
             }
 
-            sqlCondicaoIn = sqlCondicaoIn + "(" + idsn + ")";
+            sqlCondicaoIn = idsn == "" ? "" : sqlCondicaoIn + "(" + idsn + ")";
 
             // Montar a sqlMesAnoFinal
             string sqlMesAnoFinal = sqlMesAnoSelect + sqlCondicaoIn + sqlMesAnoGroup + sqlMesAnoOrder;
@@ -479,6 +479,7 @@ namespace Seguranca
                         left JOIN   pessoas moto					ON moto.idPessoa 		= vi.idMotorista
                         LEFT JOIN   statusservicos sta				ON sta.idstatusservico  = vi.IDSTATUSSERVICO
                         LEFT JOIN   TipoTransfer tt					ON tt.idTipoTransfer		= vi.idTipoTransfer
+                        " + join + @"
                 where	vm.nsistema 		= 1 
                         and vm.nsituacao    < 3
                         and ser.dsCateg 	= 'TO'					
