@@ -54,7 +54,7 @@ namespace Seguranca
                             FROM    contratos
                             WHERE   nrpedido = {0}
                         ";
-            f = string.Format(f, nrpedido);
+            f = string.Format(f, Convert.ToInt64(nrpedido));
             return Convert.ToInt32(this.executaEscalar(f));
         }
 
