@@ -40,7 +40,7 @@ namespace Seguranca
             FROM aeroportos 
             INNER JOIN cidades ON aeroportos.idcidade = cidades.idcidade 
             INNER JOIN estados ON cidades.idestado = estados.idestado
-            where dsaeroporto like '%{0}%' or dsiata LIKE '%{0}%' or estados.dsestado LIKE '%{0}%' or CASE estados.dsestado WHEN 'Todos' THEN '' ELSE estados.dsestado+',' END +aeroportos.dsaeroporto + ',' + aeroportos.dsiata LIKE '%{0}%'";
+            where (dsaeroporto like '%{0}%' or dsiata LIKE '%{0}%' or estados.dsestado LIKE '%{0}%' or CASE estados.dsestado WHEN 'Todos' THEN '' ELSE estados.dsestado+',' END +aeroportos.dsaeroporto + ',' + aeroportos.dsiata LIKE '%{0}%')";
             if (dstipo != "")
             {
                 sql += " AND dstipo = '" + EscaparAspas(dstipo) + "'";
@@ -63,7 +63,7 @@ namespace Seguranca
             FROM aeroportos 
             INNER JOIN cidades ON aeroportos.idcidade = cidades.idcidade 
             INNER JOIN estados ON cidades.idestado = estados.idestado
-            where dsaeroporto COLLATE Latin1_General_CI_AI like '%{0}%' or dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%' or estados.dsestado COLLATE Latin1_General_CI_AI LIKE '%{0}%' or CASE estados.dsestado WHEN 'Todos' THEN '' ELSE estados.dsestado+',' END +aeroportos.dsaeroporto + ',' + aeroportos.dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%'";
+            where (dsaeroporto COLLATE Latin1_General_CI_AI like '%{0}%' or dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%' or estados.dsestado COLLATE Latin1_General_CI_AI LIKE '%{0}%' or CASE estados.dsestado WHEN 'Todos' THEN '' ELSE estados.dsestado+',' END +aeroportos.dsaeroporto + ',' + aeroportos.dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%')";
                 if (dstipo != "")
                 {
                     sql += " AND dstipo = '" + EscaparAspas(dstipo) + "'";
@@ -89,7 +89,7 @@ namespace Seguranca
             FROM aeroportos 
             INNER JOIN cidades ON aeroportos.idcidade = cidades.idcidade 
             INNER JOIN estados ON cidades.idestado = estados.idestado
-            where dsaeroporto COLLATE Latin1_General_CI_AI like '%{0}%' or dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%' or estados.dsestado COLLATE Latin1_General_CI_AI LIKE '%{0}%' or CASE estados.dsestado WHEN 'Todos' THEN '' ELSE estados.dsestado+',' END +aeroportos.dsaeroporto + ',' + aeroportos.dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%'";
+            where (dsaeroporto COLLATE Latin1_General_CI_AI like '%{0}%' or dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%' or estados.dsestado COLLATE Latin1_General_CI_AI LIKE '%{0}%' or CASE estados.dsestado WHEN 'Todos' THEN '' ELSE estados.dsestado+',' END +aeroportos.dsaeroporto + ',' + aeroportos.dsiata COLLATE Latin1_General_CI_AI LIKE '%{0}%')";
                 if (dstipo != "")
                 {
                     sql += " AND dstipo = '" + EscaparAspas(dstipo) + "'";
