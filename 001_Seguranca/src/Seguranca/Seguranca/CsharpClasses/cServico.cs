@@ -100,10 +100,10 @@ namespace Seguranca
                                 JOIN servicotipo AS stp ON s.idtiposervico = stp.idtiposervico
                                 JOIN pessoas AS P ON P.idPessoa = c.idpessoa
                                 LEFT JOIN contratodependentes AS d ON d.iddependente = s.idcliente
-                        WHERE   s.idservico = {0}
+                        WHERE   s.idservico = '{0}'
                       ";
 
-            sSql = string.Format(sSql, idservico);
+            sSql = string.Format(sSql, (idservico ?? "").Replace("'", "''"));
             return executaQuerySql(sSql);
 
         }
@@ -154,10 +154,10 @@ namespace Seguranca
             string sSql = @"
                             SELECT  idservico, nrservicoparcela, vlservicoparcela
                             FROM	servico
-                            WHERE	idcontrato = {0}  AND  nrservicoparcela IS NOT NULL  AND  nrservicoparcela > 0;
+                            WHERE	idcontrato = '{0}'  AND  nrservicoparcela IS NOT NULL  AND  nrservicoparcela > 0;
                          ";
 
-            sSql = string.Format(sSql, idcontrato);
+            sSql = string.Format(sSql, (idcontrato ?? "").Replace("'", "''"));
             return executaQuerySql(sSql, false);
 
         }
