@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 
@@ -118,7 +119,7 @@ namespace Seguranca
 
             if (!string.IsNullOrEmpty(nSistema))
             {
-                sSql = sSql + "  and " + nSistema + " in	(select item from dbo.fnsplit(" + nSistema + ", ',')) ";
+                sSql = sSql + "  and '" + nSistema.Replace("'", "''") + "' in	(select item from dbo.fnsplit(nSistema, ',')) ";
             }
             if (flSemhoteis == "1")
             {
@@ -215,11 +216,11 @@ namespace Seguranca
             {
                 options.Append(string.Format("<option value='{0}' nNacInt='{1}' ", row["IdServico"], row["nNacInt"]));
                 options.Append(string.Format("dsSolNoite ='{0}' vladultovenda='{1}' vlinfvenda='{2}' ", row["dsSolNoite"], row["vladultovenda"], row["vlinfvenda"]));
-                options.Append(string.Format("vlchdvenda ='{0}' vlseniorvenda='{1}' idfornecedor='{2}' dsrazao='{3}' ", row["vlchdvenda"], row["vlseniorvenda"], row["idfornecedor"], row["dsrazao"]));
+                options.Append(string.Format("vlchdvenda ='{0}' vlseniorvenda='{1}' idfornecedor='{2}' dsrazao='{3}' ", row["vlchdvenda"], row["vlseniorvenda"], row["idfornecedor"], WebUtility.HtmlEncode(Convert.ToString(row["dsrazao"]))));
                 options.Append(string.Format("vladultonet ='{0}' vlchdnet='{1}' vlinfnet='{2}' vlseniornet='{3}' ", row["vladultonet"], row["vlchdnet"], row["vlinfnet"], row["vlseniornet"]));
                 options.Append(string.Format("idMoedaItem='{0}' ", row["idmoeda"]) +
                                 (row["padrao"].Equals(0) ? string.Empty : "'selected'") +
-                                string.Format(">{0}</option>", row["dsNome"]));
+                                string.Format(">{0}</option>", WebUtility.HtmlEncode(Convert.ToString(row["dsNome"]))));
             }
 
             return options;
@@ -269,7 +270,7 @@ ORDER BY dsNome";
                 htmlOptions.AppendFormat(
                     strTemplateOption,
                     row["IdServico"],        // {0}
-                    row["dsNome"],           // {1}
+                    WebUtility.HtmlEncode(Convert.ToString(row["dsNome"])),           // {1}
                     row["nNacInt"],          // {2}
                     row["dsCateg"],          // {3}
                     row["dsVcccf"],          // {4}
@@ -336,7 +337,7 @@ ORDER BY dsNomeAtendimento";
             string sSql = @"   select  IdServico, 
                                     dsNome
                             from    servicos
-                            where   dscateg  IN (" + categoria + @")
+                            where   dscateg  IN (" + string.Join(",", (categoria ?? "").Split(',').Select(c => "'" + c.Trim().Trim('\'').Replace("'", "''") + "'")) + @")
                             order by dsNome asc";
 
             var ss = executaQuerySqlList(sSql);
@@ -345,7 +346,7 @@ ORDER BY dsNomeAtendimento";
 
             foreach (var _servicos in ss)
             {
-                servicos += "<option value='" + _servicos["IdServico"] + "'>" + _servicos["dsNome"] + "</option>";
+                servicos += "<option value='" + _servicos["IdServico"] + "'>" + WebUtility.HtmlEncode(_servicos["dsNome"]) + "</option>";
             }
 
             return servicos;
