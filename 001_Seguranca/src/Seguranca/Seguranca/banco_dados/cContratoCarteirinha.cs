@@ -1,5 +1,6 @@
 namespace Seguranca
 {
+    using System;
     using System.Data;
     using System.Data.SqlClient;
 
@@ -89,7 +90,7 @@ namespace Seguranca
 				order by 5, 6 asc 
 				";
 
-            cSql = string.Format(cSql, idlote);
+            cSql = string.Format(cSql, cQuote(idlote));
 
             return executaQuerySql(cSql, fechaconexao);
         }
@@ -110,7 +111,7 @@ namespace Seguranca
 				WHERE	CC.idcarteirinha in  ({0})
 				";
 
-            cSql = string.Format(cSql, idcarteirinha, idlote);
+            cSql = string.Format(cSql, cQuoteLista(idcarteirinha), cQuote(idlote));
 
             return executaQuerySql(cSql);
         }
@@ -181,7 +182,7 @@ namespace Seguranca
 								JOIN pessoas AS PES ON C.idpessoa = PES.idPessoa                    
 						WHERE   C.nrcarteirinha = {0} AND C.idcontrato = {1}
 					  ";
-            cSql = string.Format(cSql, nrcarteirinha, idcontrato);
+            cSql = string.Format(cSql, cQuote(nrcarteirinha), cQuote(idcontrato));
 
             return executaQuerySql(cSql);
         }
@@ -214,9 +215,21 @@ namespace Seguranca
 										JOIN pessoas AS PE ON CD.idpessoa = PE.idPessoa
 							WHERE   CD.nrcarteirinha = {0} AND CD.idcontrato = {1} 
 					  ";
-            cSql = string.Format(cSql, nrcarteirinha, idcontrato);
+            cSql = string.Format(cSql, cQuote(nrcarteirinha), cQuote(idcontrato));
 
             return executaQuerySql(cSql);
+        }
+
+        private static string cQuote(string valor)
+        {
+            return valor == null ? "NULL" : "'" + valor.Replace("'", "''") + "'";
+        }
+
+        private static string cQuoteLista(string valores)
+        {
+            if (valores == null)
+                return "NULL";
+            return string.Join(",", Array.ConvertAll(valores.Split(','), v => cQuote(v.Trim())));
         }
     }
 }
