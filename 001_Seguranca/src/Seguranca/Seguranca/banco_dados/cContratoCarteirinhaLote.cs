@@ -84,7 +84,7 @@ namespace Seguranca
 				FROM contratodependentes AS CD
 				JOIN contratos AS C ON CD.idcontrato = C.idcontrato
 				JOIN pessoas AS P ON CD.idpessoa = P.idPessoa
-				WHERE CD.idcontrato = {0} AND CD.flinativo = 'N'
+				WHERE CD.idcontrato = '{0}' AND CD.flinativo = 'N'
 		
 				UNION 
 
@@ -92,9 +92,9 @@ namespace Seguranca
 				   'Titular' AS dsparentesco, C.nrsolicitacao AS nrsolicitacao
 				FROM contratos AS C
 				JOIN pessoas AS P ON C.idpessoa = P.idPessoa
-				WHERE C.idcontrato = {0}
+				WHERE C.idcontrato = '{0}'
 				";
-			cSql = string.Format(cSql, idcontrato);
+			cSql = string.Format(cSql, idcontrato?.Replace("'", "''"));
 
 			return executaQuerySql(cSql);
 		}
