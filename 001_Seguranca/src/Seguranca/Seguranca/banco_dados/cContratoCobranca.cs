@@ -77,7 +77,7 @@ namespace Seguranca
 					contratoCobranca.addCampo("dtentradacobranca", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), true);
 					contratoCobranca.addCampo("flativo", 1, true);
 					contratoCobranca.addCampo("idcobrador", parcelasVencidas_o.Rows[contCobrador]["idpessoa"], true);
-                    contratoCobranca.addCampo("dsobservacoes", "Telefones: "+ contrato_o.getValor("dsTelefones")?.ToString() +" " + contrato_o.getValor("dsTelefones")?.ToString(), true);
+                    contratoCobranca.addCampo("dsobservacoes", "Telefones: "+ pessoa.getValor("dsTelefones")?.ToString() +" " + pessoa.getValor("dsCelular")?.ToString(), true);
 
 					if (contCobrador == (indexCont - 1))
 					{
@@ -94,7 +94,8 @@ namespace Seguranca
 			}
 			catch
 			{
-				pessoa.cancelaTransacao();
+				contratoCobranca.cancelaTransacao();
+				throw;
 			}
 			return null;
 		}
