@@ -71,9 +71,9 @@ namespace Seguranca
 
         public DataTable marcar(object DataInicial, object DataFinal, int Fornecedor)
         {
-            var query = "FECHAMENTOFORNECEDOR '{0}' '{1}' '{2}', 0, 0, 0, 1, 3, 2, T, 0, 2, 0, 10, 0, 1, 0";
+            var query = "FECHAMENTOFORNECEDOR '{0}', '{1}', '{2}', 0, 0, 0, 1, 3, 2, T, 0, 2, 0, 10, 0, 1, 0";
             var util = string.Format(query, DataInicial, DataFinal, Fornecedor);
-            return executaQuerySql(query);
+            return executaQuerySql(util);
         }
 
         public DataTable getReembolsoSolicita1(string idVendaPax1)
@@ -137,11 +137,11 @@ namespace Seguranca
                         LEFT OUTER JOIN VendaItens AS item ON pax.IDITEM = item.IDITEM
                         LEFT JOIN VendaPax vpOriginal on vpOriginal.idVendaPax = pax.idVendaPaxOriginal
                         WHERE
-                            pax.idVenda = {2} ";
+                            pax.idVenda = '{2}' ";
                  
             if (idseqitens != "")
             {
-                query += "AND pax.idseqitens = {3}";
+                query += "AND pax.idseqitens = '{3}'";
             }
 
             if (dsfiltro != "")
@@ -161,7 +161,7 @@ namespace Seguranca
 
             query += ") Derived where RowNumber between {0} and {1}";
 
-            query =  string.Format(query,new object[] { iDisplayStart, iDisplayLength, idvenda, idseqitens });
+            query =  string.Format(query,new object[] { iDisplayStart, iDisplayLength, EscapaSql(idvenda), EscapaSql(idseqitens) });
             return executaQuerySql(query);
 
         }
@@ -174,11 +174,11 @@ namespace Seguranca
                                     dsBilheteLocInicial, ddatain, ddataout, dsDocumento, idVendaPaxOriginal,
                                     ROW_NUMBER() OVER (order by  idvenda, idseqitens) as RowNumber
                             FROM    VendaPax
-                            WHERE   1=1 AND  idvenda =  {0}
+                            WHERE   1=1 AND  idvenda =  '{0}'
                         ";
             if (idseqitens != "")
             {
-                query += "AND idseqitens = {1}";
+                query += "AND idseqitens = '{1}'";
             }
 
 
@@ -197,7 +197,7 @@ namespace Seguranca
                 query += " OR dsDocumento LIKE '%" + dsfiltro + "%')";
             }
 
-            query = string.Format(query, idvenda, idseqitens);
+            query = string.Format(query, EscapaSql(idvenda), EscapaSql(idseqitens));
             return executaQuerySql(query).Rows.Count;
 
         }
@@ -211,10 +211,10 @@ namespace Seguranca
                             LEFT JOIN servicos AS S ON S.idservico = VI.idservico 
                             LEFT JOIN pessoas as P ON P.idpessoa = VI.idfornecedor    
                             LEFT JOIN pessoas as P2 ON P2.idpessoa = VI.idprestador  
-                            WHERE   VP.idvenda = {0} and VP.idseqitens = {1} and VP.idseqpax = {2};
+                            WHERE   VP.idvenda = '{0}' and VP.idseqitens = '{1}' and VP.idseqpax = '{2}';
                         ";
 
-            query = string.Format(query, idvenda, idseqitens, idseqpax);
+            query = string.Format(query, EscapaSql(idvenda), EscapaSql(idseqitens), EscapaSql(idseqpax));
             return executaQuerySql(query);
 
         }
@@ -273,7 +273,7 @@ WHERE
             
             if (idvenda != "0")
             {
-                query += " and VENDA.idVenda <> " + idvenda + " ";
+                query += " and VENDA.idVenda <> '" + EscapaSql(idvenda) + "' ";
             }
 
             if (!String.IsNullOrEmpty(dsNomePax))
@@ -502,27 +502,27 @@ i.idseqitens, m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.nimport
                 }
                 if (idcidade != "")
                 {
-                    condicao = condicao + "AND (i.IDCIDADE= Cast(" + idcidade + " as varchar(10))) ";
+                    condicao = condicao + "AND (i.IDCIDADE= Cast('" + EscapaSql(idcidade) + "' as varchar(10))) ";
                 }
                 if (idpac_eve != "")
                 {
-                    condicao = condicao + "and (m.idPacote = Cast(" + idpac_eve + " as varchar(10))) ";
+                    condicao = condicao + "and (m.idPacote = Cast('" + EscapaSql(idpac_eve) + "' as varchar(10))) ";
                 }
                 if (idfornecedor != "")
                 {
-                    condicao = condicao + "and (I.idFornecedor = Cast(" + idfornecedor + " as varchar(10))) ";
+                    condicao = condicao + "and (I.idFornecedor = Cast('" + EscapaSql(idfornecedor) + "' as varchar(10))) ";
                 }
                 if (idempresa != "0")
                 {
-                    condicao = condicao + "and (m.idempresa = Cast(" + idempresa + " as varchar(10))) ";
+                    condicao = condicao + "and (m.idempresa = Cast('" + EscapaSql(idempresa) + "' as varchar(10))) ";
                 }
                 if (idemissor != "")
                 {
-                    condicao = condicao + "and (m.idEmissor = Cast(" + idemissor + " as varchar(10))) ";
+                    condicao = condicao + "and (m.idEmissor = Cast('" + EscapaSql(idemissor) + "' as varchar(10))) ";
                 }
                 if (idcliente != "")
                 {
-                    condicao = condicao + "and (m.idcliente = Cast(" + idcliente + " as varchar(10))) ";
+                    condicao = condicao + "and (m.idcliente = Cast('" + EscapaSql(idcliente) + "' as varchar(10))) ";
                 }
                 if (categoriaServico == "1") { condicao += "and (s.dsCateg = 'H') "; }
                 if (categoriaServico == "2") { condicao += "and (s.dsCateg = 'A') "; }
@@ -605,23 +605,23 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
 
                 if (idempresa != "0")
                 {
-                    condicao = condicao + "and (i.idunidade = Cast(" + idempresa + " as varchar(10))) ";
+                    condicao = condicao + "and (i.idunidade = Cast('" + EscapaSql(idempresa) + "' as varchar(10))) ";
                 }
                 if (idcliente != "")
                 {
-                    condicao = condicao + "and (m.idcliente = Cast(" + idcliente + " as varchar(10))) ";
+                    condicao = condicao + "and (m.idcliente = Cast('" + EscapaSql(idcliente) + "' as varchar(10))) ";
                 }
                 if (idpac_eve != "")
                 {
-                    condicao = condicao + "and (m.idPacote = Cast(" + idpac_eve + " as varchar(10))) ";
+                    condicao = condicao + "and (m.idPacote = Cast('" + EscapaSql(idpac_eve) + "' as varchar(10))) ";
                 }
                 if (idfornecedor != "")
                 {
-                    condicao = condicao + "and (I.idFornecedor = Cast(" + idfornecedor + " as varchar(10))) ";
+                    condicao = condicao + "and (I.idFornecedor = Cast('" + EscapaSql(idfornecedor) + "' as varchar(10))) ";
                 }
                 if (idemissor != "")
                 {
-                    condicao = condicao + "and (i.idEmissoritem = Cast(" + idemissor + " as varchar(10))) ";
+                    condicao = condicao + "and (i.idEmissoritem = Cast('" + EscapaSql(idemissor) + "' as varchar(10))) ";
                 }
                 if (categoriaServico == "1") { condicao += "and (s.dsCateg = 'H') "; }
                 if (categoriaServico == "2") { condicao += "and (s.dsCateg = 'A') "; }
@@ -745,7 +745,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
         public void MarcarRegistrosComoConferidos(string[] idVendaPax, string[] faturaConferidas, string dsFaturaConferencia, DateTime dtConferencia, DateTime dtvencimento, string dsFaturaFornecedor, Int32 nFormaRecComissao, int idContaFatura, int idContaComissao, int idusuarioSession)
         {
             var condcontacomissao = idContaComissao > 0 ? string.Format("idContaFaturaComissao = {0}", idContaComissao) : string.Format("idContaFaturaComissao = {0}", idContaFatura);
-            var vtIdVendaPax = string.Join(",", idVendaPax);
+            var vtIdVendaPax = string.Join(",", idVendaPax.Select(s => "'" + EscapaSql(s) + "'"));
             var sql = string.Format(@"
                 UPDATE  vendapax 
                 SET     nStatusFornecedor           = 2,
@@ -841,7 +841,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
                                          idusuarioSession,
                                          idContaFatura,
                                          idContaFatura,
-                                         DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff"),
+                                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fffff"),
                                          EscapaSql(f["idseqpax"]),
                                          EscapaSql(f["idseqitens"]),
                                          EscapaSql(f["idvenda"]),
@@ -889,7 +889,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
                                          idusuarioSession,
                                          idContaFatura,
                                          idContaFatura,
-                                         DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff"),
+                                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fffff"),
                                          EscapaSql(f["idseqpax"]),
                                          EscapaSql(f["idseqitens"]),
                                          EscapaSql(f["idvenda"]),
@@ -915,7 +915,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
             var pimp = new cImportacaoBilhete(transacao);
             var pconta = new cContas(transacao);
 
-            var selected = string.Join(",", registrosSelecionados);
+            var selected = string.Join(",", registrosSelecionados.Select(s => "'" + EscapaSql(s) + "'"));
             var sql = string.Format(@"
                 UPDATE  vendapax 
                 SET     nStatusFornecedor           = 0,
@@ -1090,7 +1090,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
                                                                                                                     pp.idseqitens	= i.Idseqitens  AND	pp.idseqpax is null),0)) ,0) / npax) -
                                                             (isnull((SELECT SUM(nvalor) 
                                                                      FROM	PagamentosPax pp 
-                                                                     WHERE  pp.idseqitens   = i.Idseqitens	AND
+                                                                     WHERE  pp.idvenda		= i.idvenda 	AND pp.idseqitens   = i.Idseqitens	AND
                                                                             pp.idseqpax 	= p.idseqpax),0)) 
                                                     ELSE	((isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT sum(nvalorMO) 
                                                                                                              FROM	PagamentosPax pp 
@@ -1186,7 +1186,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
                                                                     LEFT JOIN Moedas 			Mo on Mo.idmoeda   = i.idmoeda
                                                                     LEFT JOIN Moedas	 	 	Mc on Mc.idmoeda 	= i.idmoedaCob
                                                     WHERE	0=0 				            
-                                  AND (m.nSituacao<>3)  AND i.ddataemissaoitem  >= '0001-01-01' AND i.ddataemissaoitem  <= '2020-12-16' AND i.idFornecedor= 22213 
+                                  AND (m.nSituacao<>3) 
                                                                         -- --AND p.dsTipoPassagem     = 'T'
                             " + sSearch + @"								
 --
@@ -1218,7 +1218,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
                                                                     LEFT JOIN Moedas	 	 	Mc on Mc.idmoeda 	= i.idmoedaCob
                                                     WHERE	0=0 				            
                                 " + sSearch + @"
-                                  AND (m.nSituacao<>3)  AND i.ddataemissaoitem  >= '0001-01-01' AND i.ddataemissaoitem  <= '2020-12-16' AND i.idFornecedor= 22213 
+                                  AND (m.nSituacao<>3) 
                                 
             ";
 
