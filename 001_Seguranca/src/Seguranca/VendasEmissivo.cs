@@ -28,7 +28,7 @@ namespace Seguranca
 
                 usr.addWhere("idusuario", idUsuarioLogado);
                 usr.Carregar();
-                dsVenda = dsVenda + " " + usr.getValor("mnusuario").ToString();
+                dsVenda = dsVenda + " " + usr.getValor("nmusuario").ToString();
 
                 System.Text.StringBuilder sql = new System.Text.StringBuilder();
                 //COPIA DA VENDA PRINCIPAL
