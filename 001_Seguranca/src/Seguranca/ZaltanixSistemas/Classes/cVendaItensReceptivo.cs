@@ -138,7 +138,7 @@ LEFT OUTER JOIN PESSOAS hot on hot.idPessoa = vi.IDHOTELITEM
 				                
 					        UNION
 				                
-					        SELECT	TOP(1)
+					        SELECT * FROM (SELECT	TOP(1)
                                     0 TotalNet,
                                     0 TotalNetBase,
                                     '{listaItens}' TransporteItens,
@@ -156,7 +156,7 @@ LEFT OUTER JOIN PESSOAS hot on hot.idPessoa = vi.IDHOTELITEM
 							        JOIN    TarifarioGuia   tg ON tg.ididioma = vm.ididioma
 					        WHERE   vi.iditem in ({listaItens}) AND
                                     vi.IDGUIA IS NOT NULL
-                            ORDER BY tg.valor desc 
+                            ORDER BY tg.valor desc ) guia
 				        ) total
                 GROUP BY TransporteItens, GuiaItens
 
