@@ -284,7 +284,7 @@ namespace Seguranca
                 condicaoLeadsPdv = " AND (vm.idLeadsPdvGeral is null or vm.idLeadsPdvGeral = 0)";
             }
 
-            else if (idLeadsPdv.Contains("0,"))
+            else if (idLeadsPdv.Split(',').Any(s => s.Trim() == "0"))
             {
                 condicaoLeadsPdv = " AND ((vm.idLeadsPdvGeral is null or vm.idLeadsPdvGeral = 0) or  (vm.idLeadsPdvGeral IN(" + filtrarListaIds(idLeadsPdv) + "))) ";
             }
