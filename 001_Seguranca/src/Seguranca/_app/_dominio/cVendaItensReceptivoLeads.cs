@@ -441,8 +441,8 @@ namespace Seguranca {
                 + (item.VLMIDESCONTO * item.QTDMIDESCONTO);
 
 
-            item.NVALORDESCONTOMO = item.NTOTALDESCONTOMO / item.NQUANTIDADE;
-            item.NVALORDESCONTO = item.NTOTALDESCONTO / item.NQUANTIDADE;
+            item.NVALORDESCONTOMO = item.NQUANTIDADE > 0 ? item.NTOTALDESCONTOMO / item.NQUANTIDADE : 0;
+            item.NVALORDESCONTO = item.NQUANTIDADE > 0 ? item.NTOTALDESCONTO / item.NQUANTIDADE : 0;
 
             decimal _calc_vlxtotaldesconto = (item.VLNETADTDESCONTOMO * item.QTDADTDESCONTO)
                                     + (item.VLNETCHDDESCONTOMO * item.QTDCHDDESCONTO)
