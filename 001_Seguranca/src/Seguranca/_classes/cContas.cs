@@ -29,6 +29,17 @@ namespace Seguranca
             return valor == null ? null : valor.Replace("'", "''");
         }
 
+        private static string listaSegura(string valor)
+        {
+            if (valor == null) return null;
+            return string.Join(",", valor.Split(',').Select(item =>
+            {
+                string v = item.Trim();
+                long n;
+                return long.TryParse(v, out n) ? n.ToString(System.Globalization.CultureInfo.InvariantCulture) : "'" + escapaAspas(v.Trim('\'')) + "'";
+            }));
+        }
+
         public DataTable marcarConferidos(int fatura, string registros, int conferido, string dtVencimento, string dtConferencia, string faturaPessoa, string usuario)
         {
             string sql = "";
@@ -36,12 +47,12 @@ namespace Seguranca
             if (conferido == 0)
             {
                 sql = string.Format(@"UPDATE contas set nrfatura = {0}, dtvencimento = '{1}', dtconferencia = '{2}', dsfaturapessoa = '{3}', idUsuarioConferiu = '{4}'  where idconta in ({5})",
-                            fatura, escapaAspas(dtVencimento), escapaAspas(dtConferencia), escapaAspas(faturaPessoa), escapaAspas(usuario), registros);
+                            fatura, escapaAspas(dtVencimento), escapaAspas(dtConferencia), escapaAspas(faturaPessoa), escapaAspas(usuario), listaSegura(registros));
             }
             else
             {
-                sql = @"UPDATE contas set nrfatura = NULL,  dtconferencia = NULL, dsfaturapessoa = NULL where idconta in (" + registros + @")
-                             UPDATE FaturaCliente_LogVendas set nrfatura = NULL, idConta = null where idconta in(" + registros + @")";
+                sql = @"UPDATE contas set nrfatura = NULL,  dtconferencia = NULL, dsfaturapessoa = NULL where idconta in (" + listaSegura(registros) + @")
+                             UPDATE FaturaCliente_LogVendas set nrfatura = NULL, idConta = null where idconta in(" + listaSegura(registros) + @")";
             }
             sql = string.Format(sql, fatura, registros, dtVencimento, dtConferencia, faturaPessoa, usuario);
 
@@ -58,7 +69,7 @@ namespace Seguranca
 
             if (TipoTitulo != "")
             {
-                filtroTipoTitulo = " AND tp.idtipotitulo in (" + TipoTitulo + ") ";
+                filtroTipoTitulo = " AND tp.idtipotitulo in (" + listaSegura(TipoTitulo) + ") ";
             }
 
             if (Fatura != "" && Situacao == 0)
@@ -141,7 +152,7 @@ c.dtconferencia dataConferencia, c.nrfatura Fatura, pes.dsRazao, vIt.DATAAPRESEN
 
             if (Escala != "")
             {
-                sql = sql + " AND vIt.IDESCALA in(" + Escala + ")";
+                sql = sql + " AND vIt.IDESCALA in(" + listaSegura(Escala) + ")";
             }
 
             if (Pessoa != 0)
@@ -151,7 +162,7 @@ c.dtconferencia dataConferencia, c.nrfatura Fatura, pes.dsRazao, vIt.DATAAPRESEN
 
             if (Filial != "")
             {
-                sql = sql + " AND vIt.idunidade in (" + Filial + ") ";
+                sql = sql + " AND vIt.idunidade in (" + listaSegura(Filial) + ") ";
             }
 
             if (Servico != 0)
@@ -290,7 +301,7 @@ vm.idcliente,
 
             if (Fatura != "")
             {
-                sqlContasEmissivoWhere = sqlContasEmissivoWhere + "  AND (c.nrfatura = " + Fatura + " )";
+                sqlContasEmissivoWhere = sqlContasEmissivoWhere + "  AND (c.nrfatura = '" + escapaAspas(Fatura) + "' )";
             }
             else if (Fatura == "")
             {
@@ -300,12 +311,12 @@ vm.idcliente,
                     sqlContasEmissivoWhere += string.Format(" and c.idmoeda = '{0}' ", idMoeda);
                 }
 
-                if (qualPeriodo == 0 && numTitulo == "" || numTitulo == "0" && Autorizacao == "")
+                if (qualPeriodo == 0 && (numTitulo == "" || numTitulo == "0") && Autorizacao == "")
                 {
                     sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (dtemissao >= '" + escapaAspas(dataInicial) + @"' and dtemissao <= '" + escapaAspas(dataFinal) + @"')";
                 }
                 //Emissão por Vencimento 
-                else if (qualPeriodo == 1 && numTitulo == "" || numTitulo == "0" && Autorizacao == "")
+                else if (qualPeriodo == 1 && (numTitulo == "" || numTitulo == "0") && Autorizacao == "")
                 {
                     sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and(dtvencimento >= '" + escapaAspas(dataInicial) + @"' and dtvencimento <= '" + escapaAspas(dataFinal) + @"')";
                 }
@@ -331,17 +342,17 @@ vm.idcliente,
 
                 if (Filial != "" && Filial != "0")
                 {
-                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idempresa IN(" + Filial + ")) ";
+                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idempresa IN(" + listaSegura(Filial) + ")) ";
                 }
 
                 if (Cliente != "")
                 {
-                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (vm.idcliente IN(" + Cliente + ")) ";
+                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (vm.idcliente IN(" + listaSegura(Cliente) + ")) ";
                 }
 
-                if (Fatura == "")
+                if (Fatura == "" && TipoTitulo != "")
                 {
-                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idtptitulo IN(" + TipoTitulo + "))";
+                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idtptitulo IN(" + listaSegura(TipoTitulo) + "))";
                 }
                 if (Fatura == "")
                 {
@@ -380,15 +391,15 @@ vm.idcliente,
 
             if (qualPeriodo == 0)
             {
-                sql += @"  order by dtvencimento";
+                sql += @"  order by convert(datetime, dtvencimento, 103)";
             }
             else if (Fatura != "")
             {
-                sql += @"  order by nrfatura desc, dtvencimento";
+                sql += @"  order by nrfatura desc, convert(datetime, dtvencimento, 103)";
             }
             else
             {
-                sql += @" order by dtemissao";
+                sql += @" order by convert(datetime, dtemissao, 103)";
             }
 
             sqlretorno = sql;
@@ -517,7 +528,7 @@ vm.idcliente,
 				Moedas ON contas.idmoeda = Moedas.IdMoeda left outer JOIN
                 VendaMes on contas.idvenda = VendaMes.idVenda left outer join
 				impostosContas on impostosContas.idtitulo = contas.idtitulo
-			WHERE contas.idconta = " + idconta;
+			WHERE contas.idconta = '" + escapaAspas(idconta) + "'";
 
             return obj.executaQuerySql(strSql, fechaconexao);
 
@@ -567,8 +578,8 @@ vm.idcliente,
                             LEFT OUTER JOIN Pacotes pc on pc.IdPacote = c.idservico
                             LEFT OUTER JOIN impostosContas imp on imp.idtitulo = c.idtitulo
                             LEFT OUTER JOIN bancos b on b.idbanco = c.idbanco
-                            where c.idtitulo = " + idTitulo + @"
-                         and c.idparcela = (select max(idparcela) as idparcela from contas where idtitulo = " + idTitulo + ")";
+                            where c.idtitulo = '" + escapaAspas(idTitulo) + @"'
+                         and c.idparcela = (select max(idparcela) as idparcela from contas where idtitulo = '" + escapaAspas(idTitulo) + "')";
 
             return executaQuerySql(strSql, fechaconexao);
         }
