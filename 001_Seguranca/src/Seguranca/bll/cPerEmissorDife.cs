@@ -54,7 +54,7 @@ namespace Seguranca
             String wSql = String.Empty; 
             if (idemissor != "")
             {
-                wSql = "WHERE PED.idperemissordife = {0}";
+                wSql = "WHERE PED.idperemissordife = '{0}'";
             }
 
             string sql = @"SELECT PED.*, P.dsRazao, P.idpessoa
@@ -62,7 +62,7 @@ namespace Seguranca
                                         LEFT OUTER JOIN Servicos AS SER ON PED.idservico = SER.idservico
                                         LEFT OUTER JOIN pessoas AS P ON PED.idpessoa = P.idpessoa
                                         LEFT OUTER JOIN CategoriaComissao cat on cat.idCategoriaComissao = ped.idcategoriacomissao " + wSql;
-            sql = String.Format(sql, idemissor);
+            sql = String.Format(sql, (idemissor ?? "").Replace("'", "''"));
             return executaQuerySql(sql, true);
         }
 
@@ -80,7 +80,7 @@ namespace Seguranca
             string wsql = @"
                     SELECT * 
                     FROM    peremissordife
-                    WHERE   idtarifaservicos = " + idtarifaservicos;
+                    WHERE   idtarifaservicos = '" + (idtarifaservicos ?? "").Replace("'", "''") + "'";
             return executaQuerySqlList(wsql, true);
         }
 
@@ -140,7 +140,7 @@ namespace Seguranca
                 isnull(deMkp6,0)  ateMkp6,isnull(perComi6,0) perComi6,
                 isnull(deMkp7,0)ateMkp7,isnull(perComi7,0) perComi7,
                 isnull(deMkp8,0)ateMkp8,isnull(perComi8,0) perComi8,
-                dtinicio, dtfinal from PerEmissorDife  where idservico = " + idservico + " and idcategoriacomissao = " + idcategoriacomissao +
+                dtinicio, dtfinal from PerEmissorDife  where idservico = '" + (idservico ?? "").Replace("'", "''") + "' and idcategoriacomissao = '" + (idcategoriacomissao ?? "").Replace("'", "''") + "'" +
                                    " and dtfinal >= '" + (dtemissao ?? "").Replace("'", "''") + @"' order by dtfinal desc ";
                 dt = ced.executaQuerySql(qry, true);
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -188,9 +188,9 @@ namespace Seguranca
             {
                 int temPermissao = 0;
                 String tipodavenda = (string)executaEscalar(String.Format("select Coalesce(tipovenda, '') from usuariospermissoes u1  join usuarios u on u.idusuario = u1.idusuario where u.idpessoa = {0} ", idemissor ),false);
-                if (!String.IsNullOrEmpty(tipodavenda))
+                if (tipodavenda != null)
                 {
-                    if (tipodavenda.Contains(tipovenda) || String.IsNullOrEmpty(tipodavenda))
+                    if (String.IsNullOrEmpty(tipodavenda) || tipodavenda.Contains(tipovenda))
                     {
                         temPermissao = 1;
                     }
