@@ -71,10 +71,10 @@ namespace Seguranca
                             JOIN    pessoas  AS P  ON PEM.IdFornecedor = P.idpessoa
                             JOIN    pessoas  AS PE  ON PEM.IdPrestador = PE.idpessoa  
                             JOIN    Servicos  AS SE  ON PEM.IdServico = SE.idservico
-                            WHERE PEM.IdPerEmpresa = {0}
+                            WHERE PEM.IdPerEmpresa = '{0}'
                            ";
 
-            sql = String.Format(sql, IdPerEmpresa);
+            sql = String.Format(sql, IdPerEmpresa.Replace("'", "''"));
 
             return executaQuerySql(sql, true);
         }
