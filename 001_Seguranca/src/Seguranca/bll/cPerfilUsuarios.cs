@@ -36,7 +36,7 @@ FROM         perfilusuarios INNER JOIN
 						   WHERE        perfilusuarios.idusuario = {0} 
 
 					";
-            sql = String.Format(sql, idusuario);
+            sql = String.Format(sql, Convert.ToInt32(idusuario));
 
             return executaQuerySql(sql,true);
         }
@@ -54,7 +54,7 @@ FROM         perfilusuarios INNER JOIN
 						   WHERE	P.idperfil = PU.idperfil AND P.flativo = 1 AND
                                     P.idperfil in (select item from dbo.fnsplit((select vlparametro from parametro where nmparametro = 'permissaocarencia'), ',' )) and
 										PU.idusuario = {0}";
-            sql = String.Format(sql, idusuario);
+            sql = String.Format(sql, Convert.ToInt32(idusuario));
 
             return executaQuerySql(sql, true);
         }
@@ -84,7 +84,7 @@ FROM         perfilusuarios INNER JOIN
 						   FROM		perfilusuarios AS PU, perfil AS P
 						   WHERE	P.idperfil = PU.idperfil	AND	P.idperfil in ('10','20','25') AND P.flativo = 1	AND
 										PU.idusuario = {0}";
-            sql = String.Format(sql, idusuario);
+            sql = String.Format(sql, Convert.ToInt32(idusuario));
 
             return executaQuerySql(sql, true);
         }
@@ -100,9 +100,15 @@ FROM         perfilusuarios INNER JOIN
 						   FROM		perfilusuarios AS PU, perfil AS P
 						   WHERE	P.idperfil = PU.idperfil	AND	P.idperfil in {0} AND P.flativo = 1	AND
 										PU.idusuario = {1}";
-            sql = String.Format(sql,idInParametros, idusuario);
+            sql = String.Format(sql, listaInteiros(idInParametros), Convert.ToInt32(idusuario));
 
             return executaQuerySql(sql, true);
+        }
+
+        private static string listaInteiros(object lista)
+        {
+            string texto = Convert.ToString(lista).Trim().TrimStart('(').TrimEnd(')');
+            return "(" + string.Join(",", texto.Split(',').Select(i => Convert.ToInt32(i.Trim().Trim('\'')).ToString())) + ")";
         }
 
         /// <summary>
@@ -116,7 +122,7 @@ FROM         perfilusuarios INNER JOIN
 						   FROM		perfilusuarios AS PU, perfil AS P
 						   WHERE	P.idperfil = PU.idperfil	AND	P.idperfil in {0}  AND P.flativo = 1 AND
 										PU.idusuario = {1}";
-            sql = String.Format(sql, idInParametros, idusuario);
+            sql = String.Format(sql, listaInteiros(idInParametros), Convert.ToInt32(idusuario));
 
             return executaQuerySql(sql, true);
         }
@@ -133,7 +139,7 @@ FROM         perfilusuarios INNER JOIN
                            WHERE	P.idperfil = PU.idperfil AND P.flativo = 1 AND
 				                    P.idperfil in (select item from dbo.fnsplit((select vlparametro from parametro where nmparametro = 'permissaoadmin'), ',' )) AND
 	                       PU.idusuario = {0}";
-            sql = String.Format(sql, idusuario);
+            sql = String.Format(sql, Convert.ToInt32(idusuario));
             return Convert.ToInt32(executaEscalar(sql, false));
         }
         
