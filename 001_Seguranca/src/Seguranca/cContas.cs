@@ -115,16 +115,16 @@ FROM  contas ct WHERE  (IdVenda = {0})  and  dsoperacao='RECEBERFATURADO'";
 	                Pagamentos AS Pg LEFT OUTER JOIN
 	                contas AS c ON c.idconta = Pg.idconta
                 WHERE
-                (c.idtitulo = {0}) ";
+                (c.idtitulo = '{0}') ";
 
-                stringsql = String.Format(stringsql, idTitulo);
+                stringsql = String.Format(stringsql, escapaSql(idTitulo));
                 //// Verificar Pagamentos
                 retorno = (decimal)executaEscalar(stringsql, false);
                 //// Verificar se Queimou o Pagamento
                 if (retorno == 0)
                 {
-                    stringsql = " select top 1 cast(nrfatura as varchar(10)) nrfatura from contas c where (c.nrfatura is not null) and (c.idtitulo = {0}) ";
-                    stringsql = String.Format(stringsql, idTitulo);
+                    stringsql = " select top 1 cast(nrfatura as varchar(10)) nrfatura from contas c where (c.nrfatura is not null) and (c.idtitulo = '{0}') ";
+                    stringsql = String.Format(stringsql, escapaSql(idTitulo));
                     string nrfatura = "";
                     nrfatura = (string)executaEscalar(stringsql, false);
                     if (nrfatura != "" && nrfatura != "0" && nrfatura != null)
@@ -222,7 +222,7 @@ WHERE (c.idtitulo = {0}) ";
             //// Verificar se Queimou o Pagamento
             if (retorno == 0)
             {
-                stringsql = " SELECT NRFATURA FROM CONTAS c WHERE 0=0 "; ;
+                stringsql = " SELECT NRFATURA FROM CONTAS c WHERE 0=0 AND (c.idvenda = {0}) "; ;
                 if (idOperadora != 0)
                 {
                     stringsql += string.Format(" AND (c.idcreddev = {0})", idOperadora);
@@ -232,7 +232,8 @@ WHERE (c.idtitulo = {0}) ";
                     stringsql += string.Format(" AND (c.idCartoesDaVenda = {0})", idCartoesDaVenda);
                 }
                 stringsql = String.Format(stringsql, idVenda);
-                int nrfatura = (int)executaEscalar(stringsql, fecharConexao);
+                object resultadoFatura = executaEscalar(stringsql, fecharConexao);
+                int nrfatura = (resultadoFatura == null || resultadoFatura == DBNull.Value) ? 0 : Convert.ToInt32(resultadoFatura);
                 if (nrfatura > 0)
                 {
                     retorno = 1;
@@ -470,7 +471,7 @@ INNER JOIN VendaMes vm on vm.idvenda = contas.idvenda   ";
             stringsql += $" and contas.naberfech = 0  and ((contas.nsituacaovenda = 0 or contas.nsituacaovenda is null or (contas.nsituacaovenda = 3 and vm.dDataCancelamento is not null))) and  ((vm.nsituacao <> 3 or vm.nsituacao is null or vm.dDataCancelamento is not null )) ";
             if (nrFatura != "")
             {
-                stringsql = stringsql + $" and contas.nrfatura = {nrFatura} ";
+                stringsql = stringsql + $" and contas.nrfatura = '{escapaSql(nrFatura)}' ";
             }
             else
             {
@@ -498,7 +499,7 @@ INNER JOIN VendaMes vm on vm.idvenda = contas.idvenda   ";
 
         public double carregaSaldoCliente(string idCliente, bool fechaconexao = true)
         {
-            string stringsql = $"[dbo].[saldo_antecipado_cliente] @cliente = {idCliente}, @filial = 1";
+            string stringsql = $"[dbo].[saldo_antecipado_cliente] @cliente = '{escapaSql(idCliente)}', @filial = 1";
             return Convert.ToDouble(executaEscalar(stringsql, fechaconexao).ToString());
 
         }
@@ -506,7 +507,7 @@ INNER JOIN VendaMes vm on vm.idvenda = contas.idvenda   ";
 
         public double carregaSaldoFornecedor(string idFornecedor, string idFilial = "1", bool fechaconexao = true)
         {
-            string stringsql = $"[dbo].[saldo_antecipado_fornecedor] @fornecedor = {idFornecedor}, @filial = {idFilial}";
+            string stringsql = $"[dbo].[saldo_antecipado_fornecedor] @fornecedor = '{escapaSql(idFornecedor)}', @filial = '{escapaSql(idFilial)}'";
             return Convert.ToDouble(executaEscalar(stringsql, fechaconexao).ToString());
 
         }
