@@ -57,10 +57,10 @@ namespace Seguranca
 					                    JOIN	pessoas AS P ON P.idpessoa = c.idpessoa
 					                    LEFT JOIN	contratodependentes AS d ON e.iddependente = d.iddependente
 					                    LEFT JOIN	pessoas AS PP on PP.idPessoa = d.idpessoa
-                            WHERE		e.nrplaca =  {0} AND e.flstatus = 'E'
+                            WHERE		e.nrplaca =  '{0}' AND e.flstatus = 'E'
                          ";
 
-            sql = String.Format(sql, nrplaca);
+            sql = String.Format(sql, nrplaca?.Replace("'", "''"));
 
             return executaQuerySql(sql, fechaConexao);
         }
@@ -70,11 +70,11 @@ namespace Seguranca
             string sql = @"
                             SELECT		distinct b.idbem, b.dsdescricaoproduto
                             FROM        bens b
-					                    LEFT JOIN emprestimo e ON e.idbem = b.idbem
-                            WHERE		b.idplaqueta = {0} AND b.flconvalescenca = 1 AND dtbaixa is null AND e.flstatus not in ('E', 'I')
+					                    LEFT JOIN emprestimo e ON e.idbem = b.idbem AND e.flstatus in ('E', 'I')
+                            WHERE		b.idplaqueta = '{0}' AND b.flconvalescenca = 1 AND dtbaixa is null AND e.idbem is null
                          ";
 
-            sql = String.Format(sql, nrplaca);
+            sql = String.Format(sql, nrplaca?.Replace("'", "''"));
 
             return executaQuerySql(sql, true);
         }
