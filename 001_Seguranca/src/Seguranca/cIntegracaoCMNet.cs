@@ -21,7 +21,7 @@ namespace Seguranca
         {
             Console.WriteLine("BindIPEndpoint called");
             return new
-               IPEndPoint(IPAddress.Any, 5000);
+               IPEndPoint(IPAddress.Any, 0);
         }
         
         public DataSet OTA_HotelAvailRQ(string dtcheckin, string dtcheckout, string HotelCode, int nradt, int nrchd = 0, string idadesched = "")
@@ -103,17 +103,21 @@ namespace Seguranca
             newStream.Write(ByteArray, 0, ByteArray.Length);
             newStream.Close();
 
-            Stream Answer = WReq.GetResponse().GetResponseStream();
-            Encoding encode = System.Text.Encoding.Default;
-            strReader = new StreamReader(Answer, encode);
-            Char[] read = new Char[256];
-            int count = strReader.Read(read, 0, 256);
             StringBuilder Result = new StringBuilder();
-
-            while (count > 0)
+            using (WebResponse WResp = WReq.GetResponse())
             {
-                Result.Append(new String(read, 0, count));
-                count = strReader.Read(read, 0, 256);
+                Stream Answer = WResp.GetResponseStream();
+                Encoding encode = System.Text.Encoding.Default;
+                strReader = new StreamReader(Answer, encode);
+                Char[] read = new Char[256];
+                int count = strReader.Read(read, 0, 256);
+
+                while (count > 0)
+                {
+                    Result.Append(new String(read, 0, count));
+                    count = strReader.Read(read, 0, 256);
+                }
+                strReader.Close();
             }
 
             DataSet dtsRetorno = new DataSet();
@@ -236,17 +240,21 @@ namespace Seguranca
             newStream.Write(ByteArray, 0, ByteArray.Length);
             newStream.Close();
 
-            Stream Answer = WReq.GetResponse().GetResponseStream();
-            Encoding encode = System.Text.Encoding.Default;
-            strReader = new StreamReader(Answer, encode);
-            Char[] read = new Char[256];
-            int count = strReader.Read(read, 0, 256);
             StringBuilder Result = new StringBuilder();
-
-            while (count > 0)
+            using (WebResponse WResp = WReq.GetResponse())
             {
-                Result.Append(new String(read, 0, count));
-                count = strReader.Read(read, 0, 256);
+                Stream Answer = WResp.GetResponseStream();
+                Encoding encode = System.Text.Encoding.Default;
+                strReader = new StreamReader(Answer, encode);
+                Char[] read = new Char[256];
+                int count = strReader.Read(read, 0, 256);
+
+                while (count > 0)
+                {
+                    Result.Append(new String(read, 0, count));
+                    count = strReader.Read(read, 0, 256);
+                }
+                strReader.Close();
             }
 
             DataSet dtsRetorno = new DataSet();
