@@ -65,7 +65,7 @@ namespace Seguranca
                             (CASE 
                                 WHEN ISNULL(pe.formaPagtoMultipag, '') <> '' THEN pe.formaPagtoMultipag
 		                        WHEN SUBSTRING(sc.numeroboleto, 1, 3) = '237' THEN '30-PROPRIOBANCO'
-		                        WHEN SUBSTRING(sc.numeroboleto, 1, 3) <> '237' THEN '31-OUTROBANCO'
+		                        WHEN ISNULL(sc.numeroboleto, '') <> '' AND SUBSTRING(sc.numeroboleto, 1, 3) <> '237' THEN '31-OUTROBANCO'
 		                        WHEN ISNULL(pe.chavepix,'') <> '' THEN '45-PIX' 		
 		                        WHEN ISNULL( pe.dsContaDeposito,'') <> '' THEN '98-TED'
 		                        when ISNULL(pe.nBancoDepositoDig,'') = '237' then '01-CreditoEmConta' 
@@ -73,7 +73,7 @@ namespace Seguranca
                            -- SegmentoEnvolvido,
                            (CASE 
 		                        WHEN SUBSTRING(sc.numeroboleto, 1, 3) = '237' THEN 'J'
-		                        WHEN SUBSTRING(sc.numeroboleto, 1, 3) <> '237' THEN 'J'
+		                        WHEN ISNULL(sc.numeroboleto, '') <> '' AND SUBSTRING(sc.numeroboleto, 1, 3) <> '237' THEN 'J'
 		                        WHEN isnull(pe.chavepix,'') <> '' THEN 'A' 		
 		                        WHEN isnull( pe.dsContaDeposito,'') <> '' THEN 'A'
 		                        when isnull(pe.nBancoDepositoDig,'') = '237' then 'A' 
@@ -127,14 +127,14 @@ namespace Seguranca
                         (CASE 
                             WHEN ISNULL(pe.formaPagtoMultipag, '') <> '' THEN pe.formaPagtoMultipag
 		                    WHEN SUBSTRING(codigoBarras, 1, 3) = '237' THEN '30-PROPRIOBANCO'
-		                    WHEN SUBSTRING(codigoBarras, 1, 3) <> '237' THEN '31-OUTROBANCO'
+		                    WHEN ISNULL(codigoBarras, '') <> '' AND SUBSTRING(codigoBarras, 1, 3) <> '237' THEN '31-OUTROBANCO'
 		                    WHEN isnull(pe.chavepix,'') <> '' THEN '45-PIX' 		
 		                    WHEN isnull(pe.dsContaDeposito,'') <> '' THEN '98-TED'
 		                    WHEN isnull(pe.nBancoDepositoDig,'') = '237' then '01-CreditoEmConta' 
 	                    END) as FormaLancamento,
                         (CASE 
 		                    WHEN SUBSTRING(codigoBarras, 1, 3) = '237' THEN 'J'
-		                    WHEN SUBSTRING(codigoBarras, 1, 3) <> '237' THEN 'J'
+		                    WHEN ISNULL(codigoBarras, '') <> '' AND SUBSTRING(codigoBarras, 1, 3) <> '237' THEN 'J'
 		                    WHEN isnull(pe.chavepix,'') <> '' THEN 'A' 		
 		                    WHEN isnull( pe.dsContaDeposito,'') <> '' THEN 'A'
 		                    WHEN isnull(pe.nBancoDepositoDig,'') = '237' then 'A' 
@@ -326,8 +326,8 @@ namespace Seguranca
                             'BONUS' as lote,
                               (CASE 	
 			                        WHEN ISNULL(p.chavepixDep,'') <> '' THEN '45-PIX' 		
-			                        WHEN ISNULL( nBancoDepositoDigDep,'') <> '' THEN '98-TED'
 			                        when ISNULL(nBancoDepositoDigDep,'') = '237' then '01-CreditoEmConta' 
+			                        WHEN ISNULL( nBancoDepositoDigDep,'') <> '' THEN '98-TED'
 		                        END) as FormaLancamento,
                             tp.SegmentoEnvolvido as SegmentoEnvolvido,
                             p.nrcpf as dsdocumentopessoa,
