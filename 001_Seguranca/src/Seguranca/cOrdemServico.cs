@@ -86,7 +86,7 @@ namespace Seguranca
 				                    cs.dsoperacao	= 'FATPAGARITEM'
                         ), 0)  ValorMotorista,
 			            COALESCE((
-                            SELECT	cs.vlfatura ValorTransporte
+                            SELECT	sum(cs.vlfatura) ValorTransporte
                             FROM	contas 			cs
 				                    JOIN	vendaitens	vii	ON	vii.idvenda	= cs.idvenda	AND vii.idseqitens	= cs.idseqitens
                             WHERE	cs.IDESCALA		= vi.idescala	AND
@@ -94,7 +94,7 @@ namespace Seguranca
 				                    cs.dsoperacao	= 'FATPAGARGUIA'
                         ), 0)  ValorGuia,
 			            COALESCE((
-                            SELECT	cs.vlfatura ValorTransporte
+                            SELECT	sum(cs.vlfatura) ValorTransporte
                             FROM	contas 			cs
 				                    JOIN	vendaitens	vii	ON	vii.idvenda	= cs.idvenda	AND vii.idseqitens	= cs.idseqitens
                             WHERE	cs.IDESCALA		= vi.idescala	AND
@@ -179,7 +179,7 @@ namespace Seguranca
                         vi.DSDESCRICAO1 ObservacaoExterna,
                         vi.DSDESCRICAO2 ObservacaoInterna,
                         COALESCE((
-                            SELECT	cs.vlfatura ValorTransporte
+                            SELECT	sum(cs.vlfatura) ValorTransporte
                             FROM	contas 			cs
 				                    JOIN	vendaitens	vii	ON	vii.idvenda	= cs.idvenda	AND vii.idseqitens	= cs.idseqitens
                             WHERE	cs.IDESCALA		= vi.idescala	AND
@@ -187,7 +187,7 @@ namespace Seguranca
 				                    cs.dsoperacao	= 'FATPAGARITEM'
                         ), 0)  ValorMotorista,
 			            COALESCE((
-                            SELECT	cs.vlfatura ValorTransporte
+                            SELECT	sum(cs.vlfatura) ValorTransporte
                             FROM	contas 			cs
 				                    JOIN	vendaitens	vii	ON	vii.idvenda	= cs.idvenda	AND vii.idseqitens	= cs.idseqitens
                             WHERE	cs.IDESCALA		= vi.idescala	AND
@@ -195,7 +195,7 @@ namespace Seguranca
 				                    cs.dsoperacao	= 'FATPAGARGUIA'
                         ), 0)  ValorGuia,
 			            COALESCE((
-                            SELECT	cs.vlfatura ValorTransporte
+                            SELECT	sum(cs.vlfatura) ValorTransporte
                             FROM	contas 			cs
 				                    JOIN	vendaitens	vii	ON	vii.idvenda	= cs.idvenda	AND vii.idseqitens	= cs.idseqitens
                             WHERE	cs.IDESCALA		= vi.idescala	AND
