@@ -35,7 +35,7 @@ namespace Seguranca
         {
             DataTable tabela = new DataTable();
 
-                          String  sql = @" SELECT     osetapausuarios.idusuario, usuarios.dsemail,usuarios.nmusuario, osetapausuarios.flativo, usuarios.dssenha, osetapas.dsestapa
+                          String  sql = @" SELECT     osetapausuarios.idusuario, usuarios.dsemail,usuarios.nmusuario, osetapausuarios.flativo, osetapas.dsestapa
                             FROM         osetapausuarios INNER JOIN
                                                   usuarios ON osetapausuarios.idusuario = usuarios.idusuario INNER JOIN
                                                   osetapas ON osetapausuarios.idetapa = osetapas.idetapa
