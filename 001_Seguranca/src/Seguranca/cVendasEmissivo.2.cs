@@ -102,7 +102,7 @@ namespace Seguranca
                 if (itemrec["TIPOVENDA"].ToString() != "REEMBOLSO")
                 {
                     ltot += Convert.ToDecimal(itemrec["NTARIFA"].ToString() == "" ? 0 : itemrec["NTARIFA"]) * Convert.ToDecimal(itemrec["NQUANTIDADE"]);
-                    if (Convert.ToDecimal(itemrec["NTARIFA"].ToString()) == 0)
+                    if (Convert.ToDecimal(itemrec["NTARIFA"].ToString() == "" ? 0 : itemrec["NTARIFA"]) == 0)
                     {
                         ltot += Convert.ToDecimal(itemrec["NTOTALITEM"].ToString());
                     }
@@ -156,7 +156,7 @@ namespace Seguranca
                         pertaxacupom = pc.getValorAsDecimal("nAntecVendasFaturadas");
                     }
 
-                    if (Convert.ToDecimal(item["NTARIFA"].ToString()) == 0 && itemobj.NQUANTIDADE > 0)
+                    if (Convert.ToDecimal(item["NTARIFA"].ToString() == "" ? 0 : item["NTARIFA"]) == 0 && itemobj.NQUANTIDADE > 0)
                     {
                         itemobj.NTAXACCEMPRESA = decimal.Round(itemobj.NTOTALITEM / Convert.ToDecimal(itemobj.NQUANTIDADE) * taxaporcento, 2);
                         itemobj.NTAXAANTECCCEMPRESA = decimal.Round(itemobj.NTOTALITEM / Convert.ToDecimal(itemobj.NQUANTIDADE) * taxaporcentoantecipe, 2);
@@ -284,8 +284,11 @@ namespace Seguranca
                         itemobj.NLUCROVENDA = itemobj.NLUCROVENDAMO;
 
 
-                        itemobj.NLUCROVENDA = itemobj.NLUCROVENDA / itemobj.NQUANTIDADE;
-                        itemobj.NLUCROVENDAMO = itemobj.NLUCROVENDAMO / itemobj.NQUANTIDADE;
+                        if (itemobj.NQUANTIDADE != 0)
+                        {
+                            itemobj.NLUCROVENDA = itemobj.NLUCROVENDA / itemobj.NQUANTIDADE;
+                            itemobj.NLUCROVENDAMO = itemobj.NLUCROVENDAMO / itemobj.NQUANTIDADE;
+                        }
                         if (itemobj.IDMOEDA > 1 && itemobj.NFORMALANCAMENTO == 0)
                         {
                             itemobj.NLUCROVENDA = cambio.calcularCambio(itemobj.NLUCROVENDAMO, itemobj.NCAMBIOFORNECEDOR);
