@@ -21,6 +21,10 @@ namespace Seguranca
             if (cnpj.Length != 14)
                 return false;
 
+            foreach (char c in cnpj)
+                if (c < '0' || c > '9')
+                    return false;
+
             // Valida dígito referente ao 13° dígito
             tempCnpj = cnpj.Substring(0, 12); // Recupera os 12 primeiros dígitos do CNPJ que se deseja validar
             soma = 0;
@@ -70,6 +74,10 @@ namespace Seguranca
 
             if (cpf.Length != 11)
                 return false;
+
+            foreach (char c in cpf)
+                if (c < '0' || c > '9')
+                    return false;
 
             tempCpf = cpf.Substring(0, 9);
 
