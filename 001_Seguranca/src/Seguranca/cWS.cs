@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Net;
 
 namespace Seguranca
 {
@@ -121,8 +122,8 @@ WHERE
                     .Rows
                     .Cast<DataRow>()
                     .Aggregate(optintegradores, (atual, dtr) => atual + (Convert.ToInt16(dtr["principal"]) == 1 ?
-                        $"<option value='{dtr["idws"]}'  data-ws='{dtr["dsws"]}' data-venda='{dtr["flvenda"]}' selected='selected'>{dtr["dsws"]}</option>"
-                        : $"<option value='{dtr["idws"]}'  data-ws='{dtr["dsws"]}' data-venda='{dtr["flvenda"]}'>{dtr["dsws"]}</option>"
+                        $"<option value='{dtr["idws"]}'  data-ws='{WebUtility.HtmlEncode(Convert.ToString(dtr["dsws"]))}' data-venda='{dtr["flvenda"]}' selected='selected'>{WebUtility.HtmlEncode(Convert.ToString(dtr["dsws"]))}</option>"
+                        : $"<option value='{dtr["idws"]}'  data-ws='{WebUtility.HtmlEncode(Convert.ToString(dtr["dsws"]))}' data-venda='{dtr["flvenda"]}'>{WebUtility.HtmlEncode(Convert.ToString(dtr["dsws"]))}</option>"
                     ));
 
             return optintegradores;
