@@ -52,7 +52,7 @@ namespace Seguranca
 
             var result = "<option value=''>Selecione...</option>";
 
-            result = dt.Rows.Cast<DataRow>().Aggregate(result, (atual, dtr) => atual + string.Format("<option value='{0}' passageiros='{1}'>{2}</option>", dtr["idveiculo"], dtr["passageiros"], dtr["dsveiculo"]));
+            result = dt.Rows.Cast<DataRow>().Aggregate(result, (atual, dtr) => atual + string.Format("<option value='{0}' passageiros='{1}'>{2}</option>", System.Net.WebUtility.HtmlEncode(Convert.ToString(dtr["idveiculo"])), System.Net.WebUtility.HtmlEncode(Convert.ToString(dtr["passageiros"])), System.Net.WebUtility.HtmlEncode(Convert.ToString(dtr["dsveiculo"]))));
             return result;
         }
 
