@@ -465,7 +465,7 @@ namespace Seguranca
                         dDataConferenciaFP = dDataEmissao;
                         dsUsuarioConferioFP = "BRIVERIX";
                     }
-                    else
+                    else if (retorno != DBNull.Value)
                     {
                         dDataConferenciaFP = Convert.ToDateTime(retorno);
                         dsUsuarioConferioFP = "BRIVERIX";
