@@ -105,7 +105,7 @@ namespace Seguranca
             {
                 script += string.Format(" AND rr.status = {0} ", status);
             }
-            script += " order by dtDataReemboso desc ";
+            script += " order by rr.dtDataReemboso desc ";
             return executaQuerySqlListObj(script, false);
         }
 
