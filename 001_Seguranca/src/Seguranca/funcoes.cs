@@ -85,8 +85,13 @@ namespace Seguranca
                 return texto;
 
             string[] lixo = { "'", "\"", ";", "--", "/*", "*/", "xp_", "select ", "insert ", "update ", "delete ", "drop ", "exec " };
-            foreach (string l in lixo)
-                texto = Regex.Replace(texto, Regex.Escape(l), "", RegexOptions.IgnoreCase);
+            string anterior;
+            do
+            {
+                anterior = texto;
+                foreach (string l in lixo)
+                    texto = Regex.Replace(texto, Regex.Escape(l), "", RegexOptions.IgnoreCase);
+            } while (texto != anterior);
             return texto.Trim();
         }
 
