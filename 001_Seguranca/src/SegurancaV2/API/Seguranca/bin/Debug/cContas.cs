@@ -166,7 +166,7 @@ namespace Seguranca {
                 ORDER BY con.dtvencimento asc
             ", FormatarValorSql(financiamento["Venda"]), FormatarValorSql(financiamento["idcreddev"]));
             object result = this.executaEscalar(sql, fechaConexao);
-            if (!funcoes.ValidarData(result.ToString())) 
+            if (!funcoes.ValidarData(System.Convert.ToString(result))) 
                 return System.Convert.ToDateTime("0001-01-01");
             
             return System.Convert.ToDateTime(result);
