@@ -609,7 +609,8 @@ namespace Seguranca
 				        tr.TipoTarifario    = {2}   AND
                         (
 					        '{3}'    BETWEEN tr.dtDatainicial   AND tr.dtDataFinal     OR
-					        '{4}'      BETWEEN tr.dtDatainicial   AND tr.dtDataFinal
+					        '{4}'      BETWEEN tr.dtDatainicial   AND tr.dtDataFinal     OR
+					        tr.dtDatainicial   BETWEEN '{3}'      AND '{4}'
 				        )           
             ",
             filtro, this.idServico, this.TipoTarifario, this.dtDatainicial.ToString("yyyy-MM-dd"), this.dtDataFinal.ToString("yyyy-MM-dd"));
