@@ -79,12 +79,17 @@ namespace Seguranca
 
                     valorPagoBonus = getPagamentosBonus(venda.idVenda, vidSeq);
 
-                    if (valorPagoBonus > 0 || valorBonus == 0)
+                    if (valorPagoBonus > 0)
                     {
                         continue;
                     }
 
                     removeContasBonus(venda.idVenda, vidSeq);
+
+                    if (valorBonus == 0)
+                    {
+                        continue;
+                    }
 
                     #region Insert novo
                     contaBonus.AllClean();
