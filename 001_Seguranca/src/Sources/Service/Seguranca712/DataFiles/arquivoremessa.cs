@@ -141,7 +141,7 @@ namespace Seguranca
                         P.dscnpjcpf, P.dsendereco,P.dsbairro, P.nrcep, u.nmunidade, P.nrnumero,
 						cep.dscidade, cep.dsestado, c.nrcontrato , ar.dsinstrucao, ar.nrtotalparcela, ar.nrparcela nparcela                            
                 FROM	arquivoremessa ar
-                        JOIN boletos bol on bol.iboleto = ar.idboleto
+                        JOIN contratos c ON c.idcontrato = ar.idcontrato
                         JOIN bancos b ON b.idbanco = ar.idbanco			            
 				        JOIN pessoas p ON p.idpessoa = c.idpessoa
                         JOIN unidades u ON  u.idunidade = c.idunidade
