@@ -78,7 +78,7 @@ WHERE ";
                 SQL = SQL + " ddataemissao >= '" + perInicial?.Replace("'", "''") + "' and " +
                 "ddataemissao <= '" + perFinal?.Replace("'", "''") + "' AND";
             }
-            SQL = SQL + " reciboIsConferido = " + isConferido + @"
+            SQL = SQL + " reciboIsConferido = '" + isConferido?.Replace("'", "''") + "'" + @"
                 order by idavulso desc";
             return executaQuerySql(SQL, true);
         }
