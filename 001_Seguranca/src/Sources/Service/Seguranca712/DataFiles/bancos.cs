@@ -71,7 +71,7 @@ namespace Seguranca
                 FROM    bancos               
                 WHERE   idbanco = {0}
                 ";
-            SQL = string.Format(SQL, idbanco);
+            SQL = string.Format(SQL, int.Parse(idbanco));
 
             return executaQuerySql(SQL, false);
         }
@@ -155,7 +155,7 @@ namespace Seguranca
         {
             var SQL = @" SELECT idbanco  
                             FROM bancos 
-                            WHERE {0} AND nrcedente = {1} AND idbanco = {2} ";
+                            WHERE nragencia = {0} AND nrcedente = {1} ";
 
             SQL = string.Format(SQL, agencia, cedente);
             return executaQuerySql(SQL, true);
