@@ -227,7 +227,7 @@ namespace Seguranca
 
                             if (item["IDMOEDA"].ToString() != "1")
                             {
-                                if (item["IDMOEDA"].ToString() == "0")
+                                if (item["NFORMALANCAMENTO"].ToString() == "0")
                                 {
                                     NLUCROVENDAMO = moeda.calcularCambioInverso(NLUCROVENDA, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                                     NTAXACREDITOSMO = moeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
@@ -299,7 +299,7 @@ namespace Seguranca
 
                         if (item["IDMOEDA"].ToString() != "1")
                         {
-                            if (item["IDMOEDA"].ToString() == "0")
+                            if (item["NFORMALANCAMENTO"].ToString() == "0")
                             {
                                 NLUCROVENDAMO = moeda.calcularCambioInverso(NLUCROVENDA, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                                 NTAXACREDITOSMO = moeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
