@@ -43,7 +43,7 @@ namespace Seguranca
                 if (flcomissaoporgrupo == "1")
                 {
                     cp.AllClean();
-                    Qtdpassageiros = System.Convert.ToInt32(cp.executaEscalar(string.Format("isnull(select count(idpassageirogrupo) from PassageiroGrupo where PassageiroGrupo.idvenda = {0},0)", idVenda), false));
+                    Qtdpassageiros = System.Convert.ToInt32(cp.executaEscalar(string.Format("select isnull((select count(idpassageirogrupo) from PassageiroGrupo where PassageiroGrupo.idvenda = {0}),0)", idVenda), false));
                 }
             }
 
@@ -98,7 +98,7 @@ namespace Seguranca
             foreach (DataRow item in dt.Rows)
             {
                    nTotalTarifas +=  Convert.ToDecimal(item["NTARIFA"].ToString()==""?0: item["NTARIFA"]) * Convert.ToDecimal(item["NQUANTIDADE"]);
-                if (Convert.ToDecimal(item["NTARIFA"].ToString()) == 0)
+                if (Convert.ToDecimal(item["NTARIFA"].ToString()==""?0: item["NTARIFA"]) == 0)
                     nTotalTarifas += Convert.ToDecimal(item["NTOTALITEM"].ToString());
             }
 
@@ -145,7 +145,7 @@ namespace Seguranca
                 }
 
 
-                if (Convert.ToDecimal(item["NTARIFA"].ToString()) == 0 && vi.NQUANTIDADE > 0)
+                if (Convert.ToDecimal(item["NTARIFA"].ToString()==""?0: item["NTARIFA"]) == 0 && vi.NQUANTIDADE > 0)
                 {
                     // item complementar....
                     vi.NTAXACCEMPRESA = decimal.Round((vi.NTOTALITEM / vi.NQUANTIDADE) * percentualTotalTaxasCC, 2);
@@ -259,6 +259,10 @@ namespace Seguranca
                     }
 
                     vi.NLUCROVENDA = vi.NLUCROVENDAMO;
+                    if (vi.NQUANTIDADE == 0)
+                    {
+                        vi.NQUANTIDADE = 1;
+                    }
                     vi.NLUCROVENDA = vi.NLUCROVENDA / vi.NQUANTIDADE;
                     vi.NLUCROVENDAMO = vi.NLUCROVENDAMO / vi.NQUANTIDADE;
                     if (vi.IDMOEDA > 1 && vi.NFORMALANCAMENTO == 0)
