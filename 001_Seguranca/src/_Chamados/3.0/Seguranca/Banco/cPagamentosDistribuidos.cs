@@ -147,15 +147,15 @@ namespace Seguranca
         public List<Dictionary<string, Object>> CarregarPagamentoDistribuidoPorItems(int item, Boolean FechaConexao = false)
         {
             string txtsql = string.Format(@"
-                SELECT  Id,
-				        Pagamento,
-				        Venda,
-				        Item,
-				        Valor
+                SELECT  pd.Id,
+				        pd.Pagamento,
+				        pd.Venda,
+				        pd.Item,
+				        pd.Valor
                 FROM	PagamentosDistribuidos pd
-                        JOIN    cartoes
-                WHERE	pagamento = {0}
-            ", this.Pagamento);
+                        JOIN    CartoesDaVenda cd ON cd.IdLancamento = pd.Pagamento
+                WHERE	pd.Item = {0}
+            ", item);
 
             return executaQuerySqlListDynamic(txtsql, FechaConexao);
         }
