@@ -155,7 +155,7 @@ namespace Seguranca
 							SELECT YEAR({0}) from contratoparcelas
 							WHERE dtvencimento = {0}
 						  ";
-            strSql = string.Format(strSql, Vencimento);
+            strSql = string.Format(strSql, "'" + Vencimento.ToString("s") + "'");
             return executaQuerySql(strSql, true);
         }
         public DataTable listaParcelasNaoPagas(object idcontrato, string ordem = "asc")
@@ -177,7 +177,8 @@ namespace Seguranca
 							ORDER BY cp.nrparcela {1}
 						  ";
 
-            strSql = string.Format(strSql, idcontrato, ordem);
+            strSql = string.Format(strSql, "'" + escapaSql(idcontrato) + "'",
+                string.Equals(Convert.ToString(ordem).Trim(), "desc", StringComparison.OrdinalIgnoreCase) ? "desc" : "asc");
             return executaQuerySql(strSql, false);
         }
 
@@ -255,7 +256,7 @@ namespace Seguranca
 							WHERE	CP.flparcelabaixada = 0 AND C.nrcontrato = {0}  
                             order by CP.idparcela ASC 
 						  ";
-            strSql = string.Format(strSql, nrcontrato);
+            strSql = string.Format(strSql, "'" + escapaSql(nrcontrato) + "'");
             return executaQuerySql(strSql, true);
         }
 
@@ -274,7 +275,7 @@ namespace Seguranca
 							WHERE	CP.flparcelabaixada = 0 AND C.nrcontrato = {0}  
                             order by CP.idparcela ASC 
 						  ";
-            strSql = string.Format(strSql, nrcontrato);
+            strSql = string.Format(strSql, "'" + escapaSql(nrcontrato) + "'");
             return executaQuerySql(strSql, true);
         }
 
@@ -293,7 +294,7 @@ namespace Seguranca
 							WHERE	CP.flparcelabaixada = 0 AND C.nrcontrato = {0} AND CP.nrparcela = {1}
                             order by CP.idparcela ASC 
 						  ";
-            strSql = string.Format(strSql, nrcontrato, nrpacela);
+            strSql = string.Format(strSql, "'" + escapaSql(nrcontrato) + "'", "'" + escapaSql(nrpacela) + "'");
             return executaQuerySql(strSql, true);
         }
 
@@ -532,7 +533,7 @@ namespace Seguranca
                 strSql += ") Derived where RowNumber between {0} and {1}  ORDER BY ultimovencimento, nrcontrato ASC ";
             }
 
-            strSql = string.Format(strSql, iDisplayStart, iDisplayLength, nrparcelas, escapaSql(dtbase), idunidade);
+            strSql = string.Format(strSql, iDisplayStart, iDisplayLength, "'" + escapaSql(nrparcelas) + "'", escapaSql(dtbase), "'" + escapaSql(idunidade) + "'");
             return executaQuerySql(strSql, true);
         }
         public int countContratosRemessa(string dsfiltro, string nrparcelas, string dtbase, string tpparcela, string idunidade)
@@ -639,7 +640,7 @@ namespace Seguranca
 					  ORDER BY ultimoVencimento, nrcontrato ASC";
             }
 
-            strSql = string.Format(strSql, nrparcelas, escapaSql(dtbase), idunidade);
+            strSql = string.Format(strSql, "'" + escapaSql(nrparcelas) + "'", escapaSql(dtbase), "'" + escapaSql(idunidade) + "'");
             return executaQuerySql(strSql, true).Rows.Count;
         }
 
@@ -653,6 +654,7 @@ namespace Seguranca
 						   FROM          contratoparcelas AS CP 
 						   WHERE         CP.vlpagamento IS NULL   
 						   AND CP.dtvencimento < GETDATE()             
+						   AND CP.idcontrato = {0}
 						   GROUP BY CP.vlparcela
 						  ";
             strSql = string.Format(strSql, idcontrato);
@@ -758,7 +760,7 @@ namespace Seguranca
 										JOIN    unidades AS U ON U.idunidade = C.idunidade
 							WHERE	CP.nrnsnumero =   {0} AND CP.idbanco = {1}
 						  ";
-            strSql = string.Format(strSql, nrNossoNumero, idbanco, false);
+            strSql = string.Format(strSql, "'" + escapaSql(nrNossoNumero) + "'", idbanco, false);
             return executaQuerySql(strSql, true);
         }
 
@@ -775,7 +777,7 @@ namespace Seguranca
 										JOIN    unidades AS U ON U.idunidade = C.idunidade
 							WHERE	CP.nrnsnumero =   {0} AND CP.idbanco = {1}
 						  ";
-            strSql = string.Format(strSql, nrNossoNumero, idbanco, false);
+            strSql = string.Format(strSql, "'" + escapaSql(nrNossoNumero) + "'", idbanco, false);
             return executaQuerySql(strSql, true);
         }
 
@@ -824,7 +826,7 @@ namespace Seguranca
             }
             strSql += @"
 
-							SELECT 	C.idunidade, C.nrcontrato, P.idPessoa, CP.*, U.idempresa,
+							SELECT 	C.idunidade, C.nrcontrato, P.idPessoa, CP.*, U.idempresa, CP.nrreimpressao,
 									(select max(nrparcela) from contratoparcelas where idcontrato = C.idcontrato) ultima
 							FROM	contratos c
 									join  contratoparcelas CP  on C.idcontrato = CP.idcontrato
@@ -979,7 +981,7 @@ namespace Seguranca
 										JOIN    unidades AS U ON U.idunidade = C.idunidade
 							WHERE	CP.nrnsnumero =   {0} {1}
 						  ";
-            strSql = string.Format(strSql, nrNossoNumero, conta, false);
+            strSql = string.Format(strSql, "'" + escapaSql(nrNossoNumero) + "'", conta, false);
             return executaQuerySql(strSql, true);
         }
 
