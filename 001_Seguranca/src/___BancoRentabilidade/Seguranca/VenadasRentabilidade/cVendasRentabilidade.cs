@@ -24,12 +24,17 @@ namespace Seguranca
             }
         }
 
+        private static string EscapeSql(string valor)
+        {
+            return valor == null ? null : valor.Replace("'", "''");
+        }
+
         public string selecionaridsTops(String SelectAgrupador, String top, String StrRetorno, String sqlPeriodo, DataTable listaunidades, String idUnidade)
         {
             String retorna = "";
             String SqlVendasIds = "";
 
-            SqlVendasIds = @"select top(" + top + ") " + SelectAgrupador + @" ids, " + StrRetorno + @" 
+            SqlVendasIds = @"select top(" + int.Parse(top) + ") " + SelectAgrupador + @" ids, " + StrRetorno + @" 
                 from vendaitens i join vendames m on m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 ";
             
                 if(SelectAgrupador.ToUpper() == "RED.IDPESSOA")
@@ -53,7 +58,7 @@ namespace Seguranca
                     SqlVendasIds += @" left outer join Paises pais on pais.IdPais = est.IdPais ";
                     SqlVendasIds += @" left outer join RegioesBrasil reg on reg.IdRegiaoBrasil = est.IdRegiaoBrasil ";
                 }
-                if (SelectAgrupador.ToUpper() == "REGPRE.IDREGIAOBRASIL" || SelectAgrupador.ToUpper() == "ESTPRE.IDESTADO" || SelectAgrupador.ToUpper() == "PAISPRE.IDPAIS")
+                if (SelectAgrupador.ToUpper() == "CIDPRE.IDCEPCIDADE" || SelectAgrupador.ToUpper() == "REGPRE.IDREGIAOBRASIL" || SelectAgrupador.ToUpper() == "ESTPRE.IDESTADO" || SelectAgrupador.ToUpper() == "PAISPRE.IDPAIS")
                 {
                     SqlVendasIds += @" left outer join cepcidades cidPRE on cidPRE.idcepcidade = i.idcidade ";
                     SqlVendasIds += @" left outer join Estados estPRE on estPRE.idestado = cidPRE.IdEstado ";
@@ -64,7 +69,7 @@ namespace Seguranca
             SqlVendasIds += @" where " + sqlPeriodo + " ";
             if (idUnidade != "0")
             {
-                SqlVendasIds += " and m.idempresa = " + idUnidade + " ";
+                SqlVendasIds += " and m.idempresa = " + int.Parse(idUnidade) + " ";
             }
                 
 
@@ -102,6 +107,8 @@ namespace Seguranca
             string StrRetorno = "";
             string StrIdsTops = "";
             string sqlWherePeriodo = "";
+            idperiodoinicial = EscapeSql(idperiodoinicial);
+            idperiodofinal = EscapeSql(idperiodofinal);
 
             cUnidade meuunidadeDal = new cUnidade();
             DataTable listaunidades = meuunidadeDal.executaQuerySql("select idunidade from unidades", false);
@@ -113,7 +120,7 @@ namespace Seguranca
             if (idempresa != "0")
             {
                 agrupaUnidade = 1;
-                String strsqlUnidades = "select idunidade from unidades where idunidade = " + idempresa + " ";
+                String strsqlUnidades = "select idunidade from unidades where idunidade = " + int.Parse(idempresa) + " ";
                 listaunidades = meuunidadeDal.executaQuerySql(strsqlUnidades, false);
             }
             if (agrupaUnidade == 1)
@@ -158,7 +165,7 @@ namespace Seguranca
             }
             if (qualPeriodo == 4)
             {
-                sqlWherePeriodo = "  (i.ddataout is null and i.ddataout is null ";
+                sqlWherePeriodo = "  (i.ddataout is null and i.ddatain is null) ";
             }
 
 
@@ -177,14 +184,14 @@ namespace Seguranca
             }
             if (agrupar == "1")
             {
-                SqlRetorno = SqlRetorno + @"  Cast(cep.dsestado as varchar(80)) as Campo3, 
-                cast(re.dsNome as varchar(80)) as Campo4, 
+                SqlRetorno = SqlRetorno + @"  Cast(reg.IdRegiaoBrasil as varchar(80)) as Campo3, 
+                cast(reg.dsNome as varchar(80)) as Campo4, 
                 cast(month(m.ddataemissao) as int) as Mes, 
                 cast(year(m.ddataemissao) as varchar(4)) as Ano, " + StrRetorno + "  ";
-                SqlGroup = SqlGroup + " cep.dsEstado, re.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
-                SqlOrderBy = SqlOrderBy + " cep.dsEstado, re.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
-                StrIdsTops = selecionaridsTops("pais.idPais", top, StrRetorno, sqlWherePeriodo, listaunidades, idempresa);
-                StrWhereAgrupador = " and pais.idPais in ";
+                SqlGroup = SqlGroup + " reg.IdRegiaoBrasil, reg.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
+                SqlOrderBy = SqlOrderBy + " reg.IdRegiaoBrasil, reg.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
+                StrIdsTops = selecionaridsTops("reg.IdRegiaoBrasil", top, StrRetorno, sqlWherePeriodo, listaunidades, idempresa);
+                StrWhereAgrupador = " and reg.IdRegiaoBrasil in ";
                 //Estado
             }
             if (agrupar == "2")
@@ -457,16 +464,16 @@ left outer join unidades uni on uni.idunidade = m.idempresa ";
             }
             if (idCidade != "" && idCidade != "0")
             {
-                SqlRetorno = SqlRetorno + " and c.IdCidade = " + idCidade + " ";
+                SqlRetorno = SqlRetorno + " and cli.IdCidade = " + idCidade + " ";
             }
             
             if (cidadesDestinos != "" && cidadesDestinos != ",")
             {
-                SqlRetorno = SqlRetorno + " and upper(cidPre.dscidade) like '%" + cidadesDestinos + "%'";
+                SqlRetorno = SqlRetorno + " and upper(cidPre.dscidade) like '%" + EscapeSql(cidadesDestinos) + "%'";
             }
             if (nmiata != "" && nmiata != ",")
             {
-                SqlRetorno = SqlRetorno + " and upper(i.DSDESTINOS) like '%" + nmiata + "%'";
+                SqlRetorno = SqlRetorno + " and upper(i.DSDESTINOS) like '%" + EscapeSql(nmiata) + "%'";
             }
             if (regiaoDestino != "" && regiaoDestino != "0")
             {
@@ -530,6 +537,8 @@ left outer join unidades uni on uni.idunidade = m.idempresa ";
             string SqlOrderBy = " ";
             string StrWhereAgrupador = "";
             string sqlWherePeriodo = "";
+            idperiodoinicial = EscapeSql(idperiodoinicial);
+            idperiodofinal = EscapeSql(idperiodofinal);
             if (idempresa == "")
             {
                 idempresa = "0";
@@ -538,7 +547,7 @@ left outer join unidades uni on uni.idunidade = m.idempresa ";
             if (idempresa != "0")
             {
                 agruparUnidade = 1;
-                String strsqlUnidades = "select idunidade from unidades where idunidade = " + idempresa + " ";
+                String strsqlUnidades = "select idunidade from unidades where idunidade = " + int.Parse(idempresa) + " ";
                 listaunidades = meuunidadeDal.executaQuerySql(strsqlUnidades, false);
             }
             if (agruparUnidade == 0)
@@ -587,7 +596,7 @@ left outer join unidades uni on uni.idunidade = m.idempresa ";
             }
             if (qualPeriodo == 4)
             {
-                sqlWherePeriodo = "  (i.ddataout is null and i.ddataout is null ";
+                sqlWherePeriodo = "  (i.ddataout is null and i.ddatain is null) ";
             }
             
             /*
@@ -682,6 +691,13 @@ left outer join unidades uni on uni.idunidade = m.idempresa ";
                 SqlRetorno = SqlRetorno + @"red.dsrazao as COLUNAA ";
                 StrWhereAgrupador = selecionaridsTops("red.idpessoa", top, StrRetornoB, sqlWherePeriodo, listaunidades, idempresa);
                 StrWhereAgrupador = " and red.idpessoa in (" + StrWhereAgrupador + ")";
+            }
+            //Emissor
+            if (agrupar == "12")
+            {
+                SqlRetorno = SqlRetorno + @"emi.dsRazao as COLUNAA ";
+                StrWhereAgrupador = selecionaridsTops("m.idEmissor", top, StrRetornoB, sqlWherePeriodo, listaunidades, idempresa);
+                StrWhereAgrupador = " and m.idEmissor in (" + StrWhereAgrupador + ")";
             }
             //Solicitante
             if (agrupar == "13")
@@ -782,25 +798,25 @@ WHERE M.NSITUACAO <> 3 AND M.NSITUACAOPROCESSADA = 0 " + " ";
             }
             if (idCidade != "" && idCidade != "0")
             {
-                SqlRetorno = SqlRetorno + " and c.IdCidade = " + idCidade + " ";
+                SqlRetorno = SqlRetorno + " and cli.IdCidade = " + idCidade + " ";
             }
             
             if (cidadesDestinos != "" && cidadesDestinos != ",")
             {
-                SqlRetorno = SqlRetorno + " and upper(i.DSDESTINOHOTEL) like '%" + cidadesDestinos + "%'";
+                SqlRetorno = SqlRetorno + " and upper(i.DSDESTINOHOTEL) like '%" + EscapeSql(cidadesDestinos) + "%'";
             }
             if (nmiata != "" && nmiata != ",")
             {
-                SqlRetorno = SqlRetorno + " and upper(i.DSDESTINOS) like '%" + nmiata + "%'";
+                SqlRetorno = SqlRetorno + " and upper(i.DSDESTINOS) like '%" + EscapeSql(nmiata) + "%'";
             }
             if (regiaoBrasil != "" && regiaoBrasil != "0")
             {
-                SqlRetorno = SqlRetorno + " and uf.IdRegiaoBrasil = " + regiaoBrasil + " ";
+                SqlRetorno = SqlRetorno + " and est.IdRegiaoBrasil = " + regiaoBrasil + " ";
             }
             //Estado
             if (idEstado != "" && idEstado != "0")
             {
-                SqlRetorno = SqlRetorno + " and cep.idEstado = " + idEstado + " ";
+                SqlRetorno = SqlRetorno + " and est.idEstado = " + idEstado + " ";
             }
             if (QualServico == "0")
             {
@@ -895,6 +911,14 @@ WHERE M.NSITUACAO <> 3 AND M.NSITUACAOPROCESSADA = 0 " + " ";
             {
                 SqlGroup += "s.dsnome  ";
             }
+            if (agrupar == "12")
+            {
+                SqlGroup += "emi.dsRazao  ";
+            }
+            if (agrupar == "16")
+            {
+                SqlGroup += "uni.nmunidade  ";
+            }
             SqlOrderBy = "order by 1,2,3,4,6 desc";
 
             return SqlRetorno + SqlGroup + SqlOrderBy;
@@ -904,7 +928,7 @@ WHERE M.NSITUACAO <> 3 AND M.NSITUACAOPROCESSADA = 0 " + " ";
         {
 
             String StrWhereValidacao = " dbo.SP_VendasRentabilidade '{0}','{1}','{2}','{3}','{4}','{5}','{6}','{7}','{8}','{9}','{10}','{11}','{12}','{13}','{14}','{15}','{16}','{17}','{18}', '{19}'";
-            StrWhereValidacao = string.Format(StrWhereValidacao, id1, id2, id3, id4, id5, id6, id7, id8, id9, id10, id11,id12,id13,id14,id15,id16,id17,id18,id19,id20);
+            StrWhereValidacao = string.Format(StrWhereValidacao, EscapeSql(id1), EscapeSql(id2), EscapeSql(id3), EscapeSql(id4), EscapeSql(id5), EscapeSql(id6), EscapeSql(id7), EscapeSql(id8), EscapeSql(id9), EscapeSql(id10), EscapeSql(id11), EscapeSql(id12), EscapeSql(id13), EscapeSql(id14), EscapeSql(id15), EscapeSql(id16), EscapeSql(id17), EscapeSql(id18), EscapeSql(id19), EscapeSql(id20));
 
 
             return this.executaQuerySql(StrWhereValidacao, true);
@@ -916,12 +940,12 @@ WHERE M.NSITUACAO <> 3 AND M.NSITUACAOPROCESSADA = 0 " + " ";
 
             String StrWhereValidacao = @" dbo.SP_VendasRentabilidade '{0}','{1}',{2},{3},{4},{5},{6},{7},'{8}',{9},{10},{11},{12},'{13}',{14},{15},{16},{17},{18},{19},{20}, {21}, {22}, {23}, {24}";
             regiaoestado = '0';
-            StrWhereValidacao = string.Format(StrWhereValidacao, dtinicial, dtfinal, string.IsNullOrEmpty(filial.ToString())?"0":filial.ToString(),
+            StrWhereValidacao = string.Format(StrWhereValidacao, EscapeSql(Convert.ToString(dtinicial)), EscapeSql(Convert.ToString(dtfinal)), string.IsNullOrEmpty(filial.ToString())?"0":filial.ToString(),
             string.IsNullOrEmpty(emissor.ToString()) ? "0" : emissor.ToString(), string.IsNullOrEmpty(cliente.ToString()) ? "0" : cliente.ToString(),
             string.IsNullOrEmpty(fornecedor.ToString()) ? "0" : fornecedor.ToString(), string.IsNullOrEmpty(prestador.ToString()) ? "0" : prestador.ToString(),
-            string.IsNullOrEmpty(cidade.ToString()) ? "0" : cidade.ToString(), aeroporto, string.IsNullOrEmpty(qualperiodo.ToString()) ? "0" : qualperiodo.ToString(),
+            string.IsNullOrEmpty(cidade.ToString()) ? "0" : cidade.ToString(), EscapeSql(Convert.ToString(aeroporto)), string.IsNullOrEmpty(qualperiodo.ToString()) ? "0" : qualperiodo.ToString(),
             string.IsNullOrEmpty(continente.ToString()) ? "0" : continente.ToString(), string.IsNullOrEmpty(regiaobrasil.ToString()) ? "0" : regiaobrasil.ToString(),
-            string.IsNullOrEmpty(regiaoestado.ToString()) ? "0" : regiaoestado.ToString(), estado,
+            string.IsNullOrEmpty(regiaoestado.ToString()) ? "0" : regiaoestado.ToString(), EscapeSql(Convert.ToString(estado)),
             string.IsNullOrEmpty(agrupamento.ToString()) ? "0" : agrupamento.ToString(), string.IsNullOrEmpty(ordenacao.ToString()) ? "0" : ordenacao.ToString(),
             string.IsNullOrEmpty(nacint.ToString()) ? "0" : nacint.ToString(), qualservico, qualfornecedor, vendasportal,
             string.IsNullOrEmpty(idpac_eve.ToString()) ? "0" : idpac_eve.ToString(), string.IsNullOrEmpty(idcategoriacliente.ToString()) ? "0" : idcategoriacliente.ToString(),
