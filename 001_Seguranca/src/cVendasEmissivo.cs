@@ -153,7 +153,9 @@ CAST(NTOTALITEM + ((VLADTDESCONTO*QTDADTDESCONTO)+
 
         public List<Dictionary<string, string>> consultaVendasReceptivoLite(bool verVendasTodosEmissores, int flclassificacao, string txtPesquisa, string tpFiltro, string tpSituacao, string dtEmissaoInicial, int idusuarioSession, string dstabela, string tpImportacao, int FLRECEPTIVO, bool fecharconexao)
         {
-            string filtro = "";
+            string filtro = verVendasTodosEmissores
+                ? ""
+                : $@" AND (ures.idusuario = {idusuarioSession}) ";
             if (tpSituacao == "doDia")
             {
                 filtro += " AND CAST(VI.DDATARESERVA AS DATE) = CAST(GETDATE() AS DATE)";
@@ -553,7 +555,7 @@ CAST(NTOTALITEM + ((VLADTDESCONTO*QTDADTDESCONTO)+
             ousuario.addWhere("idusuario", (object)idUsuarioLogado);
             ousuario.Carregar();
 
-            dsDescricao = dsDescricao + " " + ousuario.getValor("mnusuario").ToString();
+            dsDescricao = dsDescricao + " " + ousuario.getValor("nmusuario").ToString();
 
             string cl = "exec Copiar_Venda {0}, '{1}', '{2}', {3}, {4}, {5}, {6}, {7}";
             cl = string.Format(cl, idVenda, idUsuarioLogado, dsDescricao.Replace("'", "''"), i, idForn, idEmis, idClie, idPax);
