@@ -284,8 +284,8 @@ namespace Seguranca
                             lwContas2.addCampo("idtptitulo", 1, true);
                             lwContas2.addCampo("vltitulo", (object)lwValor, true);
                             lwContas2.addCampo("vltitulomo", (object)lwValorMo, true);
-                            lwContas2.addCampo("vlfatura", (object)venda.nPagoCreditoLoja, true);
-                            lwContas2.addCampo("vlfaturamo", (object)venda.nPagoCreditoLoja, true);
+                            lwContas2.addCampo("vlfatura", (object)lwValor, true);
+                            lwContas2.addCampo("vlfaturamo", (object)lwValorMo, true);
                         }
 
                         lwContas2.addCampo("idcategoria", 1, true);
