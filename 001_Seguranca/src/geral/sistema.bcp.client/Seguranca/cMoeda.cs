@@ -97,7 +97,7 @@ namespace Seguranca
         /// Stores the list em options.
         /// </summary>
         /// <param name="options">Options.</param>
-        public async void GetOptionsMoeda(StringBuilder options)
+        public void GetOptionsMoeda(StringBuilder options)
         {
             DataTable dt = new DataTable();
             try
@@ -118,7 +118,7 @@ namespace Seguranca
                 dt = null;
             }
 
-            await Task.Delay(100);
+            Task.Delay(100).Wait();
         }
 
         public decimal calcularCambio(decimal valor, decimal cambio)
