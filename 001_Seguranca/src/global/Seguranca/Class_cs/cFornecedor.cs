@@ -400,7 +400,11 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H')  ";
                     int numero = 0;
                     if (Int32.TryParse(dsPesquisar, out numero))
                         strSql = strSql + " and ((p.idvenda = '" + dsPesquisar + "')";
+                    else
+                        strSql = strSql + " and ((1 = 1)";
                 }
+                else
+                    strSql = strSql + " and ((1 = 1)";
                 strSql += ")";
             }
 
@@ -460,7 +464,7 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H')  ";
                 objDados.nTotalPago = dr["nTotalPago"] != DBNull.Value ? Convert.ToDecimal(dr["nTotalPago"]) : 0;
                 objDados.dDataPagto = dr["dDataPagto"] != DBNull.Value ? dr["dDataPagto"] : "";
                 objDados.PrePagto = dr["PrePagto"] != DBNull.Value ? Convert.ToDecimal(dr["PrePagto"]) : 0;
-                objDados.Apagar = objDados.vlconferido;
+                objDados.Apagar = dr["Apagar"] != DBNull.Value ? Convert.ToDecimal(dr["Apagar"]) : 0;
                 objDados.dsFaturaConferencia = !string.IsNullOrEmpty(dr["dsfaturaconferencia"].ToString()) ? dr["dsfaturaconferencia"]?.ToString() ?? "" : null;
                 objDados.dtConferencia = dr["dDataConferencia"] != DBNull.Value ? Convert.ToDateTime(dr["dDataConferencia"]).ToString("dd/MM/yyyy") : "";
                 objDados.ValorNetOrigem = dr["ValorNetOrigem"] != DBNull.Value ? Convert.ToDecimal(dr["ValorNetOrigem"]) : 0;
@@ -538,19 +542,19 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H')  ";
             }
             else if (ordem == 2)
             {
-                ord = " dslocalizadorhotel  ";
+                ord = " Localizador  ";
             }
             else if (ordem == 3)
             {
-                ord = " dslocalizadorhotel desc";
+                ord = " Localizador desc";
             }
             else if (ordem == 4)
             {
-                ord = " dssobrenome,p.dsnome ";
+                ord = " NomePax ";
             }
             else if (ordem == 5)
             {
-                ord = " dssobrenome,p.dsnome desc ";
+                ord = " NomePax desc ";
             }
             else if (ordem == 6)
             {
@@ -809,7 +813,11 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H') ";
                     int numero = 0;
                     if (Int32.TryParse(dsPesquisar, out numero))
                         strSql = strSql + " and ((p.idvenda = '" + dsPesquisar + "')";
+                    else
+                        strSql = strSql + " and ((1 = 1)";
                 }
+                else
+                    strSql = strSql + " and ((1 = 1)";
                 strSql += ")";
             }
 
