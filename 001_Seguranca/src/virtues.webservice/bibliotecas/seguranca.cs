@@ -555,7 +555,8 @@ namespace Seguranca
 		{
 			string sql = @"
 						   SELECT P.dsrazao 
-						   FROM   pessoas AS P
+						   FROM   perfilusuarios AS PU
+								  JOIN  perfil AS PE ON PU.idperfil = PE.idperfil
 								  JOIN	usuarios AS U ON U.idusuario = PU.idusuario
 								  JOIN	pessoas AS P ON P.idPessoa = U.idpessoa
 						   WHERE  PE.idperfil IN ('13') AND PU.idusuario = '{0}'
@@ -709,12 +710,12 @@ namespace Seguranca
 						Permissao.getValor("lancavendaparaoutrosemissores").ToString() != "1")
 					{
 						options.Append(string.Format("<option value='{0}' selected='selected'>{1}</option>",
-							dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]));
+							dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"]))));
 					}
 					else
 					{
 						options.Append(string.Format("<option value='{0}'>{1}</option>",
-							dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]));
+							dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"]))));
 					}
 				}
 					return options;
@@ -762,11 +763,11 @@ namespace Seguranca
 					if (dtEmissor.Rows[i]["idPessoa"].Equals(idpessoa) &&
 						Permissao.getValor("lancavendaparaoutrosemissores").ToString() != "1")
 					{
-						options.Append(string.Format("<option value='{0}' selected>{1}</option>", dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]));
+						options.Append(string.Format("<option value='{0}' selected>{1}</option>", dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"]))));
 					}
 					else
 					{
-						options.Append(string.Format("<option value='{0}'>{1}</option>", dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]));
+						options.Append(string.Format("<option value='{0}'>{1}</option>", dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"]))));
 					}
 				}
 				return options;
@@ -796,8 +797,8 @@ namespace Seguranca
 			{
 				optionsEmissorP.Append(
 					(!dtEmissor.Rows[i]["idPessoa"].Equals(idpessoa)) ?
-					string.Format("<option value='{0}'>{1}</option>", dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]) :
-					string.Format("<option value='{0}' selected>{1}</option>", dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"])
+					string.Format("<option value='{0}'>{1}</option>", dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"]))) :
+					string.Format("<option value='{0}' selected>{1}</option>", dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"])))
 					);
 			}
 			await Task.Delay(100);
@@ -986,7 +987,7 @@ namespace Seguranca
 				{
 					options.AppendFormat(((int)dtEmissor.Rows[i]["idPessoa"] == idpessoa) ?
 						"<option value='{0}' selected='selected'>{1}</option>" : "<option value='{0}'>{1}</option>",
-						dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]);
+						dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"])));
 				}
 
 				return options;
@@ -1022,7 +1023,7 @@ namespace Seguranca
 				{
 					options.AppendFormat(((int)dtEmissor.Rows[i]["idPessoa"] == idpessoa) ?
 						"<option value='{0}' selected='selected'>{1}</option>" : "<option value='{0}'>{1}</option>",
-						dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]);
+						dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"])));
 				}
 
 				return options;
@@ -1061,7 +1062,7 @@ namespace Seguranca
 				{
 					options.AppendFormat(((int)dtEmissor.Rows[i]["idPessoa"] == idpessoa) ?
 						"<option value='{0}' selected>{1}</option>" : "<option value='{0}'>{1}</option>",
-						dtEmissor.Rows[i]["idPessoa"], dtEmissor.Rows[i]["dsRazao"]);
+						dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"])));
 				}
 			}
 			finally
@@ -1161,7 +1162,7 @@ namespace Seguranca
                 FROM    usuarios 			u
 				        JOIN    unidades	uni	ON uni.idunidade	= u.idunidade
 				        JOIN	Paises		p  	ON p.idpais 		= uni.idpais
-                WHERE   u.dsemail   LIKE  '%" + EscapaSql(emailEmissor) + @"%'  
+                WHERE   u.dsemail   =  '" + EscapaSql(emailEmissor) + @"'  
             ";
 
 			return executaQuerySqlList(qSql);
