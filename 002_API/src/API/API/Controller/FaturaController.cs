@@ -75,6 +75,9 @@ namespace API.Controller
                 faturaCliente.fechaConexao();
                 Email email = new Email();
                 email.EnviarAvisoDeErro("", string.Format("Reserva: - {0} - {1}", ex.Message, ex.InnerException));
+                retorno.StatusCode = HttpStatusCode.InternalServerError;
+                retorno.Menssagem = ex.Message;
+                return retorno;
             }
 
             retorno.StatusCode = HttpStatusCode.OK;
@@ -307,6 +310,8 @@ namespace API.Controller
 
                 foreach (Dictionary<string, dynamic> financiamento in fianciamentoVencido)
                 {
+                    try
+                    {
                     subject = string.Format("{0} – {1} – NR {2}", financiamento["Cliente"], funcoes.MascararDocumento(financiamento["CPF"]), financiamento["Venda"]);
 
                     sb = string.Format(@"
@@ -321,11 +326,19 @@ namespace API.Controller
                         ", financiamento["Cliente"], financiamento["Agencia"]);
 
                     EnviarAvisoCobranca(smtpClient, email, subject, sb, financiamento, _primeiroVencimento);
+                    }
+                    catch (Exception ex)
+                    {
+                        _lista.Add(ex.Message);
+                    }
                 }
-            }
-            catch (Exception ex)
-            {
 
+                if (_lista.Count > 0)
+                    throw new Exception(string.Join("; ", _lista));
+            }
+            catch (Exception)
+            {
+                throw;
             }
            
         }
@@ -386,8 +399,9 @@ namespace API.Controller
 
                 smtp.Send(msg);
             }
-            catch (Exception ex)
-            {               
+            catch (Exception)
+            {
+                throw;
             }
         }
         
