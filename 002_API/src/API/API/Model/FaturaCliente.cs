@@ -156,7 +156,7 @@ namespace API.Model
 			        Cambio
                 from 	(
 					        SELECT	cli.dsrazao Nome,
-							        (cli.dsendereco+' '+cli.dsbairro+' '+ cid.dsNome +' '+est.dsestado) Endereco,
+							        (isnull(cli.dsendereco,'')+' '+isnull(cli.dsbairro,'')+' '+ isnull(cid.dsNome,'') +' '+isnull(est.dsestado,'')) Endereco,
 							        cli.dscnpjcpf ruc,
 							        cli.dstelefones telefone,
 							        '' idDocumentoLegal,
