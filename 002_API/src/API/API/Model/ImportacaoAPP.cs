@@ -127,7 +127,11 @@ namespace API.Model
                     }
 
                     if (ltarifa.Count == 0)
+                    {
                         retorno.msg = $"Tarifa não encontrada: idServico:{_itens.idServico}";
+                        itensreceptvo.cancelaTransacao();
+                        return;
+                    }
 
                     if (ltarifa.Count > 0)
                     {
@@ -191,7 +195,7 @@ namespace API.Model
 
                     itensreceptvo.NTOTALNET = (itensreceptvo.NTARIFANETADT * itensreceptvo.NADT) + (itensreceptvo.NTARIFANETCHD * itensreceptvo.NCHD) + (itensreceptvo.NTARIFANETCOLO * itensreceptvo.NCOLO) + (itensreceptvo.NTARIFANETMIDADE * itensreceptvo.NMIDADE) + (itensreceptvo.NTARIFANETFREE * itensreceptvo.FREE) -
                                                 (itensreceptvo.VLNETADTDESCONTO * itensreceptvo.QTDADTDESCONTO) + (itensreceptvo.VLNETCHDDESCONTO * itensreceptvo.QTDCHDDESCONTO) + (itensreceptvo.VLNETCOLODESCONTO * itensreceptvo.QTDCOLODESCONTO) + (itensreceptvo.VLNETMIDESCONTO * itensreceptvo.QTDMIDESCONTO);
-                    itensreceptvo.NTOTALITEM = (itensreceptvo.NTARIFAADT * itensreceptvo.NADT) + (itensreceptvo.NTARIFACHD * itensreceptvo.NCHD) + (itensreceptvo.NTARIFACOLO * itensreceptvo.NCOLO) + (itensreceptvo.NTARIFAMIDADE * itensreceptvo.NMIDADE) -
+                    itensreceptvo.NTOTALITEM = (itensreceptvo.NTARIFAADT * itensreceptvo.NADT) + (itensreceptvo.NTARIFACHD * itensreceptvo.NCHD) + (itensreceptvo.NTARIFACOLO * itensreceptvo.NCOLO) + (itensreceptvo.NTARIFAMIDADE * itensreceptvo.NMIDADE) + (itensreceptvo.NTARIFARED * itensreceptvo.RED) -
                                                 (itensreceptvo.VLADTDESCONTO * itensreceptvo.QTDADTDESCONTO) + (itensreceptvo.VLCHDDESCONTO * itensreceptvo.QTDCHDDESCONTO) + (itensreceptvo.VLCOLODESCONTO * itensreceptvo.QTDCOLODESCONTO) + (itensreceptvo.VLMIDESCONTO * itensreceptvo.QTDMIDESCONTO);
                     itensreceptvo.NTOTALITEMMO = itensreceptvo.NTOTALITEM;
 
@@ -203,9 +207,9 @@ namespace API.Model
 
                     itensreceptvo.NTARIFA = itensreceptvo.NTOTALITEM / itensreceptvo.NQUANTIDADE;
                     itensreceptvo.NTARIFAMO = itensreceptvo.NTARIFA;
-                    itensreceptvo.DATAAPRESENTACAO = itensreceptvo.DDATARESERVA;
-                    itensreceptvo.DDATAIN = itensreceptvo.DATAAPRESENTACAO;
                     itensreceptvo.DDATARESERVA = itensreceptvo.DDATAEMISSAOITEM;
+                    itensreceptvo.DATAAPRESENTACAO = Convert.ToDateTime(_itens.dtServico);
+                    itensreceptvo.DDATAIN = itensreceptvo.DATAAPRESENTACAO;
                     itensreceptvo.TIPOVENDA = "EXTRA";
 
                     itensreceptvo.NTOTALDESCONTOMO = (itensreceptvo.VLADTDESCONTOMO * itensreceptvo.QTDADTDESCONTO) + (itensreceptvo.VLCHDDESCONTOMO * itensreceptvo.QTDCHDDESCONTO) + (itensreceptvo.VLCOLODESCONTOMO * itensreceptvo.QTDCOLODESCONTO) + (itensreceptvo.VLMIDESCONTOMO * itensreceptvo.QTDMIDESCONTO);
