@@ -203,7 +203,7 @@ namespace API.Model
 				_servico.NTAXAEMBARQUECOB = decimal.Zero;
 				_servico.NCOMISSAONORMALCOB = ((_servico.IDMOEDACOB == 1) ? _servico.NCOMISSAONORMAL : _servico.NCOMISSAONORMALMO);
 				_servico.NCOMISSAOEMPRESACOB = ((_servico.IDMOEDACOB == 1) ? _servico.NCOMISSAOEMPRESA : _servico.NCOMISSAOEMPRESAMO);
-				_servico.NTOTALNETCOB = ((_servico.NFORMALANCAMENTO == 0) ? _servico.NTOTALNETMO : _servico.NTOTALNET);
+				_servico.NTOTALNETCOB = ((_servico.IDMOEDACOB == 1) ? _servico.NTOTALNET : _servico.NTOTALNETMO);
 				_servico.NTAXADUCOB = decimal.Zero;
 				_servico.NSEGUROSCOB = decimal.Zero;
 				_servico.NOUTRASTAXASCOB = decimal.Zero;
