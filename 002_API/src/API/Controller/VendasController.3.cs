@@ -91,6 +91,7 @@ namespace API.Controller
             catch (Exception ex)
             {
                 venda.cancelaTransacao();
+                throw;
             }
             finally
             {
