@@ -217,6 +217,7 @@ namespace API.Controller
             }
             catch (Exception)
             {
+                throw;
             }
             objRetorno.StatusCode = 200;
             objRetorno.Fatura = listaFatura;
@@ -268,8 +269,7 @@ namespace API.Controller
             }
             catch (Exception)
             {
-
-
+                throw;
             }
             objRetorno.Fatura = Fatura;
             objRetorno.Itens = listaItem;
