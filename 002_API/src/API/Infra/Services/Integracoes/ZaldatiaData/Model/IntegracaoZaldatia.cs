@@ -288,12 +288,12 @@ namespace API.Model
                     item.NCOMISSAONORMALREPASSEMO = item.NBASEREPASSEMO * perEmpresa.PerRepasse / 100;
                 }
 
-                if (ValorOverComissaoRepasse > 0 && (Cliente.Item1 != 10977) && (Cliente.Item1 != 871))
+                if (ValorOverComissaoRepasse == 0.00m)
                 {
                     item.NCOMISSAOOVERREPASSE = ((item.NBASEREPASSE - item.NCOMISSAONORMALREPASSE) * item.NPEROVERREPASSE / 100);
                     item.NCOMISSAOOVERREPASSEMO = ((item.NBASEREPASSE - item.NCOMISSAONORMALREPASSE) * item.NPEROVERREPASSE / 100);
                 }
-                else
+                else if (ValorOverComissaoRepasse > 0 && (Cliente.Item1 != 10977) && (Cliente.Item1 != 871))
                 {
                     var PERCENTUAL = 0.00m;
                     if (item.NTARIFA - item.NCOMISSAONORMALREPASSE > 0)
@@ -429,8 +429,6 @@ namespace API.Model
             item.NADICLUCRO = item.NADICLUCRO * item.NPAX;
             item.NADICLUCROMO = item.NADICLUCROMO * item.NPAX;
 
-            item.NVALORIRRF = item.NVALORIRRF * item.NPAX;
-            item.NVALORIRRFMO = item.NVALORIRRFMO * item.NPAX;
 
             item.NTAXAPROVISAOMO = 0.00m;
             item.NTAXAPROVISAO = 0.00m;
