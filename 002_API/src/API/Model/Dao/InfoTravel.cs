@@ -169,8 +169,8 @@ namespace API.Model
                     _tarifas.Net = Convert.ToDecimal(faresAereo.priceNet.amount);
                     _tarifas.TotalNet = _tarifas.Net;
                     double vlr_TaxaIRRF = _tarifas.TaxaIRRF != null ? _tarifas.TaxaIRRF.priceNet.amount : 0;
-                    _tarifas.Taxas = Convert.ToDecimal(_tarifas.TaxaFee.priceNet.amount + vlr_TaxaIRRF);
-                    _tarifas.TaxaMarkup = _tarifas.TaxaFee.commission.payable > 0 ? 1 : 0;
+                    _tarifas.Taxas = Convert.ToDecimal((_tarifas.TaxaFee != null ? _tarifas.TaxaFee.priceNet.amount : 0) + vlr_TaxaIRRF);
+                    _tarifas.TaxaMarkup = _tarifas.TaxaFee != null && _tarifas.TaxaFee.commission.payable > 0 ? 1 : 0;
                     _tarifas.TotalTarifa = _tarifas.Tarifa + _tarifas.Taxas;
                     _tarifas.TaxaServicoMO = 0;
                     _tarifas.DU = 0;
@@ -254,11 +254,11 @@ namespace API.Model
 
                 decimal valormu = (TaxaMO != 0.0M && Aereo != null)
                 ? tarifas.TaxaFee.priceSale.currency != tarifas.moedaTarifa
-                ? TaxaMO
-                : Seguranca.funcoes.calculacambio(MoedaCalc["operador"], TaxaMO, tarifas.Cambio)
+                ? Seguranca.funcoes.calculacambio(MoedaCalc["operador"], TaxaMO, tarifas.Cambio)
+                : TaxaMO
                 : 0.00M;
 
-                _itens.NTARIFA = cx("/", (_itens.NTARIFA + valormu),
+                _itens.NTARIFA = cx("/", (tarifas.Tarifa + valormu),
                     _itens.NPAX, _itens.NNOITES);
                 _itens.NTARIFAMO = Seguranca.funcoes
                 .calculacambio(MoedaCalc["operadorInverso"], _itens.NTARIFA,
