@@ -44,6 +44,7 @@ namespace API.Model
             }
             foreach (var pro in produtos)
             {
+                paxAfiliados = new List<PaxAfiliados>();
                 if (pro.itens.ToString() != "False")
                 {
                     paxAfiliados = JsonConvert.DeserializeObject<List<PaxAfiliados>>(pro.itens.ToString());
@@ -59,7 +60,7 @@ namespace API.Model
                     }
                 }
             }
-            if (valorTotalItens == valorTotalDesconto)
+            if (valorTotalItens == valorTotalDesconto && valorTotalDesconto > 0)
             {
                 descontoPromocional = 1;
             }
