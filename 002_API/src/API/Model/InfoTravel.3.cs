@@ -141,7 +141,7 @@ namespace API.Model
                     itens.NCOMISSAOREMARCREPASSE = item.NCOMISSAOREMARCREPASSE;
                     itens.NCOMISSAOREMARCREPASSEMO = item.NCOMISSAOREMARCREPASSEMO;
                     itens.NADICBONUSMO = item.NADICBONUSMO;
-                    itens.NADICBONUS = item.NADICBONUSMO;
+                    itens.NADICBONUS = item.NADICBONUS;
                     itens.NRAV = item.NRAV;
                     itens.NRAVMO = item.NRAVMO;
                     itens.NLUCROVENDA = item.NLUCROVENDA;
