@@ -65,7 +65,7 @@ namespace API.Model
             if (TrechosAereo.Length > 103)
                 return TrechosAereo.Substring(0, 100);
 
-            return TrechosAereo.Substring(0, TrechosAereo.Length - 3);
+            return TrechosAereo.Length >= 3 ? TrechosAereo.Substring(0, TrechosAereo.Length - 3) : TrechosAereo;
         }
         private static decimal CalcularPercentualIRRF(decimal IRRF, decimal TotalNet)
         {
