@@ -19,14 +19,22 @@ namespace API.Model
     public static partial class InfoTravel
     {
 
-        private static DateTime DataVencimento { get; set; }
-        private static Dictionary<string, dynamic> MoedaPadrao { get; set; }
-        private static Dictionary<string, Dictionary<string, dynamic>> ServicosPadroes { get; set; }
-        private static DateTime DataVencimentoPromotor { get; set; }
-        private static decimal PercentualPromotor { get; set; }
-        private static decimal PerextraLucro { get; set; }
+        [ThreadStatic] private static DateTime _dataVencimento;
+        [ThreadStatic] private static Dictionary<string, dynamic> _moedaPadrao;
+        [ThreadStatic] private static Dictionary<string, Dictionary<string, dynamic>> _servicosPadroes;
+        [ThreadStatic] private static DateTime _dataVencimentoPromotor;
+        [ThreadStatic] private static decimal _percentualPromotor;
+        [ThreadStatic] private static decimal _perextraLucro;
+        [ThreadStatic] private static bool _extraCalculado;
 
-        private static bool ExtraCalculado { get; set; }
+        private static DateTime DataVencimento { get { return _dataVencimento; } set { _dataVencimento = value; } }
+        private static Dictionary<string, dynamic> MoedaPadrao { get { return _moedaPadrao; } set { _moedaPadrao = value; } }
+        private static Dictionary<string, Dictionary<string, dynamic>> ServicosPadroes { get { return _servicosPadroes; } set { _servicosPadroes = value; } }
+        private static DateTime DataVencimentoPromotor { get { return _dataVencimentoPromotor; } set { _dataVencimentoPromotor = value; } }
+        private static decimal PercentualPromotor { get { return _percentualPromotor; } set { _percentualPromotor = value; } }
+        private static decimal PerextraLucro { get { return _perextraLucro; } set { _perextraLucro = value; } }
+
+        private static bool ExtraCalculado { get { return _extraCalculado; } set { _extraCalculado = value; } }
 
         public static List<Dictionary<string, object>> BuscarReservasIDs(Parametros parametros, ref Token token)
         {
@@ -98,6 +106,7 @@ namespace API.Model
                 {
                     bookingID = JsonConvert.DeserializeObject<List<BookingID>>(resultReservas.Content);
                     if (!bookingID.Any()) { throw new Exception("#Não foram encontras reservas para essa data."); }
+                    sql = string.Concat(bookingID.Select(b => $"insert into #temp_reservas_IT (reserva) values ('IT{Convert.ToString(b.id).Replace("'", "''")}'); "));
                 }
 
                 using (cVendaItensEmissivo cVendaItensEmissivo = new cVendaItensEmissivo())
