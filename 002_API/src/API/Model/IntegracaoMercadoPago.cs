@@ -387,8 +387,8 @@ namespace API.Model
                                 {
                                     valorTaxa = Convert.ToDouble(valor) * Convert.ToDouble(c.ntaxaoperacao / 100);
                                 }
-                                objCartao.nTaxaAntecip = Convert.ToDecimal(c.ntaxaoperacao);
-                                objCartao.nTaxaCC = Convert.ToDecimal(c.ntaxaantecipacao);
+                                objCartao.nTaxaAntecip = Convert.ToDecimal(c.ntaxaantecipacao);
+                                objCartao.nTaxaCC = Convert.ToDecimal(c.ntaxaoperacao);
                             }
                             double liquido = Convert.ToDouble(valor) - valorTaxa;
                             var data = objMercadoPago.date_last_updated;
@@ -435,7 +435,7 @@ namespace API.Model
                             throw new Exception(ex.Message);
                         }
                         cVendaItensReceptivo aa = new cVendaItensReceptivo(objCartao.trasacao);
-                        aa.SalvarDescontosVenda(aa.trasacao, 1, Convert.ToInt32((object)objMercadoPago.id), 0, 0, "Desconto pagamento PIX", "", true);
+                        aa.SalvarDescontosVenda(aa.trasacao, 1, idVenda, 0, 0, "Desconto pagamento PIX", "", true);
 
                             using (cMercadoPagoLog mm = new cMercadoPagoLog())
                             {
