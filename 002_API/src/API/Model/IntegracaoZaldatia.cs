@@ -141,13 +141,13 @@ namespace API.Model
                     item.NCOMISSAONORMALREPASSEMO = item.NBASEREPASSEMO * perEmpresa.PerRepasse / 100;
                 }
 
-                if (VlrOverRepasse > 0 && Cliente.Item1 != 10977 && Cliente.Item1 != 871)
+                if (VlrOverRepasse == 0)
                 {
                     //Calculo para que valor do over repasse sempre fique no valor correto porém baseia na repasse
                     item.NCOMISSAOOVERREPASSE = ((item.NBASEREPASSE - item.NCOMISSAONORMALREPASSE) * item.NPEROVERREPASSE) / 100;
                     item.NCOMISSAOOVERREPASSEMO = ((item.NBASEREPASSE - item.NCOMISSAONORMALREPASSE) * item.NPEROVERREPASSE) / 100;
                 }
-                else
+                else if (VlrOverRepasse > 0 && Cliente.Item1 != 10977 && Cliente.Item1 != 871)
                 {
                     item.NPEROVERREPASSE = item.NTARIFA - item.NCOMISSAONORMALREPASSE > 0 ? (VlrOverRepasse * 100) / (item.NTARIFA - item.NCOMISSAONORMALREPASSE) : 0;
                     item.NCOMISSAOOVERREPASSE = VlrOverRepasse;
@@ -267,8 +267,6 @@ namespace API.Model
             item.NLUCROVENDA = item.NLUCROVENDAMO;
             item.NADICLUCRO = item.NADICLUCRO * item.NPAX;
             item.NADICLUCROMO = item.NADICLUCROMO * item.NPAX;
-            item.NVALORIRRF = item.NVALORIRRF * item.NPAX;
-            item.NVALORIRRFMO = item.NVALORIRRFMO * item.NPAX;
             item.NTAXAPROVISAOMO = 0.00m;
             item.NTAXAPROVISAO = 0.00m;
 
@@ -312,8 +310,8 @@ namespace API.Model
                 item.NPAGOOUTROSMO = item.NTOTALITEMMO;
             }
 
-            item.NETCLIENTE = item.NTOTALITEM - (item.NCOMISSAOREPASSE * item.NPAX);
-            item.NETCLIENTEMO = item.NTOTALITEMMO - (item.NCOMISSAOREPASSEMO * item.NPAX);
+            item.NETCLIENTE = item.NTOTALITEM - (item.NCOMISSAOREPASSE * item.NQUANTIDADE);
+            item.NETCLIENTEMO = item.NTOTALITEMMO - (item.NCOMISSAOREPASSEMO * item.NQUANTIDADE);
 
             item.NTOTALNET = item.NTARIFA + item.NTAXADU + item.NTAXAEMBARQUE + item.NOUTRASTAXAS;
             item.NTOTALNET = item.NTOTALNET - item.NCOMISSAOEMPRESA;
@@ -397,7 +395,7 @@ namespace API.Model
 
                     VALOR_TARIFA_NET = item.NTARIFA - item.NVALORDESCONTOMO;
                     VALOR_BASEIR = VALOR_TARIFA_NET * item.NPAX;
-                    VALOR_BASEIR += item.NNOITES > 0 ? (VALOR_TARIFA_NET * item.NNOITES) : 0;
+                    VALOR_BASEIR *= item.NNOITES > 0 ? item.NNOITES : 1;
                     VALOR_BASEIR += item.NADICLUCROMO + item.NADICDESPESAMO + item.NDIFERENCACAMBIOMO + item.NADICBONUSMO + item.NADICBRINDESMO;
                     VALOR_BASEIR = Math.Round((VALOR_BASEIR * 25) / 100, 2);
 
@@ -409,7 +407,7 @@ namespace API.Model
 
                     VALOR_TARIFA_NET = item.NTARIFA;
                     VALOR_BASEIR = VALOR_TARIFA_NET * item.NPAX;
-                    VALOR_BASEIR += item.NNOITES > 0 ? (VALOR_TARIFA_NET * item.NNOITES) : 0;
+                    VALOR_BASEIR *= item.NNOITES > 0 ? item.NNOITES : 1;
                     VALOR_BASEIR = Math.Round((VALOR_BASEIR * 25) / 100, 2);
 
                     item.NVALORIRRFMO = Math.Round(VALOR_BASEIR / PERCENT, 2);
