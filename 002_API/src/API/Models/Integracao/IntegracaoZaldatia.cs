@@ -26,6 +26,8 @@ namespace API.Model
                 perEmpresa.CarregarObj();
                 if (!perEmpresa.temregistro)
                 {
+                    perEmpresa.AllClean();
+                    perEmpresa.WhereClean();
                     perEmpresa.addWhere("IdEmpresa", 1);
                     perEmpresa.addWhere("IdServico", item.IDSERVICO);
                     perEmpresa.addWhere("IdFornecedor", item.IDFORNECEDOR);
