@@ -317,7 +317,7 @@ namespace API.Model
                         vi_util.NCOMISSAOREMARCREPASSE = vi.NCOMISSAOREMARCREPASSE;
                         vi_util.NCOMISSAOREMARCREPASSEMO = vi.NCOMISSAOREMARCREPASSEMO;
                         vi_util.NADICBONUSMO = vi.NADICBONUSMO;
-                        vi_util.NADICBONUS = vi.NADICBONUSMO;
+                        vi_util.NADICBONUS = vi.NADICBONUS;
                         vi_util.NRAV = vi.NRAV;
                         vi_util.NRAVMO = vi.NRAVMO;
                         vi_util.NLUCROVENDA = vi.NLUCROVENDA;
