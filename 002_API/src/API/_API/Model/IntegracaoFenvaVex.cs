@@ -104,7 +104,7 @@ namespace API.Model
                                 itPag.nValorLiquido = Convert.ToDouble(ValorLiquido);
                                 itPag.nValorLiquidoMO = itPag.nValorLiquido;
                                 itPag.dsTipo = "";
-                                itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : reserva.DataPagamento.Value;
+                                itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : Convert.ToDateTime(venda.dDataEmissao);
                                 itPag.dPrimeiroVcto = Convert.ToDateTime(reserva.DataPagamento);
                                 itPag.idMoeda = 1;
                                 itPag.nCambio = 0;
@@ -169,7 +169,7 @@ namespace API.Model
                             itPag.nValorLiquido = Convert.ToDouble(ValorLiquido);
                             itPag.nValorLiquidoMO = itPag.nValorLiquido;
                             itPag.dsTipo = "";
-                            itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : reserva.DataPagamento.Value;
+                            itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : Convert.ToDateTime(venda.dDataEmissao);
                             itPag.dPrimeiroVcto = Convert.ToDateTime(reserva.DataPagamento);
                             itPag.idMoeda = 1;
                             itPag.nCambio = 0;
@@ -211,7 +211,7 @@ namespace API.Model
                             itPag.nValorLiquido = Convert.ToDouble(ValorLiquido);
                             itPag.nValorLiquidoMO = itPag.nValorLiquido;
                             itPag.dsTipo = "";
-                            itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : reserva.DataPagamento.Value;
+                            itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : Convert.ToDateTime(venda.dDataEmissao);
                             itPag.dPrimeiroVcto = Convert.ToDateTime(reserva.DataPagamento);
                             itPag.idMoeda = 1;
                             itPag.nCambio = 0;
@@ -263,7 +263,7 @@ namespace API.Model
                             itPag.nValorLiquido = Convert.ToDouble(ValorLiquido);
                             itPag.nValorLiquidoMO = itPag.nValorLiquido;
                             itPag.dsTipo = "";
-                            itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : reserva.DataPagamento.Value;
+                            itPag.dDataEmissao = !dtEmissao.Equals(Convert.ToDateTime("0001-01-01")) ? dtEmissao : Convert.ToDateTime(venda.dDataEmissao);
                             itPag.dPrimeiroVcto = Convert.ToDateTime(reserva.DataPagamento);
                             itPag.idMoeda = 1;
                             itPag.nCambio = 0;
