@@ -123,10 +123,10 @@ namespace API.Model
 					vendaItensEmissivo.NSEGUROSCOB = 0m;
 					vendaItensEmissivo.NOUTRASTAXASCOB = 0m;
 					vendaItensEmissivo.NCOMISSAOOVERCOB = 0m;
-					vendaItensEmissivo.NCOMISSAONORMALCOB = Math.Round(funcoes.calculacambio(list2[0]["operador"], i_Venda, valorTarifas.Cambio, 2), 2);
+					vendaItensEmissivo.NCOMISSAONORMALCOB = Math.Round(funcoes.calculacambio(list2[0]["operador"], vendaItensEmissivo.NCOMISSAONORMAL, valorTarifas.Cambio, 2), 2);
 					vendaItensEmissivo.NTAXACCCFCOB = 0m;
-					vendaItensEmissivo.NCOMISSAOEMPRESACOB = Math.Round(funcoes.calculacambio(list2[0]["operador"], i_Venda, valorTarifas.Cambio, 2), 2);
-					vendaItensEmissivo.NTOTALNETCOB = ((vendaItensEmissivo.NFORMALANCAMENTO == 0) ? vendaItensEmissivo.NTOTALNETMO : vendaItensEmissivo.NTOTALNET);
+					vendaItensEmissivo.NCOMISSAOEMPRESACOB = Math.Round(funcoes.calculacambio(list2[0]["operador"], vendaItensEmissivo.NCOMISSAOEMPRESA, valorTarifas.Cambio, 2), 2);
+					vendaItensEmissivo.NTOTALNETCOB = ((vendaItensEmissivo.IDMOEDACOB == 1) ? vendaItensEmissivo.NTOTALNET : vendaItensEmissivo.NTOTALNETMO);
 					vendaItensEmissivo.NIMPORTADORVENDA = $"IT{booking.id}";
 					vendaItensEmissivo.NPAGODIRETO = 0m;
 					vendaItensEmissivo.NPAGODIRETOMO = 0m;
