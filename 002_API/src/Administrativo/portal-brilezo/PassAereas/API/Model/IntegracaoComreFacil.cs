@@ -177,8 +177,8 @@ namespace API.Model
                         venda1.DSCIDADEPRESTADOR = servico.Cidade.Nome;
                         venda1.ESTADO = servico.Cidade.Estado != null ? servico.Cidade.Estado.Nome : ""; ;
                         venda1.PAIS = pais;
-                        venda1.DDATAIN = Servicos[i]["dsCateg"] == "TI" && dataChegada.Contains("/") || dataChegada.Contains("-") ? Convert.ToDateTime(dataChegada) : Servicos[i]["dsCateg"] == "TO" && dataSaida.Contains("/") || dataSaida.Contains("-") ? Convert.ToDateTime(dataSaida) : servico.De.AddDays(i);
-                        venda1.DDATAOUT = Servicos[i]["dsCateg"] == "TO" && dataSaida.Contains("/") || dataSaida.Contains("-") ? Convert.ToDateTime(dataSaida) : servico.De.AddDays(i);
+                        venda1.DDATAIN = Servicos[i]["dsCateg"] == "TI" && (dataChegada.Contains("/") || dataChegada.Contains("-")) ? Convert.ToDateTime(dataChegada) : Servicos[i]["dsCateg"] == "TO" && (dataSaida.Contains("/") || dataSaida.Contains("-")) ? Convert.ToDateTime(dataSaida) : servico.De.AddDays(i);
+                        venda1.DDATAOUT = Servicos[i]["dsCateg"] == "TO" && (dataSaida.Contains("/") || dataSaida.Contains("-")) ? Convert.ToDateTime(dataSaida) : servico.De.AddDays(i);
                         venda1.DSHORAIN = Servicos[i]["dsCateg"] == "TO" ? av_dt_out : Servicos[i]["dsCateg"] == "TI" ? av_dt_in : Servicos[i]["horaservico"];
                         venda1.DSHORAOUT = av_dt_out;
                         venda1.DSCIAIN = nVooIn;
