@@ -297,7 +297,7 @@ namespace API.Model
             }
             if (Reserva.pagamentos_aprovados.Count > 0)
             {
-                ListaPagametos = GerarListaPagamentos(Cabecalho, Reserva.pagamentos_aprovados, Convert.ToInt32(Reserva.vc_os));
+                ListaPagametos = GerarListaPagamentos(Cabecalho, Reserva.pagamentos_aprovados, Cabecalho.OS);
             }
 
             salvarVendaII(Cabecalho, ListaPagametos, ListaProdutos, ref IdItem, ref IdEmpresa);
@@ -324,7 +324,7 @@ namespace API.Model
             VendaReceptivo.Email = reserva.vc_email_titular;
             VendaReceptivo.Hotel = reserva.vc_local_da_hospedagem;
             VendaReceptivo.Consideracoes = reserva.tx_consideracoes;
-            VendaReceptivo.OS = Convert.ToInt32(reserva.vc_os);
+            VendaReceptivo.OS = Int32.TryParse(reserva.vc_os, out var os) ? os : 0;
             VendaReceptivo.CreatedAt = reserva.updated_at;
             VendaReceptivo.UpdatedAt = reserva.updated_at;
             VendaReceptivo.dsIncluiu = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") == null ? "" : DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
@@ -521,6 +521,10 @@ namespace API.Model
                         {
                             valorPagamentos = valorFaturado;
                         }
+                        else
+                        {
+                            valorPagamentos = 0;
+                        }
                         
                         Valor = Convert.ToDecimal(item.de_valor);
                         valorPagamentos += Valor;
@@ -607,7 +611,7 @@ namespace API.Model
                     Pagamentos.Metodo = !string.IsNullOrEmpty(item.vc_metodo) ? item.vc_metodo : "";
                     Pagamentos.Bandeira = !string.IsNullOrEmpty(item.vc_bandeira) ? item.vc_bandeira : "";
                     //Como a Cielo não esta retorna dados Tid, e ela não gera vouchers Avulsos, vamos passar o NSU na autorização.
-                    if (item.vc_metodo.Contains("pix-cielo"))
+                    if (item.vc_metodo != null && item.vc_metodo.Contains("pix-cielo"))
                     {
                         item.vc_metodo = "pix";
                     }
