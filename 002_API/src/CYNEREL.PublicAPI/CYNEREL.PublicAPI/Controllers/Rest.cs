@@ -47,7 +47,9 @@ namespace API.Model
                     tokens.fechaTransacao();
                 }
 
-                response = GetRequest(integrador, parametros, url, tokens);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", tokens.token_type + " " + tokens.token);
+                response = client.Execute(request);
             }
 
 
