@@ -105,7 +105,7 @@ namespace API.Model
 				if (!HotelPorLoc.Any())
 				{
 					cPessoas pessoa = new Seguranca.cPessoas(Venda.trasacao);
-					pessoa.addWhere("CodigoOmnibees", localizador);
+					pessoa.addWhere("CodigoOmnibees", loc);
 					pessoa.Carregar();
 
 					if (pessoa.temregistro)
