@@ -170,7 +170,7 @@ namespace API.Model
         }
         public static void DebugLog(string local, string msg)
         {
-            System.IO.StreamWriter file = new System.IO.StreamWriter(HttpContext.Current.Server.MapPath("~/LogAPI/log.txt"));
+            System.IO.StreamWriter file = new System.IO.StreamWriter(HttpContext.Current.Server.MapPath("~/LogAPI/log.txt"), true);
             string mensagem = $"{DateTime.Now}  -  | {local} | - {msg}";
 
             file.WriteLine(mensagem);
