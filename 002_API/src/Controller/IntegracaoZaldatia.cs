@@ -337,8 +337,9 @@ namespace API.Model
                         _aereo.NVALORDESCONTO = 0.00M;
                         _aereo.NVALORDESCONTOMO = 0.00M;
 
-                        _aereo.NOUTRASTAXASMO += EMDS.Where(x => x.Passenger.Person.FirstName == itemPax.Person.FirstName && x.Passenger.Person.Surname == itemPax.Person.Surname).Select(x => x.Amount).Sum();
-                        _aereo.NOUTRASTAXAS = _aereo.NOUTRASTAXASMO;
+                        decimal _valorEmds = EMDS.Where(x => x.Passenger.Person.FirstName == itemPax.Person.FirstName && x.Passenger.Person.Surname == itemPax.Person.Surname).Select(x => x.Amount).Sum();
+                        _aereo.NOUTRASTAXASMO += _valorEmds;
+                        _aereo.NOUTRASTAXAS += _valorEmds;
 
                         AdicionarPax(paxs, DetalhesDaVenda[0], itemPax, _aereo);
                     }
