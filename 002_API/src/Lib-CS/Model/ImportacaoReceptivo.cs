@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data.SqlClient;
 using Seguranca;
 
@@ -119,7 +120,7 @@ namespace API.Model
                 {
                     Reserva.AllClean();
 
-                    var adicao = 0;
+                    var adicao = Pax.Take(contadorPax).Where(p => p.tpPax == Pax[contadorPax].tpPax).Sum(p => p.QtdePax > 1 ? p.QtdePax : 1);
                     var NumSeqPax = Reserva.geraSeqPax(idVenda, idSeqItens); ;
                     if (Pax[contadorPax].QtdePax > 1)
                     {
