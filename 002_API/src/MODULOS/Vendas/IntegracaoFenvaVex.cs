@@ -239,7 +239,7 @@ namespace API.Model
 
                 _items.NPEROVER = tarifaParaCalcularOPercentual == 0 ? 0 : Math.Round(_items.NCOMISSAOOVER / tarifaParaCalcularOPercentual, 4) * 100;
 
-                _items.NCOMISSAOOVERMO = _items.NCOMISSAOOVER;
+                _items.NCOMISSAOOVERMO = over;
 
                 _items.NTARIFANET = _items.NTARIFANET - _items.NCOMISSAOOVER;
                 _items.NTARIFANETMO = _items.IDMOEDA == 1 ? _items.NTARIFANET : Math.Round(Seguranca.funcoes.calculacambioinverso(operador, _items.NTARIFANET, _items.NCAMBIOFORNECEDOR), 2);
