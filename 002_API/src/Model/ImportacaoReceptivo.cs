@@ -118,7 +118,12 @@ namespace API.Model
             {
                 maxQuantity = paxsAPI.Where(_pax => _pax.tpPax == tipoPax).Max(pax => pax.QtdePax);
 
-                diferencas.Add(tpGWD[tipoPax], quantidades[tpGWD[tipoPax]] < maxQuantity ? maxQuantity - quantidades[tpGWD[tipoPax]] : 0);
+                string tpChave = tipoPax == null || tipoPax == "PRV" ? "ADT" : tpGWD[tipoPax];
+                int diferenca = quantidades[tpChave] < maxQuantity ? maxQuantity - quantidades[tpChave] : 0;
+                if (!diferencas.ContainsKey(tpChave) || diferencas[tpChave] < diferenca)
+                {
+                    diferencas[tpChave] = diferenca;
+                }
 
             }
 
