@@ -23,7 +23,7 @@ namespace API.Model
                 {
                     List<Assinatura> assinaturas = new List<Assinatura>();
 
-                    if (reserva.Contratos[0].Assinaturas.Count > 0)
+                    if (reserva.Contratos.Any(c => c.Assinaturas.Count > 0))
                     {
                         List<Contrato> contrato = reserva.Contratos.Where(cont => cont.ReservaPagamentoId == pagamentoId).ToList();
 
