@@ -384,7 +384,7 @@ namespace API.Model
 
         public static List<ResponseCalendario> disponibilidadeCalendario(Newtonsoft.Json.Linq.JObject data, string tokenLimber, int idCategoria, int idReceita)
         {
-            var client = new RestClient("https://testes.card.limbersoftware.com.br/api/cross/consulta/disponibilidade/calendario");
+            var client = new RestClient("https://card.limbersoftware.com.br/api/cross/consulta/disponibilidade/calendario");
             client.Timeout = -1;
             var request = new RestRequest(Method.POST);
             request.AddHeader("Content-Type", "application/json");
@@ -532,7 +532,7 @@ namespace API.Model
             }
             catch (Exception e)
             {
-                throw new Exception(localizador.erro);
+                throw new Exception(e.Message, e);
             }
             return localizador;
         }
