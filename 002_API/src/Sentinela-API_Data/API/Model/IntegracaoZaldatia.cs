@@ -179,7 +179,7 @@ namespace API.Model
             _item.NCOMISSAOREMARCREPASSEMO = _aereo.NCOMISSAOREMARCREPASSEMO;
 
             _item.NADICBONUSMO = _aereo.NADICBONUSMO;
-            _item.NADICBONUS = _aereo.NADICBONUSMO;
+            _item.NADICBONUS = _aereo.NADICBONUS;
 
             _item.NRAV = _aereo.NRAV;
             _item.NRAVMO = _aereo.NRAVMO;
@@ -387,7 +387,7 @@ namespace API.Model
             _item.NCOMISSAOREMARCREPASSEMO = _hotel.NCOMISSAOREMARCREPASSEMO;
 
             _item.NADICBONUSMO = _hotel.NADICBONUSMO;
-            _item.NADICBONUS = _hotel.NADICBONUSMO;
+            _item.NADICBONUS = _hotel.NADICBONUS;
 
             _item.NRAV = _hotel.NRAV;
             _item.NRAVMO = _hotel.NRAVMO;
@@ -488,7 +488,7 @@ namespace API.Model
             _valorConvertido = 0.00m;
             decimal valorTarifaOriginal = 0.00m;
 
-            MonetaryInfo _dataItem = itemPax.MonetaryDetail.FirstOrDefault(_tipoTarifa => _tipoTarifa.MonetaryDetailTypeDescription == tipoTarifa).MonetaryInfo.FirstOrDefault(_valor => _valor.MonetaryInfoTypeDescription == _tarifas && _valor.CurrencyCode == Moeda.dssigla);
+            MonetaryInfo _dataItem = itemPax.MonetaryDetail.FirstOrDefault(_tipoTarifa => _tipoTarifa.MonetaryDetailTypeDescription == tipoTarifa).MonetaryInfo.Where(_valor => _valor.MonetaryInfoTypeDescription == _tarifas).OrderByDescending(_valor => _valor.CurrencyCode == Moeda.dssigla).FirstOrDefault();
 
             if (_dataItem != null)
             {
@@ -523,7 +523,7 @@ namespace API.Model
             _valorConvertido = 0.00m;
             decimal valorTarifaOriginal = 0.00m;
 
-            MonetaryInfo _dataItem = hotel.MonetaryDetail.FirstOrDefault(_tipoTarifa => _tipoTarifa.MonetaryDetailTypeDescription == tipoTarifa).MonetaryInfo.FirstOrDefault(_valor => _valor.MonetaryInfoTypeDescription == _tarifas && _valor.CurrencyCode == Moeda.dssigla);
+            MonetaryInfo _dataItem = hotel.MonetaryDetail.FirstOrDefault(_tipoTarifa => _tipoTarifa.MonetaryDetailTypeDescription == tipoTarifa).MonetaryInfo.Where(_valor => _valor.MonetaryInfoTypeDescription == _tarifas).OrderByDescending(_valor => _valor.CurrencyCode == Moeda.dssigla).FirstOrDefault();
 
             if (_dataItem != null)
             {
