@@ -25,6 +25,12 @@ namespace API.Controller
         [HttpGet, Route("apiViajantes"), Authorize]
         public List<Dictionary<string, object>> apiViajantes([FromBody] JObject data)
         {
+            if (data == null)
+            {
+                data = new JObject();
+                foreach (KeyValuePair<string, string> par in Request.GetQueryNameValuePairs())
+                    data[par.Key] = par.Value;
+            }
             String periodoInicial = data["periodoInicial"].ToString();
             String periodoFinal = data["periodoFinal"].ToString();
             int qualPeriod = !string.IsNullOrEmpty(data["qualPeriodo"].ToString()) ? Convert.ToInt32(data["qualPeriodo"]) : 0 ;
