@@ -13,6 +13,7 @@ namespace API.Model
         private static Juros JurosTaxas;
         private static int idEmissorItem;
         private static int idCategoriaComissao;
+        private static readonly object importacaoLock = new object();
         public static HttpStatusCode StatusCode { get; set; }
         public static string Menssagem { get; set; }
         public static int Venda { get; set; }
@@ -33,6 +34,8 @@ namespace API.Model
 
         public static void ImportarFenvaVex(int localizador, Token token, ParametrosManuais param, ref string vendas)
         {
+            lock (importacaoLock)
+            {
             vendas = "";
             telefonePax = "";
             TaxaAdicionada = false;
@@ -154,6 +157,7 @@ namespace API.Model
             else
                 salvarVendaReceptivo(reserva, venda, listaPagamento, listVendaItensHotel, listVendaPaxHotel, listVendaItensAereo, 
                     listVendaPaxAereo, listVendaItensServico, listVendaPaxServico, param, ref vendas, ImportarPorOperadora);
+            }
         }
         private static void ValidarItensDaReserva(ReservaFenvaVex reserva)
         {
