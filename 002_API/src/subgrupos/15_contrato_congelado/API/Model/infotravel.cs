@@ -145,12 +145,12 @@ namespace API.Model
 
                 Item.NPAGODIRETOCOB = 0;
                 Item.NTARIFACOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTARIFA), valorTarifa.Cambio) : (dynamic)Item.NTARIFA;
-                Item.NTARIFANETCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTARIFA), valorTarifa.Cambio) : (dynamic)Item.NTARIFA;
+                Item.NTARIFANETCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTARIFANET), valorTarifa.Cambio) : (dynamic)Item.NTARIFANET;
                 Item.NTAXAEMBARQUECOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NTAXAEMBARQUE), valorTarifa.Cambio) : (dynamic)Item.NTAXAEMBARQUE;
                 Item.NCOMISSAONORMALCOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NCOMISSAOEMPRESA), valorTarifa.Cambio) : (dynamic)Item.NCOMISSAOEMPRESA;
                 Item.NCOMISSAOEMPRESACOB = Item.IDMOEDACOB != 1 ? Seguranca.funcoes.calculacambio(Convert.ToString(valorTarifa.MoedaItem["operador"]), (Item.NCOMISSAOEMPRESA), valorTarifa.Cambio) : (dynamic)Item.NCOMISSAOEMPRESA;
 
-                Item.NTOTALNETCOB = Item.IDMOEDACOB == 1 ? (Item.NFORMALANCAMENTO == 0 ? Item.NTOTALNETMO : Item.NTOTALNET) : 0;
+                Item.NTOTALNETCOB = Item.IDMOEDACOB == 1 ? Item.NTOTALNET : 0;
                 Item.NTAXADUCOB = 0;
                 Item.NSEGUROSCOB = 0;
                 Item.NOUTRASTAXASCOB = 0;
