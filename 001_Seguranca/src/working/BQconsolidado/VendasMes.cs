@@ -709,8 +709,8 @@ WHERE
 
         public DataTable graficoVendasRentabilidade(string ano, string codigo, string idempresa = "0")
         {
-            string sqlCmd = "exec SP_VendasRentabilidade '{0}-01-01', '{0}-12-31',{2},0,0,0,0,0,'',0,0,0,0,'',{1},0,0,'5','6','2',0";
-            sqlCmd = string.Format(sqlCmd, EscapaSql(ano), codigo, idempresa);
+            string sqlCmd = "exec SP_VendasRentabilidade '{0}-01-01', '{0}-12-31','{2}',0,0,0,0,0,'',0,0,0,0,'','{1}',0,0,'5','6','2',0";
+            sqlCmd = string.Format(sqlCmd, EscapaSql(ano), EscapaSql(codigo), EscapaSql(idempresa));
 
             return executaQuerySql(sqlCmd, false);
 
@@ -718,15 +718,15 @@ WHERE
 
         public DataTable graficoRentabilidadeLiquida(string ano, string idempresa = "0")
         {
-            string sqlCmd = "exec dbo.SP_RENTABILIDADELIQUIDA '{0}-01-01','{0}-12-31',{1}";
-            sqlCmd = string.Format(sqlCmd, EscapaSql(ano), idempresa);
+            string sqlCmd = "exec dbo.SP_RENTABILIDADELIQUIDA '{0}-01-01','{0}-12-31','{1}'";
+            sqlCmd = string.Format(sqlCmd, EscapaSql(ano), EscapaSql(idempresa));
             return executaQuerySql(sqlCmd, false);
         }
 
         public DataTable graficoFluxoSemana(string dataini, string datafim, string idempresa = "0")
         {
-            string sqlCmd = "EXEC SP_FLUXOSEMANA '{0}','{1}',{2}";
-            sqlCmd = string.Format(sqlCmd, EscapaSql(dataini), EscapaSql(datafim), idempresa);
+            string sqlCmd = "EXEC SP_FLUXOSEMANA '{0}','{1}','{2}'";
+            sqlCmd = string.Format(sqlCmd, EscapaSql(dataini), EscapaSql(datafim), EscapaSql(idempresa));
             return executaQuerySql(sqlCmd, false);
         }
 
