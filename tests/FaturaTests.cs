@@ -125,7 +125,8 @@ namespace Tests
         [Fact]
         public void DocumentosLegalesTrazAsLinhasDaVenda()
         {
-            Venda(990301, Cliente("Turismo Epsilon", "epsilon@cliente.example"), 0);
+            var epsilon = Cliente("Turismo Epsilon", "epsilon@cliente.example");
+            Venda(990301, epsilon, 0);
             using (var cliente = Servicos.Cliente())
             {
                 EntradaTests.Entrar(cliente, "Fatura Tres", "fatura3@agencia.example");
@@ -139,6 +140,9 @@ namespace Tests
                 Assert.Equal(2, (int)item["nPax"]);
                 Assert.Equal(new[] { 1101.60m, 130m, 826.20m, 275.40m, 25.04m, 2000m, 5.5m },
                     new[] { "unitario", "taxa", "isentas", "iva10", "per10", "unitarioMO", "Cambio" }.Select(c => (decimal)item[c]));
+                // a client without district still has the rest of the address
+                Servicos.Sql("UPDATE pessoas SET dsbairro = NULL WHERE idpessoa = " + epsilon);
+                Assert.Equal("Rua XV  Curitiba PR", (string)Ler(cliente.GetAsync("Fatura/ImportarDocumentosLegales/990301").Result)["Endereco"]);
             }
         }
 
@@ -147,10 +151,12 @@ namespace Tests
         {
             var financeira = Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Financeira Zeta', 'FIN')");
             var agencia = Cliente("Agencia Eta", "eta@cliente.example");
-            foreach (var v in new[] { new { venda = 990401, dias = -7, nome = "Marcos Lima" }, new { venda = 990402, dias = -20, nome = "Rita Souza" } })
+            // 990403 (due in 2 days) has an address no mail server takes; 990404 is due in 10 days
+            foreach (var v in new[] { new { venda = 990401, dias = -7, nome = "Marcos Lima", email = "v990401@viajante.example" }, new { venda = 990402, dias = -20, nome = "Rita Souza", email = "v990402@viajante.example" },
+                new { venda = 990403, dias = 2, nome = "Caio Neves", email = "sem-arroba" }, new { venda = 990404, dias = 10, nome = "Lia Prado", email = "v990404@viajante.example" } })
             {
                 Servicos.Sql(string.Format("INSERT INTO vendames (idVenda, idCliente, nSituacao) VALUES ({0}, {1}, 0)", v.venda, agencia));
-                var cartao = Id(string.Format("INSERT INTO CartoesDaVenda (IdVenda, dsnome, dscpfcnpj, dsemail) VALUES ({0}, '{1}', '12345678901', 'v{0}@viajante.example')", v.venda, v.nome));
+                var cartao = Id(string.Format("INSERT INTO CartoesDaVenda (IdVenda, dsnome, dscpfcnpj, dsemail) VALUES ({0}, '{1}', '12345678901', '{2}')", v.venda, v.nome, v.email));
                 Servicos.Sql(string.Format("INSERT INTO contas (idvenda, idcreddev, idCartoesDaVenda, naberfech, idsequenciaparcela, dtvencimento) " +
                     "VALUES ({0}, {1}, {2}, 0, 1, DATEADD(day, {3}, CAST(GETDATE() as date)))", v.venda, financeira, cartao, v.dias));
             }
@@ -159,8 +165,11 @@ namespace Tests
                 EntradaTests.Entrar(cliente, "Fatura Quatro", "fatura4@agencia.example");
                 Postar(cliente, "Fatura/EnviarCobrancaFianciamento", "{\"PrimeiroVencimento\":true,\"PrimeiraParcela\":true}");
                 Postar(cliente, "Fatura/EnviarCobrancaFianciamento", "{\"PrimeiroVencimento\":false}");
+                var r = cliente.PostAsync("Fatura/EnviarCobrancaFianciamento", new StringContent("{\"PrimeiroVencimento\":true,\"PrimeiraParcela\":false}", Encoding.UTF8, "application/json")).Result;
+                Assert.Equal(HttpStatusCode.InternalServerError, r.StatusCode);
             }
-            foreach (var venda in new[] { 990401, 990402 })
+            Assert.Equal(0, Convert.ToInt32(Servicos.Escalar("SELECT COUNT(*) FROM faturasEnviadas WHERE fatura = 990403")));
+            foreach (var venda in new[] { 990401, 990402, 990404 })
             {
                 Assert.Contains("=E2=80=93=20NR=20" + venda + "?=", Mensagens("v" + venda + "@viajante.example").Single()); // subject "… – NR venda", Q-encoded
                 Assert.Equal("Financiamento", Servicos.Escalar("SELECT tipoFatura FROM faturasEnviadas WHERE flvencida = 1 AND fatura = " + venda + " AND email = 'v" + venda + "@viajante.example'"));

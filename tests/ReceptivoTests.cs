@@ -82,10 +82,15 @@ namespace Tests
             using (var cliente = Servicos.Cliente())
             {
                 EntradaTests.Entrar(cliente, "Vera Viajantes", "vera.viajantes@agencia.example");
-                var r = Enviar(cliente, HttpMethod.Get, "VendaPax/apiViajantes", "{\"periodoInicial\":\"2037-05-01\",\"periodoFinal\":\"2037-05-31\",\"qualPeriodo\":\"1\"}");
-                var lista = JArray.Parse(r.Content.ReadAsStringAsync().Result);
-                Assert.Equal(new[] { "10011 ODETE ROSA SIM 05/05/2037", "10011 IVO ROSA NAO 05/05/2037", "10012 LIA PORTO SIM 20/05/2037", "10012 ARI PORTO NAO 20/05/2037" },
-                    lista.Select(p => p["idvenda"] + " " + p["NomePax"] + " " + p["Principal"] + " " + p["DataChegada"]));
+                var comCorpo = Enviar(cliente, HttpMethod.Get, "VendaPax/apiViajantes", "{\"periodoInicial\":\"2037-05-01\",\"periodoFinal\":\"2037-05-31\",\"qualPeriodo\":\"1\"}");
+                // an ordinary GET carries no body: the period comes in the query string
+                var semCorpo = cliente.GetAsync("VendaPax/apiViajantes?periodoInicial=2037-05-01&periodoFinal=2037-05-31&qualPeriodo=1").Result;
+                foreach (var r in new[] { comCorpo, semCorpo })
+                {
+                    var lista = JArray.Parse(r.Content.ReadAsStringAsync().Result);
+                    Assert.Equal(new[] { "10011 ODETE ROSA SIM 05/05/2037", "10011 IVO ROSA NAO 05/05/2037", "10012 LIA PORTO SIM 20/05/2037", "10012 ARI PORTO NAO 20/05/2037" },
+                        lista.Select(p => p["idvenda"] + " " + p["NomePax"] + " " + p["Principal"] + " " + p["DataChegada"]));
+                }
             }
         }
     }

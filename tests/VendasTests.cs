@@ -136,6 +136,9 @@ namespace Tests
             {
                 var c = Criar(http, "Ester Extra");
                 var dia = c.Data.AddDays(1);
+                // the extras' commission category pays 10%; a guide whose permissions name no sale type may sell them all
+                Servicos.Sql("SET IDENTITY_INSERT CategoriaComissao ON; INSERT INTO CategoriaComissao (idCategoriaComissao, dtinicio, dtfinal, ateMkp1, perComi1) " +
+                    "VALUES (2, '2000-01-01', '2099-12-31', 100, 10); SET IDENTITY_INSERT CategoriaComissao OFF; INSERT INTO usuariospermissoes (idusuario, tipovenda) VALUES (" + c.Guia + ", '')");
                 var r = Ler(Post(http, "Vendas/CadastrarVendasReceptivo/", new
                 {
                     Venda = c.Vendas[0],
@@ -152,6 +155,7 @@ namespace Tests
                 Assert.Equal(3, Convert.ToInt32(Servicos.Escalar("SELECT NQUANTIDADE " + item)));
                 Assert.Equal(300m, Convert.ToDecimal(Servicos.Escalar("SELECT NTOTALITEM " + item)));
                 Assert.Equal(10m, Convert.ToDecimal(Servicos.Escalar("SELECT VLADTDESCONTO " + item)));
+                Assert.Equal(10m, Convert.ToDecimal(Servicos.Escalar("SELECT NPEREMISSOR " + item)));
             }
         }
 
