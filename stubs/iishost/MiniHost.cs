@@ -55,7 +55,8 @@ class ListenerWorkerRequest : HttpWorkerRequest {
     var rel = virtualPath.StartsWith("/") ? virtualPath.Substring(1) : virtualPath;
     return Path.Combine(HttpRuntime.AppDomainAppPath, rel.Replace('/', Path.DirectorySeparatorChar));
   }
-  public override string GetKnownRequestHeader(int index) => req.Headers[GetKnownRequestHeaderName(index)];
+  // as under IIS, a request without a body has length 0 (Web API then binds a [FromBody] parameter to null)
+  public override string GetKnownRequestHeader(int index) => index == HeaderContentLength && !req.HasEntityBody ? "0" : req.Headers[GetKnownRequestHeaderName(index)];
   public override string GetUnknownRequestHeader(string name) => req.Headers[name];
   public override string[][] GetUnknownRequestHeaders() {
     var list = new List<string[]>();
