@@ -1,8 +1,0 @@
-using System.Web.Http;
-
-namespace API.Controller
-{
-    public partial class VendasController : ApiController
-    {
-    }
-}
