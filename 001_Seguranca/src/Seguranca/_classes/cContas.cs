@@ -29,17 +29,6 @@ namespace Seguranca
             return valor == null ? null : valor.Replace("'", "''");
         }
 
-        private static string listaSegura(string valor)
-        {
-            if (valor == null) return null;
-            return string.Join(",", valor.Split(',').Select(item =>
-            {
-                string v = item.Trim();
-                long n;
-                return long.TryParse(v, out n) ? n.ToString(System.Globalization.CultureInfo.InvariantCulture) : "'" + escapaAspas(v.Trim('\'')) + "'";
-            }));
-        }
-
         public DataTable marcarConferidos(int fatura, string registros, int conferido, string dtVencimento, string dtConferencia, string faturaPessoa, string usuario)
         {
             string sql = "";
@@ -47,12 +36,12 @@ namespace Seguranca
             if (conferido == 0)
             {
                 sql = string.Format(@"UPDATE contas set nrfatura = {0}, dtvencimento = '{1}', dtconferencia = '{2}', dsfaturapessoa = '{3}', idUsuarioConferiu = '{4}'  where idconta in ({5})",
-                            fatura, escapaAspas(dtVencimento), escapaAspas(dtConferencia), escapaAspas(faturaPessoa), escapaAspas(usuario), listaSegura(registros));
+                            fatura, escapaAspas(dtVencimento), escapaAspas(dtConferencia), escapaAspas(faturaPessoa), escapaAspas(usuario), ListaValoresSql(registros));
             }
             else
             {
-                sql = @"UPDATE contas set nrfatura = NULL,  dtconferencia = NULL, dsfaturapessoa = NULL where idconta in (" + listaSegura(registros) + @")
-                             UPDATE FaturaCliente_LogVendas set nrfatura = NULL, idConta = null where idconta in(" + listaSegura(registros) + @")";
+                sql = @"UPDATE contas set nrfatura = NULL,  dtconferencia = NULL, dsfaturapessoa = NULL where idconta in (" + ListaValoresSql(registros) + @")
+                             UPDATE FaturaCliente_LogVendas set nrfatura = NULL, idConta = null where idconta in(" + ListaValoresSql(registros) + @")";
             }
             sql = string.Format(sql, fatura, registros, dtVencimento, dtConferencia, faturaPessoa, usuario);
 
@@ -69,7 +58,7 @@ namespace Seguranca
 
             if (TipoTitulo != "")
             {
-                filtroTipoTitulo = " AND tp.idtipotitulo in (" + listaSegura(TipoTitulo) + ") ";
+                filtroTipoTitulo = " AND tp.idtipotitulo in (" + ListaValoresSql(TipoTitulo) + ") ";
             }
 
             if (Fatura != "" && Situacao == 0)
@@ -152,7 +141,7 @@ c.dtconferencia dataConferencia, c.nrfatura Fatura, pes.dsRazao, vIt.DATAAPRESEN
 
             if (Escala != "")
             {
-                sql = sql + " AND vIt.IDESCALA in(" + listaSegura(Escala) + ")";
+                sql = sql + " AND vIt.IDESCALA in(" + ListaValoresSql(Escala) + ")";
             }
 
             if (Pessoa != 0)
@@ -162,7 +151,7 @@ c.dtconferencia dataConferencia, c.nrfatura Fatura, pes.dsRazao, vIt.DATAAPRESEN
 
             if (Filial != "")
             {
-                sql = sql + " AND vIt.idunidade in (" + listaSegura(Filial) + ") ";
+                sql = sql + " AND vIt.idunidade in (" + ListaValoresSql(Filial) + ") ";
             }
 
             if (Servico != 0)
@@ -342,17 +331,17 @@ vm.idcliente,
 
                 if (Filial != "" && Filial != "0")
                 {
-                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idempresa IN(" + listaSegura(Filial) + ")) ";
+                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idempresa IN(" + ListaValoresSql(Filial) + ")) ";
                 }
 
                 if (Cliente != "")
                 {
-                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (vm.idcliente IN(" + listaSegura(Cliente) + ")) ";
+                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (vm.idcliente IN(" + ListaValoresSql(Cliente) + ")) ";
                 }
 
                 if (Fatura == "" && TipoTitulo != "")
                 {
-                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idtptitulo IN(" + listaSegura(TipoTitulo) + "))";
+                    sqlContasEmissivoWhere = sqlContasEmissivoWhere + " and (c.idtptitulo IN(" + ListaValoresSql(TipoTitulo) + "))";
                 }
                 if (Fatura == "")
                 {
