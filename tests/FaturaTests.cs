@@ -184,7 +184,13 @@ namespace Tests
             Fatura(990501, alfa, 15, 500, disponivel: 1);
             Fatura(990502, beta, 15, 700, disponivel: 1);
             using (var cliente = Servicos.Cliente())
+            {
+                // only a signed-in caller may send them
+                Assert.Equal(HttpStatusCode.Unauthorized, cliente.PostAsync("FaturaCliente/EnviarConfirmacaoFatura", new StringContent("")).Result.StatusCode);
+                Assert.Empty(Mensagens("iota@cliente.example"));
+                EntradaTests.Entrar(cliente, "Emissora Iota", "fatura5@agencia.example");
                 Postar(cliente, "FaturaCliente/EnviarConfirmacaoFatura", "");
+            }
             var vencimento = DateTime.Today.AddDays(15).ToString("dd/MM/yyyy");
             Assert.Contains("Fatura com vencimento " + vencimento, Mensagens("iota@cliente.example").Single());
             Assert.Equal(990501, Convert.ToInt32(Servicos.Escalar("SELECT fatura FROM faturasEnviadas WHERE email = 'iota@cliente.example'")));
@@ -204,7 +210,11 @@ namespace Tests
             var dias = Enumerable.Range(5, 20).Select(n => 2 * n).First(d => DateTime.Today.AddDays(-d).Day > 12);
             Fatura(990604, alfa, -dias, 600);
             using (var cliente = Servicos.Cliente())
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, cliente.PostAsync("FaturaCliente/AvisoDeFaturaVencidas", new StringContent("")).Result.StatusCode);
+                EntradaTests.Entrar(cliente, "Emissora Lambda", "fatura6@agencia.example");
                 Postar(cliente, "FaturaCliente/AvisoDeFaturaVencidas", "");
+            }
             var mensagem = Mensagens("lambda@cliente.example").Single();
             var faturas = new[] { 990601, 990602, 990604 };
             foreach (var fatura in faturas)

@@ -22,6 +22,7 @@ namespace API.Controller
     public class FaturaClienteController : ApiController
     {
 
+        [Authorize]
         [HttpPost]
         [Route("EnviarConfirmacaoFatura")]
         public void EnviarConfirmacaoFatura()
@@ -154,6 +155,7 @@ namespace API.Controller
             }
         }
 
+        [Authorize]
         [HttpPost]
         [Route("AvisoDeFaturaVencidas")]
         public void EnviaAvisoFaturasVencidas()
