@@ -160,25 +160,30 @@ namespace Tests
         }
 
         [Fact]
-        public void CadastrarVendasReceptivoComRemarcacaoSoMudaDataEHoraDoItem1()
+        public void CadastrarVendasReceptivoComRemarcacaoSoMudaDataHoraEStatusDoItemEnviado()
         {
             using (var http = Servicos.Cliente())
             {
                 var c = Criar(http, "Rita Remarca");
                 var dia = c.Data.AddDays(3);
+                // the sale's second item is the one rescheduled
+                var segundo = Inserir("VendaItens", "IDVENDA, IDSEQITENS, IDSTATUSSERVICO, DATAAPRESENTACAO, DDATAIN", c.Vendas[1], 2, c.Confirmado, c.Data, c.Data);
                 var r = Ler(Post(http, "Vendas/CadastrarVendasReceptivo/", new
                 {
                     Venda = c.Vendas[1],
-                    Itens = new[] { new { idStatusServico = c.Remarcacao, DataApresentacao = dia, HoraApresentacao = dia.AddHours(14), DataServico = dia.AddDays(1), HoraServico = dia.AddHours(15) } }
+                    Itens = new[] { new { Item = segundo, idStatusServico = c.Remarcacao, DataApresentacao = dia, HoraApresentacao = dia.AddHours(14), DataServico = dia.AddDays(1), HoraServico = dia.AddHours(15) } }
                 }));
                 Assert.Equal("0", (string)r["codigoretorno"]);
-                var item = string.Format("FROM VendaItens WHERE IDVENDA = {0}", c.Vendas[1]);
-                Assert.Equal(1, Convert.ToInt32(Servicos.Escalar("SELECT COUNT(*) " + item)));
+                var item = string.Format("FROM VendaItens WHERE IDVENDA = {0} AND IDITEM = {1}", c.Vendas[1], segundo);
+                Assert.Equal(2, Convert.ToInt32(Servicos.Escalar("SELECT COUNT(*) FROM VendaItens WHERE IDVENDA = " + c.Vendas[1])));
                 Assert.Equal(dia, Convert.ToDateTime(Servicos.Escalar("SELECT DATAAPRESENTACAO " + item)));
                 Assert.Equal(dia.AddDays(1), Convert.ToDateTime(Servicos.Escalar("SELECT DDATAIN " + item)));
                 Assert.Equal(dia.AddHours(14).ToString(), Servicos.Escalar("SELECT HORAAPRESENTACAO " + item));
                 Assert.Equal(dia.AddHours(15).ToString(), Servicos.Escalar("SELECT DSHORAIN " + item));
-                Assert.Equal(c.Confirmado, Convert.ToInt32(Servicos.Escalar("SELECT IDSTATUSSERVICO " + item)));
+                Assert.Equal(c.Remarcacao, Convert.ToInt32(Servicos.Escalar("SELECT IDSTATUSSERVICO " + item)));
+                var primeiro = "FROM VendaItens WHERE IDITEM = " + c.Itens[1];
+                Assert.Equal(c.Data, Convert.ToDateTime(Servicos.Escalar("SELECT DATAAPRESENTACAO " + primeiro)));
+                Assert.Equal(c.Confirmado, Convert.ToInt32(Servicos.Escalar("SELECT IDSTATUSSERVICO " + primeiro)));
             }
         }
 

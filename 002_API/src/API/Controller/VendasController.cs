@@ -99,9 +99,10 @@ namespace API.Controller
                 if (status.flinterno == "REMARCACAO"){
 
                      item.AllClean();
-                            item.addWhere("IDSEQITENS", 1);
+                            item.addWhere("IDITEM", itensSalvar.Item);
                             item.addWhere("IDVENDA", vendas.Venda);
                             item.Carregar();
+                            item.addCampo("IDSTATUSSERVICO", idStatusServico, true);
                             item.addCampo("DATAAPRESENTACAO", Convert.ToDateTime(itensSalvar.DataApresentacao), true);
                             item.addCampo("HORAAPRESENTACAO", itensSalvar.HoraApresentacao.ToString(), true);
                             item.addCampo("DDATAIN", Convert.ToDateTime(itensSalvar.DataServico), true);
