@@ -1263,7 +1263,7 @@ i.idseqitens,m.nsistema,m.IdPacote as idGrupo, g.DsNome as NomeGrupo, i.dsfilecl
                 FROM 	VendaPax            vp
                         JOIN	vendaitens  vi  ON	vi.idvenda = vp.idvenda and vp.idSeqItens =  vi.idseqitens
                         JOIN    pessoas     p   ON  p.idpessoa = vi.IDFORNECEDOR
-                WHERE vp.idVendaPax IN	(" + paxs + @")                
+                WHERE vp.idVendaPax IN	(" + string.Join(",", paxs.Split(',').Select(s => "'" + EscapaSql(s.Trim()) + "'")) + @")                
             ";
 
             return executaQuerySqlListDynamic(query, fechaConexao, false);
