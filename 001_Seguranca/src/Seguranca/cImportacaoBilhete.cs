@@ -104,10 +104,10 @@ namespace Seguranca
             return numero.ToString(CultureInfo.InvariantCulture);
         }
 
-        public DataTable listaGol()
+        public DataTable listaGol(object txtselecao, object FFselecao, object FFselecao1)
         {
             string strsql = "reembolsos_selecionar '{0}', '{1}', '{2}'";
-            strsql = string.Format(strsql);
+            strsql = string.Format(strsql, textoSql(txtselecao), textoSql(FFselecao), textoSql(FFselecao1));
             return this.executaQuerySql(strsql, true);
         }
 
