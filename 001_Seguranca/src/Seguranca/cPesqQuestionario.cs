@@ -36,7 +36,7 @@ namespace Seguranca
 				        SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				        CAST(data AS VARCHAR(10)) data
 				            from anomes
-                            WHERE data >= DATEADD(day,-12,data) and
+                            WHERE data >= DATEADD(month,-12,GETDATE()) and
                             data <= GETDATE() 
                 ) AS Resp
               ";
@@ -57,7 +57,7 @@ namespace Seguranca
 				SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				CAST(data AS VARCHAR(10)) data
 				  from anomes
-                  WHERE data >= DATEADD(day,-12,data) and
+                  WHERE data >= DATEADD(month,-12,GETDATE()) and
                   data <= GETDATE() 
               ";
             return this.executaQuerySql(strAux, true);
@@ -89,7 +89,7 @@ namespace Seguranca
 				        SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				        CAST(data AS VARCHAR(10)) data
 				            from anomes
-                            WHERE data >= DATEADD(day,-12,data) and
+                            WHERE data >= DATEADD(month,-12,GETDATE()) and
                             data <= GETDATE() 
                 ) AS Resp
             ";
@@ -108,7 +108,7 @@ namespace Seguranca
 				SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				CAST(data AS VARCHAR(10)) data
 				  from anomes
-                  WHERE data >= DATEADD(day,-12,data) and
+                  WHERE data >= DATEADD(month,-12,GETDATE()) and
                   data <= GETDATE() 
     ";
             return this.executaQuerySql(strAux, true);
@@ -132,7 +132,7 @@ namespace Seguranca
 				        SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				        CAST(data AS VARCHAR(10)) data
 				            from anomes
-                            WHERE data >= DATEADD(day,-12,data) and
+                            WHERE data >= DATEADD(month,-12,GETDATE()) and
                             data <= GETDATE() 
                 ) AS Resp
             ";
@@ -156,7 +156,7 @@ namespace Seguranca
 				SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				CAST(data AS VARCHAR(10)) data
 				  from anomes
-                  WHERE data >= DATEADD(day,-12,data) and
+                  WHERE data >= DATEADD(month,-12,GETDATE()) and
                   data <= GETDATE() ) AS resp
             ";
             return this.executaQuerySql(strAux, true);
@@ -220,7 +220,7 @@ namespace Seguranca
 				        SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				        CAST(data AS VARCHAR(10)) data
 				            from anomes
-                            WHERE data >= DATEADD(day,-12,data) and
+                            WHERE data >= DATEADD(month,-12,GETDATE()) and
                             data <= GETDATE() 
                 ) AS Resp
             ";
@@ -253,7 +253,7 @@ namespace Seguranca
 				        SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				        CAST(data AS VARCHAR(10)) data
 				            from anomes
-                            WHERE data >= DATEADD(day,-12,data) and
+                            WHERE data >= DATEADD(month,-12,GETDATE()) and
                             data <= GETDATE() 
                 ) AS Resp
             ";
@@ -336,7 +336,7 @@ namespace Seguranca
 				        SUBSTRING(CAST(data AS VARCHAR(10)),1,4) ano,
 				        CAST(data AS VARCHAR(10)) data
 				            from anomes
-                            WHERE data >= DATEADD(day,-12,data) and
+                            WHERE data >= DATEADD(month,-12,GETDATE()) and
                             data <= GETDATE() 
                 ) AS Resp
             ";
