@@ -194,7 +194,7 @@ ORDER BY dsbanco";
                 dt = null;
             }
         }
-        public async void GetOptionsBanco(StringBuilder options)
+        public void GetOptionsBanco(StringBuilder options)
         {
             DataTable dt = new DataTable();
 
@@ -216,7 +216,7 @@ ORDER BY dsbanco";
                 dt.Dispose();
                 dt = null;
             }
-            await Task.Delay(100);
+            Task.Delay(100).Wait();
         }
 
 

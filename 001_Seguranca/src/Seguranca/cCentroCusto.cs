@@ -78,7 +78,7 @@ namespace Seguranca
         }
 
 
-        public async void GetOptionCentroCusto(StringBuilder optionsCentroCusto)
+        public void GetOptionCentroCusto(StringBuilder optionsCentroCusto)
         {
             DataTable dtCentroCusto = new DataTable();
 
@@ -105,7 +105,7 @@ namespace Seguranca
                 dtCentroCusto = null;
             }
 
-            await Task.Delay(100);
+            Task.Delay(100).Wait();
         }
 
     }

@@ -782,7 +782,7 @@ namespace Seguranca
 			}
 		}
 
-		public async void GetOptionsEmissorP(StringBuilder optionsEmissorP, int idpessoa)
+		public void GetOptionsEmissorP(StringBuilder optionsEmissorP, int idpessoa)
 		{
 			System.Data.DataTable dtEmissor = new System.Data.DataTable();
 			optionsEmissorP.Append("<option value='0'>Todos</option>");
@@ -801,7 +801,7 @@ namespace Seguranca
 					string.Format("<option value='{0}' selected>{1}</option>", dtEmissor.Rows[i]["idPessoa"], System.Net.WebUtility.HtmlEncode(Convert.ToString(dtEmissor.Rows[i]["dsRazao"])))
 					);
 			}
-			await Task.Delay(100);
+			Task.Delay(100).Wait();
 		}
 
 		/// <summary>
@@ -1036,7 +1036,7 @@ namespace Seguranca
 			}
 		}
 
-		public async void getOptionsEmissores(StringBuilder options, int idUsuario)
+		public void getOptionsEmissores(StringBuilder options, int idUsuario)
 		{
 			System.Data.DataTable dtEmissor = new System.Data.DataTable();
 			options.Append("<option value='' >Selecione...</option>");
@@ -1070,7 +1070,7 @@ namespace Seguranca
 				dtEmissor.Dispose();
 				dtEmissor = null;
 			}
-			await Task.Delay(100);
+			Task.Delay(100).Wait();
 		}
 
 		public System.Text.StringBuilder GetOptionsComerciais()
@@ -1095,7 +1095,7 @@ namespace Seguranca
 			}
 		}
 
-		public async void GetOptionsComerciais(StringBuilder options)
+		public void GetOptionsComerciais(StringBuilder options)
 		{
 			System.Data.DataTable dtComerciais = new System.Data.DataTable();
 			options.Append("<option value=''>Selecione...</option>");
@@ -1113,7 +1113,7 @@ namespace Seguranca
 				dtComerciais.Dispose();
 				dtComerciais = null;
 			}
-			await Task.Delay(100);
+			Task.Delay(100).Wait();
 		}
 
 		public System.Data.DataTable ListaEmissorPorUnidade(int idunidade, int idusuario = 0)
