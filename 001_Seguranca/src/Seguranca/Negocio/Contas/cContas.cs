@@ -519,6 +519,7 @@ namespace Seguranca
                         join contascontabeis ct on ct.idcontacontabil = pc.nComRepasse 
                         WHERE VM.nSituacao <> 3 
                         AND I.iditem in(select iditem from reembolsosreceptivos_itens WHERE idreembolsosreceptivos = {idReembolsoReceptivo} group by iditem)
+                        AND exists(select 1 from contas c where c.idconta = {idconta} and c.idvenda = i.idvenda and c.idseqitens = i.idseqitens)
                         and i.ncomissaorepasse <> 0 ";
 
             var resp = executaQuerySqlList(sqlOriginal);
@@ -592,6 +593,7 @@ namespace Seguranca
                             join contascontabeis ct on ct.idcontacontabil = s.ncontacon
                             WHERE VM.nSituacao <> 3 
                             AND I.iditem in(select iditem from reembolsosreceptivos_itens WHERE idreembolsosreceptivos = {idReembolsoReceptivo}  group by iditem)
+                            AND exists(select 1 from contas c where c.idconta = {idconta} and c.idvenda = i.idvenda and c.idseqitens = i.idseqitens)
                             ) as t
                             where vlvalor <> 0 ";
 
