@@ -383,6 +383,7 @@ namespace API.Model
                     foreach (var quarto in _hotel.Rooms)
                     {
                         List<VendaPax> paxs = new List<VendaPax>();
+                        List<Passenger> hospedes = pessoas.Where(hospede => quarto.Guests.Contains(hospede)).ToList();
 
                         VendaItensEmissivo _item = new VendaItensEmissivo();
 
@@ -393,7 +394,7 @@ namespace API.Model
                         decimal _FarePrice = 0.00M;
                         decimal _FarePriceMO = 0.00M;
 
-                        foreach (var pax in pessoas)
+                        foreach (var pax in hospedes)
                         {
                             sequenciaPax++;
                             _item.NPAX += 1;
@@ -401,9 +402,9 @@ namespace API.Model
                             AdicionarPax(paxs, DetalhesDaVenda[0], pax, _item);
                         }
 
-                        _item.NADT = pessoas.Where(x => x.TypeCode == "ADT").Count();
-                        _item.NCHD = pessoas.Where(x => x.TypeCode == "CHD").Count();
-                        _item.NCOLO = pessoas.Where(x => x.TypeCode == "INF").Count();
+                        _item.NADT = hospedes.Where(x => x.TypeCode == "ADT").Count();
+                        _item.NCHD = hospedes.Where(x => x.TypeCode == "CHD").Count();
+                        _item.NCOLO = hospedes.Where(x => x.TypeCode == "INF").Count();
 
                         _item.NPERDESCONTO = _item.NTARIFA > 0.00M ? (0.00M / _item.NTARIFA) : 0.00M;
                         _item.NVALORDESCONTO = 0.00M;
@@ -411,13 +412,13 @@ namespace API.Model
 
                         _FarePrice = BuscarValorHotel(_hotel, moedaPadrao, "Sale", "FarePrice", out _FarePriceMO);
 
-                        decimal _tarifaMO = Seguranca.funcoes.CalcularValorItem("/", _FarePriceMO, _item.NPAX, _item.NNOITES, 2);
-                        decimal _tarifa = Seguranca.funcoes.CalcularValorItem("/", _FarePrice, _item.NPAX, _item.NNOITES, 2);
+                        decimal _tarifaMO = Seguranca.funcoes.CalcularValorItem("/", _FarePriceMO / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
+                        decimal _tarifa = Seguranca.funcoes.CalcularValorItem("/", _FarePrice / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
 
                         decimal _Tax = BuscarValorHotel(_hotel, moedaPadrao, "Sale", "Tax", out decimal _TaxMO);
 
-                        decimal _taxaMO = Seguranca.funcoes.CalcularValorItem("/", _TaxMO, _item.NPAX, _item.NNOITES, 2);
-                        decimal _taxa = Seguranca.funcoes.CalcularValorItem("/", _Tax, _item.NPAX, _item.NNOITES, 2);
+                        decimal _taxaMO = Seguranca.funcoes.CalcularValorItem("/", _TaxMO / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
+                        decimal _taxa = Seguranca.funcoes.CalcularValorItem("/", _Tax / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
 
                         _item.NTAXAEMBARQUEMO = _taxaMO;
                         _item.NTAXAEMBARQUE = _taxa;

@@ -84,7 +84,7 @@ namespace API.Model
                 Fornecedor = BuscarDadosDoFornecedor(CNPJFornecedor);
                 Prestador = BuscarDadosDoPrestador(IATAPrestador);
 
-                item.DVENCIMENTOFORNECEDOR = cVendasEmissivo.calculaDataVencimento(rnegocio.trasacao, 1, item.DDATAEMISSAOITEM, Prestador["briverix"], 0);
+                item.DVENCIMENTOFORNECEDOR = cVendasEmissivo.calculaDataVencimento(rnegocio.trasacao, 1, airTicketDetail.IssueDate, Prestador["briverix"], 0);
             }
 
             item.DSLOCALIZADORHOTEL = DetalhesDaVenda[0].Transaction.Header.Locator;

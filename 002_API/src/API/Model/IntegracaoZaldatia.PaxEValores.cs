@@ -14,7 +14,7 @@ namespace API.Model
             List<Passenger> SeparPorTipoPax(string tipoPax)
             {
                 return dadosDaVenda
-                       .SelectMany(vendas => vendas.Transaction.ProductDetail.HotelReservationDetail.Rooms[0].Guests, (vendas, Pax) => new { vendas, Pax })
+                       .SelectMany(vendas => vendas.Transaction.ProductDetail.HotelReservationDetail.Rooms.SelectMany(quarto => quarto.Guests), (vendas, Pax) => new { vendas, Pax })
                        .Where(@as => @as.Pax.TypeCode == tipoPax)
                        .Select(by => by.Pax)
                        .ToList();

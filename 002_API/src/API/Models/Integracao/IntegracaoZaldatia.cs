@@ -196,6 +196,7 @@ namespace API.Model
             catch (Exception)
             {
                 venda.cancelaTransacao();
+                throw;
             }
             return response;
         }
