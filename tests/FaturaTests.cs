@@ -259,7 +259,7 @@ namespace Tests
                 var item = r["Itens"].Single();
                 Assert.Equal(new[] { "SILVA/ANA", "TK990801", "LOC990801", "Turismo Omicron", "Aereo - GRU-LIS", "10/03/2030", "20/03/2030" },
                     new[] { "Pax", "Bilhete", "LocalizadorPortal", "Emissor", "Descricao", "DataIn", "DataOut" }.Select(c => (string)item[c]));
-                Assert.Equal(new[] { 120m, 10m, 100m, 300m, 1730m }, new[] { "Taxas", "TaxaDU", "Repassado", "CCFinanciado", "ValorDevido" }.Select(c => (decimal)item[c]));
+                Assert.Equal(new[] { 2000m, 120m, 10m, 100m, 300m, 1730m }, new[] { "Tarifa", "Taxas", "TaxaDU", "Repassado", "CCFinanciado", "ValorDevido" }.Select(c => (decimal)item[c]));
             }
         }
     }

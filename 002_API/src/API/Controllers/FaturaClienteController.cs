@@ -253,6 +253,7 @@ namespace API.Controller
                             Emissor = itensFaturas.Rows[i]["NomeEmissor"].ToString(),
                             Descricao = itensFaturas.Rows[i]["Descricao"].ToString(),
                             DataIn = itensFaturas.Rows[i]["DataIn"] != DBNull.Value ? Convert.ToDateTime(itensFaturas.Rows[i]["DataIn"]).ToString("dd/MM/yyyy") : "0001/01/01",
+                            Tarifa = Convert.ToDecimal(itensFaturas.Rows[i]["Tarifa"]),
                             Taxas = Convert.ToDecimal(itensFaturas.Rows[i]["Taxas"]),
                             TaxaDU = Convert.ToDecimal(itensFaturas.Rows[i]["TaxasDu"]),
                             Repassado = Convert.ToDecimal(itensFaturas.Rows[i]["TotalRepasse"]),
