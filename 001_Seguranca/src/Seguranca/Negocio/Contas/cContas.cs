@@ -146,7 +146,7 @@ namespace Seguranca
                                     pagamentos.addCampo("ddata", dr["dDataEmissao"]);
                                     pagamentos.addCampo("idmoeda", 1);
                                     pagamentos.addCampo("dsobs", "REEMBOLSO VENDA Nº " + nrVendaReembolso + " IDCONTA= " + dr["idcontareembolsos"].ToString());
-                                    pagamentos.addCampo("mnusuario", user.getValor("nmusaurio"));
+                                    pagamentos.addCampo("mnusuario", user.getValor("nmusuario"));
                                     pagamentos.addCampo("ddatahorabaixa", DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss"));
                                     pagamentos.addCampo("idCartoesdaVenda", dr["IdLancamento"]);
                                     pagamentos.Insert(idUsuarioSession);
@@ -236,7 +236,10 @@ namespace Seguranca
                                     else
                                     {
                                         if ((int)dr["tpConta"] == 0)
+                                        {
+                                            cContasSalvar.AllClean();
                                             continue;
+                                        }
                                         if (dr["tpconta"].ToString() == "3")
                                         {
                                             cContasSalvar.addCampo("tpconta", 2);
