@@ -385,6 +385,10 @@ namespace API.Model
                         List<VendaPax> paxs = new List<VendaPax>();
                         List<Passenger> hospedes = pessoas.Where(hospede => quarto.Guests.Contains(hospede)).ToList();
 
+                        Markups = MkpFarePrice = FuelFee = 0.00M;
+                        Over = new MonetaryInfo();
+                        OverRepasse = new MonetaryInfo();
+
                         VendaItensEmissivo _item = new VendaItensEmissivo();
 
                         CarregarDadosItemHotel(DetalhesDaVenda, ref _item);
@@ -410,12 +414,12 @@ namespace API.Model
                         _item.NVALORDESCONTO = 0.00M;
                         _item.NVALORDESCONTOMO = 0.00M;
 
-                        _FarePrice = BuscarValorHotel(_hotel, moedaPadrao, "Sale", "FarePrice", out _FarePriceMO);
+                        _FarePriceMO = BuscarValorHotel(_hotel, moedaPadrao, "Sale", "FarePrice", out _FarePrice);
 
                         decimal _tarifaMO = Seguranca.funcoes.CalcularValorItem("/", _FarePriceMO / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
                         decimal _tarifa = Seguranca.funcoes.CalcularValorItem("/", _FarePrice / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
 
-                        decimal _Tax = BuscarValorHotel(_hotel, moedaPadrao, "Sale", "Tax", out decimal _TaxMO);
+                        decimal _TaxMO = BuscarValorHotel(_hotel, moedaPadrao, "Sale", "Tax", out decimal _Tax);
 
                         decimal _taxaMO = Seguranca.funcoes.CalcularValorItem("/", _TaxMO / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
                         decimal _taxa = Seguranca.funcoes.CalcularValorItem("/", _Tax / _hotel.Rooms.Count, _item.NPAX, _item.NNOITES, 2);
